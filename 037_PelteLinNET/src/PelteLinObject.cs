@@ -14,6 +14,11 @@ namespace PelteLin.NET
     [Serializable]
 	public class PelteLinObject: IComparable
 	{
+		public const int ST_NEW = PelteLinConstants.OS_NEW;
+		public const int ST_UPD = PelteLinConstants.OS_NORM;
+		public const int ST_DEL = PelteLinConstants.OS_DELETE;
+		public const int ST_DELNC = PelteLinConstants.OS_DELETED;
+
 		private SWDataFields fFields = null;
 
 		private int fState = PelteLinConstants.OS_NEW;
