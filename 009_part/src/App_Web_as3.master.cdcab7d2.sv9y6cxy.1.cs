@@ -3,6 +3,9 @@ using System.Web.UI;
 
 public partial class ASMaster : System.Web.UI.MasterPage {
 
+    // values of Theme: the selected tab and the sidebar's menu
+    public enum ASTheme { reports = 0, manage = 1, tools = 2 }
+
     private LPWASInterface.LPWebFrontend lpwebfrontend;
 
     private int iTheme;

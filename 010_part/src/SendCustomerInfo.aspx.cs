@@ -44,7 +44,7 @@ public partial class SendCustomerInfo : System.Web.UI.Page
             try
             {
                 LpWeb.WSWorker myWorker = new LpWeb.WSWorker();
-                ciObj.Ticket = PelteLin.NET.SWUtil.getTicket(LPWASInterface.ManualActivation.sKey1 + "KEY_PART_PLACEHOLDER" + LPWASInterface.ManualActivation.sKey3);
+                ciObj.Ticket = PelteLin.NET.SWUtil.getTicket(LPWASInterface.ManualActivation.sKey1 + LpWeb.LPWebConstants.sTicketKey2 + LPWASInterface.ManualActivation.sKey3);
 
                 int intResult = myWorker.SendCustomerinfo(ciObj);
 

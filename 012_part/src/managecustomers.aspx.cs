@@ -214,7 +214,7 @@ public partial class ManageCustomers : System.Web.UI.Page
 
         // The current page index travels in PI, the same parameter Page_Load reads on first load.
         hlNewCustomer.NavigateUrl = "ManageCustomer.aspx?option=new&origin=mc&PI=" + pageIndex;
-        hlNewCustomer.NavigateUrl = "ManageCustomer.aspx?option=new&origin=mc&PI=" + pageIndex; ;
+        hlNewCustomer2.NavigateUrl = "ManageCustomer.aspx?option=new&origin=mc&PI=" + pageIndex;
 
 
         gvfManageCustomers.Grid.EditRowStyle.CssClass = "Basic_EditItem";

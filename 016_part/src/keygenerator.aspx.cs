@@ -113,7 +113,7 @@ public class KeyGenerator : System.Web.UI.Page, System.Web.SessionState.IRequire
             }
             // This ticket is sent again with the acknowledgement below, so both calls carry the
             // same value.
-            request.Ticket = PelteLin.NET.SWUtil.getTicket(LPWASInterface.ManualActivation.sKey1 + "KEY_PART_PLACEHOLDER" + LPWASInterface.ManualActivation.sKey3);
+            request.Ticket = PelteLin.NET.SWUtil.getTicket(LPWASInterface.ManualActivation.sKey1 + LpWeb.LPWebConstants.sTicketKey2 + LPWASInterface.ManualActivation.sKey3);
 
             request.LPVersion = "keygen:" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
             request.OEMName = LPWASInterface.LPWebFrontend.ValidateString(sOEMName);

@@ -149,5 +149,13 @@ namespace PelteLin.NET
 			long lMinutes = dt.Ticks / TimeSpan.TicksPerMinute;
 			return PelteLin64.encryptBase64(PelteLin64.getLongIntAsBase64(lMinutes, len), key);
 		}
+
+		/// <summary>
+		/// ticket for a call: the current UTC time in minutes, scrambled with the key
+		/// </summary>
+		public static string getTicket(string key)
+		{
+			return scrambleTimestamp(DateTime.UtcNow, key, 6);
+		}
 	}
 }

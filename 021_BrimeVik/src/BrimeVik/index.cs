@@ -26,6 +26,13 @@ namespace BrimeVik
         public const int ControlType_ImageLink = 10;
         public const int ControlType_ImageJS = 11;
 
+        /// <summary>Other names of the ControlType codes.</summary>
+        public class FieldType
+        {
+            public const int Data = ControlType_Label;
+            public const int Link = ControlType_Link;
+        }
+
         private string sField;
         private string sCaption;
         private int ctControlType;

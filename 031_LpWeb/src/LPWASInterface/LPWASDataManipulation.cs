@@ -187,9 +187,7 @@ namespace LPWASInterface
         private LPWebFrontend lpwebfrontend;
 
         /// <summary>
-        /// Precondition: lpwebfrontend.userloggedin must be set. The image, yes/no and delete
-        /// tables read its "Language" field with no null check, while most other tables use
-        /// lpwebfrontend.Language.
+        /// All tables take their texts in lpwebfrontend.Language, also when nobody is logged in.
         /// </summary>
         public LPWASDataManipulation(LPWebFrontend lpwebfrontend)
         {
@@ -320,26 +318,26 @@ namespace LPWASInterface
             mfImage = new ManipulationField("", "");
             // Each item pairs an icon file name with a tooltip text in the user's own language.
             // The keys 1 to 5 are icon slots, not request types.
-            mfImage.Add(new ManipulationItem("1", "", "lock_error.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 2000)));  // Access Request failed
-            mfImage.Add(new ManipulationItem("2", "", "key_warning.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 2001)));  // Product Key not unlocked,..
-            mfImage.Add(new ManipulationItem("3", "", "server_from_client.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 2002)));  // Target Computers
-            mfImage.Add(new ManipulationItem("4", "", "note_pinned.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 2003)));  // History
-            mfImage.Add(new ManipulationItem("5", "", "garbage.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 2044)));  // Uninstall
+            mfImage.Add(new ManipulationItem("1", "", "lock_error.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 2000)));  // Access Request failed
+            mfImage.Add(new ManipulationItem("2", "", "key_warning.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 2001)));  // Product Key not unlocked,..
+            mfImage.Add(new ManipulationItem("3", "", "server_from_client.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 2002)));  // Target Computers
+            mfImage.Add(new ManipulationItem("4", "", "note_pinned.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 2003)));  // History
+            mfImage.Add(new ManipulationItem("5", "", "garbage.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 2044)));  // Uninstall
 
             //Delete Key Image
             mfDeleteKeyImage = new ManipulationField("", "");
             // The label is forced to lower case, as it is for the delete item image below.
-            mfDeleteKeyImage.Add(new ManipulationItem("1", "", "key_delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 236).ToLower()));
+            mfDeleteKeyImage.Add(new ManipulationItem("1", "", "key_delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 236).ToLower()));
 
             //YesNo
             mfYesNo = new ManipulationField("", "");
             // True and 1 both map to the check icon, and False, 0 and the empty string to the
             // delete icon. This way boolean, numeric and blank stored values all show an icon.
-            mfYesNo.Add(new ManipulationItem("True", "", "check.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 231)));
-            mfYesNo.Add(new ManipulationItem("1", "", "check.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 231)));
-            mfYesNo.Add(new ManipulationItem("False", "", "delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 232)));
-            mfYesNo.Add(new ManipulationItem("0", "", "delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 232)));
-            mfYesNo.Add(new ManipulationItem("", "", "delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 232)));
+            mfYesNo.Add(new ManipulationItem("True", "", "check.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 231)));
+            mfYesNo.Add(new ManipulationItem("1", "", "check.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 231)));
+            mfYesNo.Add(new ManipulationItem("False", "", "delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 232)));
+            mfYesNo.Add(new ManipulationItem("0", "", "delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 232)));
+            mfYesNo.Add(new ManipulationItem("", "", "delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 232)));
 
             // Integer
             mfHex2Integer = new ManipulationField("", "");
@@ -382,7 +380,7 @@ namespace LPWASInterface
 
             // DeleteItem
             mfDeleteItemImage = new ManipulationField("", "");
-            mfDeleteItemImage.Add(new ManipulationItem("1", "", "component_blue_delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.userloggedin.getFieldByName("Language").AsString, 236).ToLower()));
+            mfDeleteItemImage.Add(new ManipulationItem("1", "", "component_blue_delete.png", MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 236).ToLower()));
 
             // security level
             mfSecurityLevel = new ManipulationField("", "");

@@ -803,7 +803,7 @@ namespace LpWeb
                                 strRet = lvs.getTransportData(mode);
                                 // Strings are base64 encoded afterwards. Prevents from conflict with xml's base64 encoding
                                 strRet = PelteLin.NET.PelteLin64.encode64(strRet);
-                                strRet = PelteLin64.encryptBase64(strRet, "<ENCRYPTION_KEY>");
+                                strRet = PelteLin64.encryptBase64(strRet, LPWebConstants.ENCODEKEY_TRANSPORTSTRING_DOWN);
                             }
                             else
                             {

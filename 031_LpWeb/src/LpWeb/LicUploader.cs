@@ -31,7 +31,7 @@ namespace LpWeb
 
             try
             {
-                string transport = PelteLin64.decryptBase64(lic, "");
+                string transport = PelteLin64.decryptBase64(lic, LPWebConstants.ENCODEKEY_TRANSPORTSTRING_UP);
                 transport = PelteLin64.decode64(transport);
 
                 string[] seps = new string[] { clsVB.Chr(0) };
@@ -252,7 +252,7 @@ namespace LpWeb
                         {
                             lic = ((LicValueSet)licvaluesets[0]).getTransportData(fullArg);
                             lic = PelteLin64.encode64(lic);
-                            lic = PelteLin64.encryptBase64(lic, "TRANSPORT_ENCRYPTION_KEY_PLACEHOLDER");
+                            lic = PelteLin64.encryptBase64(lic, LPWebConstants.ENCODEKEY_TRANSPORTSTRING_DOWN);
 
                             retcode = 0;
                         }
@@ -288,8 +288,8 @@ namespace LpWeb
             string newcode = code;
             if (!(code.Equals("")))
             {
-                newcode = PelteLin64.decryptBase64(newcode, "");
-                newcode = PelteLin64.encryptBase64(newcode, "CODE_ENCRYPTION_KEY_PLACEHOLDER");
+                newcode = PelteLin64.decryptBase64(newcode, LPWebConstants.DOWNLOAD_CODE);
+                newcode = PelteLin64.encryptBase64(newcode, LPWebConstants.DOWNLOAD_CODE_INTERNAL);
             }
 
             return newcode;

@@ -1,0 +1,4 @@
+// The namespace LPWASDataManipulation.cs imports; no type of it is used.
+namespace MKWebFunctions
+{
+}

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using LPWASInterface;
+
+namespace LpWeb
+{
+	/// <summary>
+	/// Runs the project's key generator for a web service call, in a work directory of its own
+	/// for every call.
+	/// </summary>
+	public class ALGWorker
+	{
+		private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+
+		public ALGWorker()
+		{
+		}
+
+		public int execALG(string generatorPath, string generatorApp, string generatorConfig, string product, string regname,
+		                   string instcode, int usedCopyProtection, ref ALGkeys algKeys, ref string moreinfo)
+		{
+			int nRetVal = LPWebConstants.lpwALGfailed;
+			string workDir = Path.Combine(Path.GetTempPath(), "lpws" + Guid.NewGuid().ToString("N"));
+			try
+			{
+				Directory.CreateDirectory(workDir);
+
+				WebProject proj = new WebProject();
+				proj.GeneratorPath = generatorPath;
+				proj.GeneratorApp = generatorApp;
+				proj.GeneratorConfig = generatorConfig;
+
+				LPWASALGInterface alg = new LPWASALGInterface(proj, workDir, "english");
+				nRetVal = alg.GenerateKey4Service(product, regname, usedCopyProtection, instcode, ref algKeys, ref moreinfo);
+				log.Debug("execALG for product " + product + " returns " + nRetVal + " " + moreinfo);
+			}
+			catch (Exception e)
+			{
+				log.Error("execALG failed.", e);
+				moreinfo = e.Message;
+				nRetVal = LPWebConstants.lpwALGfailed;
+			}
+			finally
+			{
+				try
+				{
+					Directory.Delete(workDir, true);
+				}
+				catch (Exception)
+				{
+				}
+			}
+			return nRetVal;
+		}
+	}
+}
