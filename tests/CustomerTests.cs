@@ -71,8 +71,16 @@ namespace LPWAS.Tests
 		{
 			var fields = new Dictionary<string, string>();
 			for (int i = 0; i < idValues.Length; i += 2)
-				fields[Name(html, idValues[i])] = idValues[i + 1];
-			return client.PostBack(path, html, fields, target == null ? null : Name(html, target));
+				fields[idValues[i].Contains(".") ? idValues[i] : Name(html, idValues[i])] = idValues[i + 1];
+			return client.PostBack(path, html, fields, target == null ? null : Target(html, target));
+		}
+
+		// The event target of the link button with this id.
+		private static string Target(string html, string id)
+		{
+			Match m = Regex.Match(html, "__doPostBack\\((?:'|&#39;)((?:[^'&]*\\$)?" + id + ")(?:'|&#39;)");
+			Assert.True(m.Success, id + " not on the page");
+			return m.Groups[1].Value;
 		}
 
 		private static string Ajax(SiteClient client, string type, string method, string body)
@@ -99,7 +107,7 @@ namespace LPWAS.Tests
 			var client = LogIn();
 			string html = client.Get("ManageCustomer.aspx?option=new&origin=mc&PI=0");
 			string answer = Post(client, "ManageCustomer.aspx", html, "lbSave", "tbCompanyname", "", "tbLastname", "Doe");
-			Assert.Contains("Please fill in &#39;Company name&#39;", answer.Replace("'", "&#39;"));
+			Assert.Contains("Please fill in 'Company name'.", answer);
 			answer = Post(client, "ManageCustomer.aspx", html, "lbSave", "tbCompanyname", "Acme C2", "tbLastname", "Doe");
 			Assert.Contains("The customer has been saved.", answer);
 			int id = Convert.ToInt32(Sql("select idCustomerInfo from tblCustomerInfo where CompanyName = 'Acme C2'"));
@@ -165,12 +173,13 @@ namespace LPWAS.Tests
 			client.Get(link);
 			Assert.Contains("\"value\":\"" + id + "\"", Ajax(client, "ManageCustomer", "GetLookupResult", "{\"field\":\"customer\"}"));
 
-			Ajax(client, "AddKey", "PrepareLookup", "{\"field\":\"customer\"}");
+			// a page whose GetLookupResult is LPWebFrontend.HandleCustomerLookupResult
+			Ajax(client, "LicenseView", "PrepareLookup", "{\"field\":\"customer\"}");
 			popup = client.Get("lookup.aspx");
-			string box = Regex.Match(popup, "name=\"(ddmbNewFields\\$r0c1)\"").Groups[1].Value;
-			popup = client.PostBack("lookup.aspx", popup, new Dictionary<string, string> { { box, "Newco C5" }, { "ddmbNewFields$r2c1", "Neu" } }, "lbSave");
-			Assert.Matches("value=\"done\"", popup);
-			string result = Ajax(client, "AddKey", "GetLookupResult", "{\"field\":\"customer\"}");
+			Assert.Contains("name=\"ddmbNewFields$r0c1\"", popup);
+			popup = client.PostBack("lookup.aspx", popup, new Dictionary<string, string> { { "ddmbNewFields$r0c1", "Newco C5" }, { "ddmbNewFields$r2c1", "Neu" } }, "lbSave");
+			Assert.Contains("value=\"done\"", popup);
+			string result = Ajax(client, "LicenseView", "GetLookupResult", "{\"field\":\"customer\"}");
 			int newId = Convert.ToInt32(Sql("select idCustomerInfo from tblCustomerInfo where CompanyName = 'Newco C5' and LastName = 'Neu'"));
 			Assert.Contains("\"value\":\"" + newId + "#Newco C5\"", result);
 		}
@@ -178,7 +187,7 @@ namespace LPWAS.Tests
 		[Fact]
 		public void P2_SendCustomerInfoStoresCustomer()
 		{
-			LogIn();
+			site.NewClient().Get("Login.aspx");
 			NewKey("KEY-P2");
 			var client = site.NewClient();
 			string answer = client.Get("SendCustomerInfo.aspx?companyname=Sender%20P2&firstname=Ann&lastname=Lee&projectname=DemoProject&entrykey=KEY-P2&newsletter1=yes");

@@ -77,7 +77,7 @@
 		<asp:LinkButton ID="lbSave" runat="server" OnClick="lbSave_Click" CssClass="button" />
 		<asp:LinkButton ID="lbCancel" runat="server" OnClick="lbCancel_Click" CssClass="button" />
 		<asp:LinkButton ID="lbDelete" runat="server" OnClick="lbDelete_Click" OnClientClick="return ConfirmAndSet('hfDeleteQuestion', 'hfDoDelete');" CssClass="button" />
-		<asp:Image ID="imgResetPassword" runat="server" AlternateText="" />
+		<asp:Image ID="imgResetPassword" runat="server" ImageUrl="pagecontent/img/key_add.png" AlternateText="" />
 		<asp:LinkButton ID="lbResetPassword" runat="server" OnClick="lbResetPassword_Click" OnClientClick="return ConfirmAndSet('hfResetQuestion', 'hfDoReset');" CssClass="button" />
 	</div>
 	<table id="TableLinks" runat="server" class="links">

@@ -273,6 +273,46 @@ namespace LPWASInterface
         }
 
         /// <summary>
+        /// Deletes the key with its customer link, as long as no request has used it.
+        /// </summary>
+        /// <returns>true if the key was deleted</returns>
+        private bool DeleteKey()
+        {
+            bool blnDeleteOk = false;
+            SqlConnection sqlConn = null;
+            SqlTransaction sqlTran = null;
+            try
+            {
+                sqlConn = new SqlConnection(ConfigurationManager.ConnectionStrings["AS3"].ConnectionString);
+                sqlConn.Open();
+                sqlTran = sqlConn.BeginTransaction();
+                SqlCommand cmd = new SqlCommand("delete from tblWASActivation where idWASActivation = @idWASActivation " +
+                    "and not exists (select * from tblHistory where idxWASActivation = @idWASActivation)", sqlConn, sqlTran);
+                cmd.Parameters.AddWithValue("@idWASActivation", sIdWASActivation);
+                if (cmd.ExecuteNonQuery() == 1)
+                {
+                    cmd.CommandText = "delete from tblCustomerInfoWASActivation where idxWASActivation = @idWASActivation";
+                    cmd.ExecuteNonQuery();
+                    blnDeleteOk = true;
+                }
+                sqlTran.Commit();
+                log.Debug("LPWASEditKey.DeleteKey: key " + sIdWASActivation + (blnDeleteOk ? " deleted" : " not deleted"));
+            }
+            catch (Exception e)
+            {
+                log.Error("LPWASEditKey.DeleteKey causes an exception: ", e);
+                if (sqlTran != null) { sqlTran.Rollback(); }
+                blnDeleteOk = false;
+            }
+            finally
+            {
+                if (sqlConn != null) { sqlConn.Close(); }
+            }
+
+            return blnDeleteOk;
+        }
+
+        /// <summary>
         /// Check data being entered.
         /// </summary>
         /// <returns></returns>

@@ -84,9 +84,9 @@ public partial class Reports : System.Web.UI.Page
     private void FillCombo()
     {
         log.Debug("Reports.FillCombo called");
-
-
-
+        lpwebfrontend.FillProjectCombo(ddlProjects, false, true, false);
+        if (ddlProjects.Items.FindByValue(lpwebfrontend.sProject) != null)
+            ddlProjects.SelectedValue = lpwebfrontend.sProject;
     }
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -149,5 +149,7 @@ public partial class Reports : System.Web.UI.Page
     protected global::System.Web.UI.WebControls.Label Label2Help;
 
     protected global::System.Web.UI.WebControls.HyperLink HyperLink2Help;
+
+    protected global::System.Web.UI.WebControls.DropDownList ddlProjects;
     private LPWASInterface.LPWebFrontend lpwebfrontend;
 }

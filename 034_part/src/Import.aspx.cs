@@ -112,7 +112,7 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
         string lstrCSVErrors = "";
         // The link needs the export folder's own name. With "C:\web\export\" the split gives
         // "C:","web","export","", and index Length-2 is "export".
-        String[] lastrPathSplit = lstrExportpath.Split('\\');
+        String[] lastrPathSplit = lstrExportpath.Split('\\', '/');
         String lstrRealExportPath = lastrPathSplit.GetValue(lastrPathSplit.Length - 2).ToString();
 
         // A doubled trailing backslash leaves index Length-2 empty, so the name is one segment
@@ -162,6 +162,7 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
                     // import.csv and errors.csv have fixed names in the export folder, so each
                     // import overwrites the last one's files. File.Delete does not throw when the
                     // file is absent.
+                    System.IO.Directory.CreateDirectory(lstrPath);
                     System.IO.File.Delete(lstrPath + "import.csv");
                     if (lpostedf.InputStream.CanRead)
                         lpostedf.SaveAs(lstrPath + "import.csv");
@@ -402,7 +403,7 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
                                         catch (Exception ex)
                                         {
                                             log.Error("Error while executing '" + larrDataEAC[i].ToString() + "': ", ex);
-                                            larrErrors.Add(larrErrorsLine[i].ToString() + ";" + LanguageCollection.getTextForID(lpwebfrontend.Language, 156));
+                                            larrErrors.Add(larrErrorsLine[i + 1].ToString() + ";" + LanguageCollection.getTextForID(lpwebfrontend.Language, 156));
                                             lblError.Text = LanguageCollection.getTextForID(lpwebfrontend.Language, 156);
                                             lblError.Visible = true;
                                         }
@@ -414,7 +415,7 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
                                 }
                                 else
                                 {
-                                    larrErrors.Add(larrErrorsLine[i].ToString() + ";" + LanguageCollection.getTextForID(lpwebfrontend.Language, 20));
+                                    larrErrors.Add(larrErrorsLine[i + 1].ToString() + ";" + LanguageCollection.getTextForID(lpwebfrontend.Language, 20));
                                 }
                             }
                         }

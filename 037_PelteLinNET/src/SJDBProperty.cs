@@ -596,10 +596,9 @@ namespace PelteLin.NET
                 if (inTransactionMode)
                 {
                     SJDBProperty.log.Debug("Committing transaction...");
-                    // inTransactionMode is never reset here or in rollback, so later SJQuery calls
-                    // still return qryTA and startTransaction keeps returning false.
                     qryTA.commitTA();
                     qryTA.setFree();
+                    inTransactionMode = false;
                     bRet = true;
                 }
                 else
@@ -630,6 +629,7 @@ namespace PelteLin.NET
                     SJDBProperty.log.Debug("Rollback of transaction...");
                     qryTA.rollbackTA();
                     qryTA.setFree();
+                    inTransactionMode = false;
                     bRet = true;
                 }
                 else

@@ -60,7 +60,7 @@ namespace SqlServerStandIn
 		static long tranCounter;
 		static readonly HashSet<string> StartKw = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
 			{ "select", "insert", "update", "delete", "create", "drop", "alter", "declare", "set", "if", "while", "begin", "return",
-			  "exec", "execute", "print", "use", "truncate", "commit", "rollback", "break", "continue" };
+			  "exec", "execute", "print", "use", "commit", "rollback", "break", "continue" };
 
 		readonly SqliteConnection conn;
 		public long TranId;
@@ -79,7 +79,6 @@ namespace SqlServerStandIn
 		{
 			conn = new SqliteConnection(ConnectionString);
 			conn.Open();
-			RegisterFunctions();
 		}
 
 		public void Dispose()
@@ -397,30 +396,6 @@ namespace SqlServerStandIn
 					CreateProc(s);
 					ctx.Results.Add(new Result());
 					return;
-				case "truncate":
-					t = new List<Tok>(t);
-					t.RemoveAt(0);
-					if (t.Count > 0 && t[0].Is("table")) t.RemoveAt(0);
-					t.InsertRange(0, new[] { new Tok(TK.Word, "DELETE"), new Tok(TK.Word, "FROM") });
-					break;
-				case "alter":
-					if (t.Count > 3 && t[1].Is("table") && (t.Any(x => x.Is("constraint")) || t.Any(x => x.Is("check")) || t.Skip(3).Any(x => x.Is("alter"))))
-					{
-						Program.Log("ignored: " + TSql.Join(t));
-						return;
-					}
-					break;
-				case "drop":
-					if (t.Count > 2 && (t[1].Is("proc") || t[1].Is("procedure")))
-					{
-						using var cmd = conn.CreateCommand();
-						cmd.CommandText = "DELETE FROM __procs WHERE name = $n";
-						cmd.Parameters.AddWithValue("$n", t[t.Count - 1].T);
-						cmd.ExecuteNonQuery();
-						ctx.Results.Add(new Result());
-						return;
-					}
-					break;
 				case "select":
 					int first = 1;
 					while (first < t.Count && (t[first].Is("distinct") || t[first].Is("all"))) first++;
@@ -586,12 +561,15 @@ namespace SqlServerStandIn
 			}
 			var res = new Result();
 			string kw = toks[0].Lower;
-			res.CurCmd = kw switch { "select" => (ushort)0xC1, "insert" => 0xC3, "delete" => 0xC4, "update" => 0xC5, "truncate" => 0xC4, _ => 0 };
+			res.CurCmd = kw switch { "select" => (ushort)0xC1, "insert" => 0xC3, "delete" => 0xC4, "update" => 0xC5, _ => 0 };
 			try
 			{
 				using var r = cmd.ExecuteReader();
 				if (r.FieldCount > 0)
+				{
+					res.CurCmd = 0xC1;
 					ReadRows(r, res);
+				}
 				else if (res.CurCmd != 0)
 					res.Count = Math.Max(r.RecordsAffected, 0);
 			}
@@ -644,7 +622,7 @@ namespace SqlServerStandIn
 				else if (d.Contains("date")) col.Kind = vals.All(v => v is string s && (TSql.TryParseDate(s, out _))) ? Kind.DateTime : Kind.NVarChar;
 				else if (!generic && (d.Contains("char") || d.Contains("text") || d.Contains("xml") || d.Contains("uniqueidentifier"))) col.Kind = Kind.NVarChar;
 				else if (!generic && (d.Contains("binary") || d.Contains("image"))) col.Kind = Kind.VarBinary;
-				else if (vals.Count == 0) col.Kind = d == "text" ? Kind.NVarChar : Kind.Int;
+				else if (vals.Count == 0) col.Kind = d == "integer" ? Kind.Int : Kind.NVarChar;
 				else if (vals.All(v => v is long)) col.Kind = Kind.Int;
 				else if (vals.All(v => v is long || v is double)) col.Kind = Kind.Float;
 				else if (vals.All(v => v is string s && CanonicalDate.IsMatch(s))) col.Kind = Kind.DateTime;
@@ -693,63 +671,6 @@ namespace SqlServerStandIn
 				if (col.Kind == Kind.VarBinary && res.Rows.Any(x => x[c] is byte[] b && b.Length > 8000)) col.Kind = Kind.VarBinMax;
 				res.Cols.Add(col);
 			}
-		}
-
-		// ---- T-SQL functions that SQLite lacks ----
-
-		void RegisterFunctions()
-		{
-			conn.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant(), false);
-			conn.CreateFunction("charindex", (string a, string b) => a == null || b == null ? null : (long?)(b.IndexOf(a, StringComparison.OrdinalIgnoreCase) + 1));
-			conn.CreateFunction("left", (string s, long n) => s == null ? null : s.Substring(0, (int)Math.Min(Math.Max(n, 0), s.Length)));
-			conn.CreateFunction("right", (string s, long n) => s == null ? null : s.Substring(s.Length - (int)Math.Min(Math.Max(n, 0), s.Length)));
-			conn.CreateFunction("year", (string d) => Part("year", d));
-			conn.CreateFunction("month", (string d) => Part("month", d));
-			conn.CreateFunction("day", (string d) => Part("day", d));
-			conn.CreateFunction("datepart", (string p, string d) => Part(p, d));
-			conn.CreateFunction("dateadd", (string p, long n, string d) =>
-			{
-				if (d == null || !TSql.TryParseDate(d, out DateTime dt)) return null;
-				dt = p switch
-				{
-					"year" or "yy" or "yyyy" => dt.AddYears((int)n), "month" or "mm" or "m" => dt.AddMonths((int)n),
-					"week" or "wk" => dt.AddDays(7 * n), "hour" or "hh" => dt.AddHours(n), "minute" or "mi" or "n" => dt.AddMinutes(n),
-					"second" or "ss" or "s" => dt.AddSeconds(n), _ => dt.AddDays(n)
-				};
-				return FormatDate(dt);
-			}, false);
-			conn.CreateFunction("datediff", (string p, string a, string b) =>
-			{
-				if (a == null || b == null || !TSql.TryParseDate(a, out DateTime x) || !TSql.TryParseDate(b, out DateTime y)) return (long?)null;
-				return p switch
-				{
-					"year" or "yy" or "yyyy" => y.Year - x.Year, "month" or "mm" or "m" => (y.Year - x.Year) * 12 + y.Month - x.Month,
-					"hour" or "hh" => (long)Math.Floor((y - x.Date).TotalHours) - (long)Math.Floor((x - x.Date).TotalHours),
-					"minute" or "mi" or "n" => (long)Math.Floor((y - x.Date).TotalMinutes) - (long)Math.Floor((x - x.Date).TotalMinutes),
-					"second" or "ss" or "s" => (long)Math.Floor((y - x.Date).TotalSeconds) - (long)Math.Floor((x - x.Date).TotalSeconds),
-					_ => (long)(y.Date - x.Date).TotalDays
-				};
-			}, false);
-			conn.CreateFunction("object_id", (string name) => ObjectId(name), false);
-			conn.CreateFunction("object_id", (string name, string type) => ObjectId(name), false);
-		}
-
-		static long? Part(string p, string d)
-		{
-			if (d == null || !TSql.TryParseDate(d, out DateTime dt)) return null;
-			return p switch { "year" or "yy" or "yyyy" => dt.Year, "month" or "mm" or "m" => dt.Month, "hour" or "hh" => dt.Hour, "minute" or "mi" => dt.Minute, "second" or "ss" => dt.Second, "weekday" or "dw" => (int)dt.DayOfWeek + 1, _ => dt.Day };
-		}
-
-		long? ObjectId(string name)
-		{
-			if (name == null) return null;
-			name = name.Replace("[", "").Replace("]", "");
-			if (name.StartsWith("dbo.", StringComparison.OrdinalIgnoreCase)) name = name.Substring(4);
-			using var cmd = conn.CreateCommand();
-			cmd.CommandText = "SELECT rowid FROM sqlite_master WHERE name = $n COLLATE NOCASE AND type IN ('table','view','index') UNION ALL SELECT 1000000 + rowid FROM __procs WHERE name = $n";
-			cmd.Parameters.AddWithValue("$n", name);
-			object o = cmd.ExecuteScalar();
-			return o == null ? null : Convert.ToInt64(o);
 		}
 	}
 }

@@ -1,6 +1,6 @@
 // Stands in for Microsoft SQL Server: listens on 127.0.0.1:<port>, speaks TDS 7.4 to SqlClient
 // and runs the statements on the SQLite file named on the command line.
-// Usage: dotnet SqlServerStandIn.dll <port> <sqlite-file>
+// Usage: dotnet SqlServerStandIn.dll <port> <sqlite-file>   (its log goes to <sqlite-file>.log)
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.Data.Sqlite;
@@ -20,11 +20,13 @@ namespace SqlServerStandIn
 			string dir = Path.GetDirectoryName(file);
 			if (!string.IsNullOrEmpty(dir))
 				Directory.CreateDirectory(dir);
+			logFile = file + ".log";
 			Engine.ConnectionString = new SqliteConnectionStringBuilder { DataSource = file, DefaultTimeout = 30, Pooling = false }.ToString();
 			Engine.Init();
 			var listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			Log("listening on 127.0.0.1:" + port + ", data in " + file);
+			Console.WriteLine("SqlServerStandIn listening on 127.0.0.1:" + port);
 			int spid = 50;
 			while (true)
 			{
@@ -37,11 +39,12 @@ namespace SqlServerStandIn
 		}
 
 		static readonly object logLock = new object();
+		static string logFile;
 
 		public static void Log(string msg)
 		{
 			lock (logLock)
-				Console.Error.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff") + " " + msg);
+				File.AppendAllText(logFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + msg + Environment.NewLine);
 		}
 	}
 }

@@ -150,22 +150,10 @@ namespace SqlServerStandIn
 		static Tok O(string s) => new Tok(TK.Op, s);
 		static Tok R(string s) => new Tok(TK.Raw, s);
 
-		static readonly string[] CatalogTables =
-		{
-			"sysobjects", "(SELECT name COLLATE NOCASE AS name, rowid AS id, rowid AS object_id, 'U' AS xtype, 'U' AS type, 'USER_TABLE' AS type_desc FROM sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE '!_!_%' ESCAPE '!'"
-				+ " UNION ALL SELECT name, rowid, rowid, 'V', 'V', 'VIEW' FROM sqlite_master WHERE type='view'"
-				+ " UNION ALL SELECT name, 1000000 + rowid, 1000000 + rowid, 'P', 'P', 'SQL_STORED_PROCEDURE' FROM __procs)",
-			"sys.tables", "(SELECT name COLLATE NOCASE AS name, rowid AS object_id, 'U' AS type, 'USER_TABLE' AS type_desc FROM sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE '!_!_%' ESCAPE '!')",
-			"information_schema.tables", "(SELECT 'dbo' AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, CASE type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE FROM sqlite_master WHERE type IN ('table','view') AND name NOT LIKE 'sqlite!_%' ESCAPE '!' AND name NOT LIKE '!_!_%' ESCAPE '!')",
-			"information_schema.columns", "(SELECT 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, p.name COLLATE NOCASE AS COLUMN_NAME, p.cid + 1 AS ORDINAL_POSITION, p.type AS DATA_TYPE, CASE p.\"notnull\" WHEN 1 THEN 'NO' ELSE 'YES' END AS IS_NULLABLE FROM sqlite_master m, pragma_table_info(m.name) p WHERE m.type='table')",
-			"information_schema.routines", "(SELECT 'dbo' AS ROUTINE_SCHEMA, name COLLATE NOCASE AS ROUTINE_NAME, 'PROCEDURE' AS ROUTINE_TYPE FROM __procs)",
-		};
-
 		// rewrites one statement's tokens to SQLite SQL
 		public static string Rewrite(List<Tok> input)
 		{
 			var t = input.Count > 2 && input[0].Is("create") && input[1].Is("table") ? CreateTable(input) : new List<Tok>(input);
-			bool ddl = t.Count > 0 && (t[0].Is("create") || t[0].Is("alter"));
 			for (int i = 0; i < t.Count; i++)
 			{
 				Tok k = t[i];
@@ -173,18 +161,6 @@ namespace SqlServerStandIn
 				if ((k.K == TK.Word || k.K == TK.QIdent) && k.T.Equals("dbo", StringComparison.OrdinalIgnoreCase) && i + 1 < t.Count && t[i + 1].IsOp(".") && (i == 0 || !t[i - 1].IsOp(".")))
 				{
 					t.RemoveRange(i, 2); i--; continue;
-				}
-				// catalogue views
-				if (k.K == TK.Word)
-				{
-					string name = k.Lower;
-					if ((name == "information_schema" || name == "sys") && i + 2 < t.Count && t[i + 1].IsOp(".") && t[i + 2].K == TK.Word)
-					{
-						name = name == "sys" ? (t[i + 2].Is("procedures") || t[i + 2].Is("objects") ? "sysobjects" : "sys." + t[i + 2].Lower) : name + "." + t[i + 2].Lower;
-						t.RemoveRange(i + 1, 2);
-					}
-					int ci = Array.IndexOf(CatalogTables, name);
-					if (ci >= 0 && ci % 2 == 0) { t[i] = R(CatalogTables[ci + 1]); continue; }
 				}
 				// type(max)
 				if (k.IsOp("(") && i > 0 && t[i - 1].K == TK.Word && i + 2 < t.Count && t[i + 1].Is("max") && t[i + 2].IsOp(")"))
@@ -195,9 +171,6 @@ namespace SqlServerStandIn
 				{
 					string v = k.Lower;
 					if (v == "@@identity") t[i] = R("last_insert_rowid()");
-					else if (v == "@@rowcount") t[i] = R("changes()");
-					else if (v == "@@trancount") t[i] = R("0");
-					else if (v == "@@error") t[i] = R("0");
 					continue;
 				}
 				if (k.K != TK.Word) continue;
@@ -213,25 +186,8 @@ namespace SqlServerStandIn
 				{
 					t.RemoveRange(i + 1, 2); t[i] = R("last_insert_rowid()");
 				}
-				else if (lw == "len" && call) t[i] = W("length");
-				else if ((lw == "dateadd" || lw == "datediff" || lw == "datepart" || lw == "datename") && call && i + 2 < t.Count && t[i + 2].K == TK.Word)
-					t[i + 2] = new Tok(TK.Str, t[i + 2].Lower);
 				else if (lw == "convert" && call) { ConvertCall(t, i); }
 				else if (lw == "collate" && i + 1 < t.Count) t[i + 1] = W(t[i + 1].T.IndexOf("_CS", StringComparison.OrdinalIgnoreCase) >= 0 ? "BINARY" : "NOCASE");
-				else if (ddl && (lw == "clustered" || lw == "nonclustered")) { t.RemoveAt(i); i--; }
-				else if (ddl && lw == "on" && i + 1 < t.Count && (t[i + 1].Is("primary") || (t[i + 1].K == TK.QIdent && t[i + 1].T.Equals("primary", StringComparison.OrdinalIgnoreCase))))
-				{
-					t.RemoveRange(i, 2); i--;
-				}
-				else if (ddl && (lw == "textimage_on") && i + 1 < t.Count) { t.RemoveRange(i, 2); i--; }
-				else if (ddl && lw == "with" && call && i + 2 < t.Count && t[i + 2].K == TK.Word && !t[i + 2].Is("check"))
-				{
-					t.RemoveRange(i, Match(t, i + 1) - i + 1); i--;
-				}
-				else if (ddl && lw == "identity" && call)
-				{
-					t.RemoveRange(i, Match(t, i + 1) - i + 1); i--;
-				}
 			}
 			for (int i = 0; i < t.Count; i++)
 				if (t[i].K == TK.Str)

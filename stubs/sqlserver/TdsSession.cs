@@ -36,17 +36,23 @@ namespace SqlServerStandIn
 						break;
 					if ((status & 0x18) != 0 && engine != null)
 						engine.Reset((status & 0x10) != 0);
-					switch (type)
+					try
 					{
-						case 0x12: PreLogin(); break;
-						case 0x10: Login(data); break;
-						case 0x01: Batch(data); break;
-						case 0x03: Rpc(data); break;
-						case 0x0E: TransactionManager(data); break;
-						case 0x06: Send(Done(0xFD, 0x20, 0, 0)); break;
-						default:
-							Send(Error(new EngineError("unsupported request type " + type)).Concat(Done(0xFD, 0x02, 0, 0)).ToArray());
-							break;
+						switch (type)
+						{
+							case 0x12: PreLogin(); break;
+							case 0x10: Login(data); break;
+							case 0x01: Batch(data); break;
+							case 0x03: Rpc(data); break;
+							case 0x0E: TransactionManager(data); break;
+							case 0x06: Send(Done(0xFD, 0x20, 0, 0)); break;
+							default: throw new EngineError("unsupported request type " + type);
+						}
+					}
+					catch (Exception ex) when (!(ex is IOException || ex is SocketException || ex is ObjectDisposedException))
+					{
+						Program.Log("session " + spid + ": " + ex.Message);
+						Send(Error(ex as EngineError ?? new EngineError(ex.Message)).Concat(Done(0xFD, 0x02, 0, 0)).ToArray());
 					}
 				}
 			}
@@ -372,7 +378,7 @@ namespace SqlServerStandIn
 					DateTime dt = (DateTime)v;
 					var baseDate = new DateTime(1900, 1, 1);
 					int days = (int)(dt.Date - baseDate).TotalDays;
-					long ticks = (long)Math.Round((dt - dt.Date).TotalMilliseconds * 0.3);
+					long ticks = Math.Min(25919999, (long)Math.Round((dt - dt.Date).TotalMilliseconds * 0.3));
 					w.Byte(8); w.Int(days); w.Int((int)ticks);
 					break;
 				case Kind.NVarChar:

@@ -33,6 +33,17 @@ namespace BrimeVik
             public const int Link = ControlType_Link;
         }
 
+        public enum eTypes
+        {
+            TextField = ControlType_Textfield,
+            Link = ControlType_Link
+        }
+
+        public class COL_TYPES
+        {
+            public const int COLTY_NUMBER = ControlType_Textfield;
+        }
+
         private string sField;
         private string sCaption;
         private int ctControlType;
@@ -242,6 +253,8 @@ namespace BrimeVik
             get { return sJSFunction; }
             set { sJSFunction = value; }
         }
+
+        public int DataStringLength { get; set; }
 
         /// <summary>
         /// Every constructor sets all string members to empty rather than null, so later EndsWith

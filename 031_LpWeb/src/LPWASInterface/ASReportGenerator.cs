@@ -9,6 +9,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using PelteLin.NET;
+using DataField = BrimeVik.DataField;
 
 namespace LPWASInterface
 {

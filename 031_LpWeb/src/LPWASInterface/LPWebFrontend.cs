@@ -177,17 +177,17 @@ namespace LPWASInterface
 
 			miTools = new LPWASMenuItems();
 			AddMenuItem(miTools, "", "UserSettings.aspx?idUser=" + sIdUser, "", 82, 151);
-			AddMenuItem(miTools, "", "ChangePassword.aspx?idUser=" + sIdUser, "", 22, 0);
-			AddMenuItem(miTools, "", "DisplayFields.aspx?idUser=" + sIdUser, "", 147, 0);
-			AddMenuItem(miTools, "", "EmailSettings.aspx", "", 349, 0);
+			AddMenuItem(miTools, "", "ChangePassword.aspx?idUser=" + sIdUser, "", 22, 144);
+			AddMenuItem(miTools, "", "DisplayFields.aspx?idUser=" + sIdUser, "", 84, 148);
+			AddMenuItem(miTools, "", "EmailSettings.aspx", "", 349, 350);
 			AddMenuItem(miTools, "IsAdministrator", "ManageUsers.aspx", "", 221, 270);
-			AddMenuItem(miTools, "IsAdministrator", "SecuritySettings.aspx", "", 391, 0);
-			AddMenuItem(miTools, "CreateKeys", "ManageCustomers.aspx", "", 401, 0);
+			AddMenuItem(miTools, "IsAdministrator", "SecuritySettings.aspx", "", 391, 393);
+			AddMenuItem(miTools, "CreateKeys", "ManageCustomers.aspx", "", 401, 402);
 			AddMenuItem(miTools, "CreateKeys", "AddKey.aspx", "", 276, 278);
 			AddMenuItem(miTools, "CreateKeys", "AddActivationRequest.aspx", "", 257, 259);
-			AddMenuItem(miTools, "CreateKeys", "CreateSerialnumber.aspx", "", 320, 0);
-			AddMenuItem(miTools, "CreateKeys", "CreateAdditionalKey.aspx", "", 322, 0);
-			AddMenuItem(miTools, "CreateKeys", "CompanyInformationView.aspx", "", 417, 0);
+			AddMenuItem(miTools, "CreateKeys", "CreateSerialnumber.aspx", "", 320, 321);
+			AddMenuItem(miTools, "CreateKeys", "CreateAdditionalKey.aspx", "", 322, 323);
+			AddMenuItem(miTools, "CreateKeys", "CompanyInformationView.aspx", "", 417, 419);
 			AddMenuItem(miTools, "Tools", "Import.aspx", "", 9, 263);
 			AddMenuItem(miTools, "Tools", "RestartService.aspx", "", 298, 299);
 			AddMenuItem(miTools, "Tools", "Tools.aspx?action=logfile", "_blank", 302, 0);
@@ -361,6 +361,22 @@ namespace LPWASInterface
 			return lookup.Result + "#" + lookup.DisplayResult;
 		}
 
+		/// <summary>
+		/// The date (and time) in a format such as the users' DateFormat "DD/MM/YYYY".
+		/// </summary>
+		public string GetFormatedDateString(DateTime dt, string format)
+		{
+			return MKDataManipulation.ManipulationItem.FormateDate(dt, format, false);
+		}
+
+		/// <summary>
+		/// The English text of a request's result code (the LPWebConstants.lpw* codes).
+		/// </summary>
+		public static string GetRequestResultString(string returncode, int requesttype)
+		{
+			return new LPWebFrontend().DataManipulation.RequestResult.DB2DisplayValue(returncode, requesttype.ToString());
+		}
+
 		#endregion
 
 		#region User administration and settings (ManageUser, UserSettings, DisplayFields)
@@ -432,6 +448,697 @@ namespace LPWASInterface
 			if (!string.IsNullOrEmpty(s))
 				list.AddRange(s.Split(new string[] { separator }, StringSplitOptions.RemoveEmptyEntries));
 			return list;
+		}
+
+		// CompanyInformationView
+
+		/// <summary>
+		/// True when the site runs as a hosting installation (appSetting "Hosting"): then the
+		/// company's hosting package is shown.
+		/// </summary>
+		public bool IsHosting
+		{
+			get { return SWUtil.isStrYes(ConfigurationManager.AppSettings["Hosting"]); }
+		}
+
+		/// <summary>
+		/// Puts a frame round a form's table.
+		/// </summary>
+		public static void SurroundTable(System.Web.UI.HtmlControls.HtmlTable table)
+		{
+			table.Style["border"] = "1px solid #1f4e8c";
+			table.CellPadding = 4;
+		}
+
+		#endregion
+
+		#region Reports (Reports, Report)
+
+		private LPWASReportCollection colReports = new LPWASReportCollection();
+		private int iReportOpened;
+		private string sReportProject = "";
+
+		/// <summary>
+		/// The reports opened in this session, by the ID Report.aspx keeps in the page.
+		/// </summary>
+		public LPWASReportCollection ReportCollection
+		{
+			get { return colReports; }
+		}
+
+		/// <summary>
+		/// The kind of report shown last (Report.aspx's REPORT_... constants, 0 for none).
+		/// </summary>
+		public int iReport
+		{
+			get { return iReportOpened; }
+			set { iReportOpened = value; }
+		}
+
+		/// <summary>
+		/// The project chosen on Reports.aspx, preselected by the report opened next.
+		/// </summary>
+		public string sProject
+		{
+			get { return sReportProject; }
+			set { sReportProject = value; }
+		}
+
+		private static readonly string[] tblCustomerInfoFields = { "idCustomerInfo", "CompanyName", "Salutation", "AcademicTitle",
+			"JobTitle", "FirstName", "LastName", "StreetAddress1", "StreetAddress2", "ZIP", "City", "State", "Country", "Phone1",
+			"Phone2", "eMail", "Language", "WebAddress", "CustomerNumber", "Projectname", "EntryKey", "Newsletter1", "Newsletter2",
+			"Newsletter3", "Newsletter4", "Customer1", "Customer2" };
+
+		/// <summary>
+		/// The columns of tblCustomerInfo for a select list: "C.CompanyName, ..." for the alias C,
+		/// with tablePrefix each named tblCustomerInfo_&lt;column&gt;.
+		/// </summary>
+		public string GetTblCustomerInfoFields(string alias, bool tablePrefix)
+		{
+			string[] fields = new string[tblCustomerInfoFields.Length];
+			for (int i = 0; i < fields.Length; i++)
+				fields[i] = alias + "." + tblCustomerInfoFields[i] + (tablePrefix ? " AS tblCustomerInfo_" + tblCustomerInfoFields[i] : "");
+			return string.Join(", ", fields);
+		}
+
+		/// <summary>
+		/// The columns of the activation reports (the columns of their SQL); the key links to
+		/// EditKey.aspx. Report.aspx puts the result before the last three.
+		/// </summary>
+		public BrimeVik.DataFields ActivationFields4Report
+		{
+			get
+			{
+				int[] textIds = { 39, 85, 46, 37, 35, 70, 36, 71, 87, 88, 89, 100, 252, 492 };
+				string[] names = { "Entrykey", "Projectname", "ModuleID", "Keytype", "IsLocked", "Tries", "MaxTries", "CheckLicenceDays",
+					"ExternalGroup", "ExternalID", "Created", "RequestTime", "Notice", "Reseller" };
+				MKDataManipulation.ManipulationField[] manipulations = { null, null, null, DataManipulation.KeyType, DataManipulation.IsLocked, null,
+					DataManipulation.MaxTries, null, null, null, DataManipulation.DateTime, DataManipulation.DateTime, null, null };
+				BrimeVik.DataFields fields = new BrimeVik.DataFields();
+				fields.Add(new BrimeVik.DataField("idWASActivation", "idWASActivation", BrimeVik.DataField.ControlType_Label, TypeCode.Int32, false, true));
+				for (int i = 0; i < names.Length; i++)
+				{
+					BrimeVik.DataField df = new BrimeVik.DataField(LanguageCollection.getTextForID(Language, textIds[i]), names[i],
+						i == 0 ? BrimeVik.DataField.ControlType_Link : BrimeVik.DataField.ControlType_Label, TypeCode.String, true, false, "", i == 0 ? "EditKey.aspx" : "", false);
+					if (manipulations[i] != null)
+						df.ManipulationData = manipulations[i];
+					fields.Add(df);
+				}
+				return fields;
+			}
+		}
+
+		/// <summary>
+		/// The letter at the position in the alphabet ("a" for 0).
+		/// </summary>
+		public static string GetLetterByPosition(int pos)
+		{
+			return ((char)('a' + pos % 26)).ToString();
+		}
+
+		#endregion
+
+		#region Keys and modules (key generator)
+
+		/// <summary>
+		/// The module ID of a module list entry ("&lt;ID&gt; - &lt;name&gt;", as FillModuleCombo writes it).
+		/// </summary>
+		public static string AcquireModuleID(string s)
+		{
+			if (s == null)
+				return "";
+			int i = s.IndexOf(" - ");
+			return (i >= 0 ? s.Substring(0, i) : s).Trim();
+		}
+
+		/// <summary>
+		/// The installation code list for one code of a type: position i of the ';'-list holds
+		/// the code of type i.
+		/// </summary>
+		public static string InstCodeString(string instCode, string instCodeType)
+		{
+			int iType;
+			if (!Int32.TryParse(instCodeType, out iType) || iType < 1)
+				iType = 1;
+			return new string(';', iType - 1) + instCode;
+		}
+
+		public static string String2EmailBody(string s)
+		{
+			return DraveMex.clValidate.ValidateEmailBody(s);
+		}
+
+		#endregion
+
+		#region Licence files (LicenseView, ModuleView, DataView)
+
+		private static readonly Regex rxInstCode = new Regex(@"^[0-9A-Fa-f]{8}$");
+
+		/// <summary>
+		/// True for an installation code of 8 hexadecimal digits.
+		/// </summary>
+		public static bool IsValidInstCode(string s)
+		{
+			return s != null && rxInstCode.IsMatch(s.Trim());
+		}
+
+		/// <summary>
+		/// The date typed in the user's date format (DateTime.MinValue when it is none).
+		/// </summary>
+		public DateTime GetDateFromFormated(string s)
+		{
+			string format = usrLoggedIn.getFieldByName("DateFormat").AsString.Replace('D', 'd').Replace('Y', 'y').Replace('m', 'M');
+			DateTime date;
+			if (!DateTime.TryParseExact(s, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date))
+				return DateTime.MinValue;
+			return date;
+		}
+
+		/// <summary>
+		/// Fills the list with the modules of the project (value the module ID; text the ID and/or
+		/// the name, "&lt;ID&gt; - &lt;name&gt;" with both).
+		/// </summary>
+		public void FillModuleCombo(System.Web.UI.WebControls.DropDownList ddl, WebProject project, bool showId, bool showName)
+		{
+			ddl.Items.Clear();
+			foreach (clModule module in project.Modules)
+			{
+				string text = module.ModuleNumber;
+				if (showName)
+					text = showId ? module.ModuleNumber + " - " + module.ModuleName : module.ModuleName;
+				ddl.Items.Add(new System.Web.UI.WebControls.ListItem(text, module.ModuleNumber));
+			}
+		}
+
+		#endregion
+
+		#region View & Modify (ManageActivations, GenerateExport, EditKey, EditActivationRequest)
+
+		private int iViewAndModifyGrid;
+		private string sViewAndModifyGrid = "";
+		private string sViewAndModifyName = "";
+		private string sSearchStatus = "";
+		private string sCalendarDate = "";
+		private string sSearchCustomername = "";
+		private string sSearchEntrykey = "";
+		private string sSearchValue = "";
+		private int iSearchProject;
+		private int iSearchField;
+		private int iSearchCondition;
+		private int iSortDirection;
+		private int iSortOrder;
+		private string sSQL4Export = "";
+		private BrimeVik.DataFields dfsExport;
+		private string sErrorString = "";
+
+		/// <summary>
+		/// The grid ManageActivations shows: 0 requests, 1 activations, 2 licence files.
+		/// </summary>
+		public int iViewAndModify
+		{
+			get { return iViewAndModifyGrid; }
+			set { iViewAndModifyGrid = value; }
+		}
+
+		public string sShowGrid
+		{
+			get { return sViewAndModifyGrid; }
+			set { sViewAndModifyGrid = value; }
+		}
+
+		public string sCurrentViewAndModifyName
+		{
+			get { return sViewAndModifyName; }
+			set { sViewAndModifyName = value; }
+		}
+
+		public string sStatus
+		{
+			get { return sSearchStatus; }
+			set { sSearchStatus = value; }
+		}
+
+		public string sOrgStatus
+		{
+			get { return ""; }
+		}
+
+		public string sAjaxDate
+		{
+			get { return sCalendarDate; }
+			set { sCalendarDate = value; }
+		}
+
+		public string sShowCustomername
+		{
+			get { return sSearchCustomername; }
+			set { sSearchCustomername = value; }
+		}
+
+		public string sShowEntrkey
+		{
+			get { return sSearchEntrykey; }
+			set { sSearchEntrykey = value; }
+		}
+
+		public string sShowSearchvalue
+		{
+			get { return sSearchValue; }
+			set { sSearchValue = value; }
+		}
+
+		public int iShowProject
+		{
+			get { return iSearchProject; }
+			set { iSearchProject = value; }
+		}
+
+		public int iShowSearchfield
+		{
+			get { return iSearchField; }
+			set { iSearchField = value; }
+		}
+
+		public int iShowCondition
+		{
+			get { return iSearchCondition; }
+			set { iSearchCondition = value; }
+		}
+
+		public int iShowDirection
+		{
+			get { return iSortDirection; }
+			set { iSortDirection = value; }
+		}
+
+		public int iShowOrder
+		{
+			get { return iSortOrder; }
+			set { iSortOrder = value; }
+		}
+
+		/// <summary>
+		/// The SQL of the grid shown last, for the CSV export.
+		/// </summary>
+		public string SQL4Export
+		{
+			get { return sSQL4Export; }
+			set { sSQL4Export = value; }
+		}
+
+		/// <summary>
+		/// The columns of the grid shown last, for the CSV export.
+		/// </summary>
+		public BrimeVik.DataFields DataFields4Export
+		{
+			get { return dfsExport; }
+			set { dfsExport = value; }
+		}
+
+		public string ErrorString
+		{
+			get { return sErrorString; }
+			set { sErrorString = value; }
+		}
+
+		/// <summary>
+		/// The key with its customer and the time of its last request.
+		/// </summary>
+		private const string ACTIVATION_FROM = " FROM tblWASActivation A"
+			+ " LEFT JOIN tblCustomerInfoWASActivation CIA ON CIA.idxWASActivation = A.idWASActivation"
+			+ " LEFT JOIN tblCustomerInfo CI ON CI.idCustomerInfo = CIA.idxCustomerInfo"
+			+ " LEFT JOIN (SELECT H.idxWASActivation, MAX(R.RequestTime) AS RequestTime FROM tblHistory H"
+			+ " INNER JOIN tblWASRequest R ON R.idWASRequest = H.idxWASRequest GROUP BY H.idxWASActivation) LR ON LR.idxWASActivation = A.idWASActivation";
+
+		/// <summary>
+		/// The keys; the search is appended as " AND ...".
+		/// </summary>
+		public string ActivationsSQL
+		{
+			get { return "SELECT A.*, CI.CompanyName, CI.eMail, LR.RequestTime" + ACTIVATION_FROM + " WHERE 1=1 ORDER BY A.Created DESC"; }
+		}
+
+		/// <summary>
+		/// The licence files with their keys; the search is appended as " AND ...".
+		/// </summary>
+		public string LicenseFileSQL
+		{
+			get
+			{
+				return "SELECT LVS.idLicValueSet, LVS.LVSName, A.*, CI.CompanyName, CI.eMail, LR.RequestTime" + ACTIVATION_FROM
+					+ " INNER JOIN tblLVSActivation LVSA ON LVSA.idxWASActivation = A.idWASActivation"
+					+ " INNER JOIN tblLicValueSet LVS ON LVS.idLicValueSet = LVSA.idxLicValueSet"
+					+ " LEFT JOIN tblWASRequest R ON R.idWASRequest = (SELECT MAX(H3.idxWASRequest) FROM tblHistory H3 WHERE H3.idxWASActivation = A.idWASActivation)" // the key's last request, for Report.aspx's filters
+					+ " WHERE 1=1 ORDER BY A.Created DESC";
+			}
+		}
+
+		/// <summary>
+		/// The requests with the result of their history entry; the search is appended as " WHERE ...".
+		/// </summary>
+		public string RequestsSQL4VnM
+		{
+			get { return "SELECT R.*, H.Result AS tblHistory_Result FROM tblWASRequest R LEFT JOIN tblHistory H ON H.idxWASRequest = R.idWASRequest ORDER BY R.RequestTime DESC"; }
+		}
+
+		/// <summary>
+		/// The requests made with one key.
+		/// </summary>
+		public string RequestsSQL4EditAct(string idWASActivation)
+		{
+			return "SELECT R.*, H.Result AS tblHistory_Result FROM tblWASRequest R INNER JOIN tblHistory H ON H.idxWASRequest = R.idWASRequest"
+				+ " WHERE H.idxWASActivation = " + Convert.ToInt32(idWASActivation) + " ORDER BY R.RequestTime DESC";
+		}
+
+		// The columns DisplayFields offers (by their text ids) and their names in the search.
+		private static readonly int[] activationFieldIds = { 71, 39, 87, 88, 35, 37, 36, 46, 85, 70, 38, 45, 89, 492 };
+		private static readonly string[] activationFieldNames = { "CheckLicenceDays", "Entrykey", "ExternalGroup", "ExternalID", "IsLocked",
+			"Keytype", "MaxTries", "ModuleID", "Projectname", "Tries", "Customername", "eMail", "Created", "Reseller" };
+		private static readonly int[] requestFieldIds = { 100, 38, 45, 96, 95, 47, 44, 97, 46, 98, 85, 68, 69, 99, 39, 492, 493, 496 };
+		private static readonly string[] requestFieldNames = { "RequestTime", "Customername", "eMail", "FileDate", "FileVersion", "IPAddress",
+			"LicenceID", "LPVersion", "ModuleID", "OEMname", "Projectname", "Requesttype", "Result", "RunNo", "TheKey", "Reseller", "AppVersion", "CallerType" };
+
+		/// <summary>
+		/// The column of tblWASActivation or tblWASRequest behind a text id of DisplayFields ("" for none).
+		/// </summary>
+		public string GetDBFieldName(string id, string table)
+		{
+			int i = Array.IndexOf(table == "tblWASActivation" ? activationFieldIds : requestFieldIds, Convert.ToInt32(id));
+			if (i < 0)
+				return "";
+			return table == "tblWASActivation" ? activationFieldNames[i] : requestFieldNames[i];
+		}
+
+		/// <summary>
+		/// The keys' columns as the user chose them in DisplayFields; the key links to EditKey.aspx.
+		/// </summary>
+		public BrimeVik.DataFields ActivationFields
+		{
+			get
+			{
+				BrimeVik.DataFields fields = new BrimeVik.DataFields();
+				fields.Add(new BrimeVik.DataField("idWASActivation", "idWASActivation", BrimeVik.DataField.ControlType_Label, TypeCode.Int32, false, true));
+				AddDisplayFields(fields, "tblWASActivation");
+				fields.Add(NewImageLinkField("EditKey.aspx"));
+				return fields;
+			}
+		}
+
+		/// <summary>
+		/// The licence files: their name links to LicenseView.aspx, then the keys' columns.
+		/// </summary>
+		public BrimeVik.DataFields LicenseFileFields
+		{
+			get
+			{
+				BrimeVik.DataFields fields = new BrimeVik.DataFields();
+				fields.Add(new BrimeVik.DataField("idLicValueSet", "idLicValueSet", BrimeVik.DataField.ControlType_Label, TypeCode.Int32, false, true));
+				fields.Add(new BrimeVik.DataField("idWASActivation", "idWASActivation", BrimeVik.DataField.ControlType_Label, TypeCode.Int32, false, true));
+				fields.Add(new BrimeVik.DataField(LanguageCollection.getTextForID(Language, 400), "LVSName", BrimeVik.DataField.ControlType_Link, TypeCode.String, true, false, "", "LicenseView.aspx", false));
+				AddDisplayFields(fields, "tblWASActivation");
+				fields.Add(NewImageLinkField("LicenseView.aspx"));
+				return fields;
+			}
+		}
+
+		/// <summary>
+		/// The requests' columns as the user chose them in DisplayFields, linked to EditActivationRequest.aspx.
+		/// </summary>
+		public BrimeVik.DataFields RequestFields
+		{
+			get
+			{
+				BrimeVik.DataFields fields = new BrimeVik.DataFields();
+				fields.Add(new BrimeVik.DataField("idWASRequest", "idWASRequest", BrimeVik.DataField.ControlType_Label, TypeCode.Int32, false, true));
+				AddDisplayFields(fields, "tblWASRequest");
+				fields.Add(NewImageLinkField("EditActivationRequest.aspx"));
+				return fields;
+			}
+		}
+
+		/// <summary>
+		/// The requests of one key (EditKey.aspx).
+		/// </summary>
+		public BrimeVik.DataFields RequestFieldsDetail
+		{
+			get { return RequestFields; }
+		}
+
+		/// <summary>
+		/// Adds the columns of the user's DisplayFields, and Projectname hidden when not chosen (the
+		/// grid shows it for all projects).
+		/// </summary>
+		private void AddDisplayFields(BrimeVik.DataFields fields, string table)
+		{
+			System.Collections.ArrayList ids = String2ArrayList(usrLoggedIn.getFieldByName(table == "tblWASActivation" ? "DisplayFieldsWASActivation" : "DisplayFieldsWASRequest").AsString, ";");
+			foreach (string id in ids)
+			{
+				string field = GetDBFieldName(id, table);
+				if (field == "" || fields[field] != null)
+					continue;
+				if (table == "tblWASActivation" && field == "Customername")
+					field = "CompanyName";
+				int type = field == "eMail" ? BrimeVik.DataField.ControlType_Email : BrimeVik.DataField.ControlType_Label;
+				string url = "";
+				if (table == "tblWASActivation" && field == "Entrykey")
+				{
+					type = BrimeVik.DataField.ControlType_Link;
+					url = "EditKey.aspx";
+				}
+				BrimeVik.DataField df = new BrimeVik.DataField(LanguageCollection.getTextForID(Language, Convert.ToInt32(id)), field, type, TypeCode.String, true, false, "", url, false);
+				MKDataManipulation.ManipulationField mf = null;
+				switch (field)
+				{
+					case "Created":
+					case "RequestTime":
+					case "FileDate":
+						mf = DataManipulation.DateTime;
+						break;
+					case "Keytype":
+						mf = DataManipulation.KeyType;
+						break;
+					case "IsLocked":
+						mf = DataManipulation.IsLocked;
+						break;
+					case "MaxTries":
+						mf = DataManipulation.MaxTries;
+						break;
+					case "Requesttype":
+						mf = DataManipulation.RequestType;
+						break;
+					case "Result":
+						mf = DataManipulation.RequestResult;
+						break;
+					case "LicenceID":
+						mf = DataManipulation.Hex2Integer;
+						break;
+					case "CallerType":
+						mf = DataManipulation.CallerType;
+						break;
+				}
+				if (mf != null)
+					df.ManipulationData = mf;
+				fields.Add(df);
+			}
+			if (fields["Projectname"] == null)
+				fields.Add(new BrimeVik.DataField(LanguageCollection.getTextForID(Language, 85), "Projectname", BrimeVik.DataField.ControlType_Label, TypeCode.String, false, false));
+		}
+
+		/// <summary>
+		/// The icon column AddImageColumn fills, linked to the row's page.
+		/// </summary>
+		private BrimeVik.DataField NewImageLinkField(string url)
+		{
+			return new BrimeVik.DataField("", "Image", url, "pagecontent/img/grid_column/", DataManipulation.Image);
+		}
+
+		/// <summary>
+		/// Adds the column "Image" with the icon of each row: a failed request, a locked key or else
+		/// the history.
+		/// </summary>
+		public void AddImageColumn(System.Data.DataTable dt, int pageIndex, int pageSize)
+		{
+			if (!dt.Columns.Contains("Image"))
+				dt.Columns.Add("Image", typeof(string));
+			foreach (System.Data.DataRow row in dt.Rows)
+			{
+				string sImage = "4";
+				if (dt.Columns.Contains("Result") && !(row["Result"] is DBNull) && Convert.ToInt32(row["Result"]) != 0)
+					sImage = "1";
+				else if (dt.Columns.Contains("IsLocked") && !(row["IsLocked"] is DBNull) && Convert.ToBoolean(row["IsLocked"]))
+					sImage = "2";
+				row["Image"] = sImage;
+			}
+		}
+
+		/// <summary>
+		/// Shows the project's number of tries for the keys that have none of their own.
+		/// </summary>
+		public void UpdateMaxTries(System.Data.DataTable dt)
+		{
+			if (!dt.Columns.Contains("MaxTries"))
+				return;
+			foreach (System.Data.DataRow row in dt.Rows)
+			{
+				if (!(row["MaxTries"] is DBNull))
+					continue;
+				string sMaxTries = getMaxTries(row["Projectname"].ToString(), row["Keytype"] is DBNull ? 0 : Convert.ToInt32(row["Keytype"]));
+				if (sMaxTries != "")
+					row["MaxTries"] = Convert.ToInt32(sMaxTries);
+			}
+		}
+
+		/// <summary>
+		/// The number of tries the project allows a key of this type ("-1" unlimited, "" for an unknown project).
+		/// </summary>
+		public string getMaxTries(string projectname, int keyType)
+		{
+			WebProject project = projects.getProjectByIdOrDesc(projectname);
+			if (project == null)
+				return "";
+			if (keyType == LPWebConstants.ACTIVATIONKEYTYPE_CHECKKEY)
+				return (project.CheckActivationKeys ? project.NoOfAllowedKeyOccur : -1).ToString();
+			return (project.CheckEntries ? project.NoOfAllowedEntryOccur : -1).ToString();
+		}
+
+		public string GetSQLDate(DateTime dt)
+		{
+			return SWUtil.getDateToMSSQLStr(dt);
+		}
+
+		public static string BoolToSQL(bool b)
+		{
+			return b ? "1" : "0";
+		}
+
+		/// <summary>
+		/// The codes whose text contains the value typed for a coded field (the value itself when it
+		/// is a number or matches none).
+		/// </summary>
+		public string GetSearchValueForUpdatedField(string field, string value)
+		{
+			MKDataManipulation.ManipulationField mf = null;
+			switch (field)
+			{
+				case "Keytype":
+					mf = DataManipulation.KeyType;
+					break;
+				case "Requesttype":
+					mf = DataManipulation.RequestType;
+					break;
+				case "tblWASRequest_Result":
+					mf = DataManipulation.RequestResult;
+					break;
+				case "tblHistory_Result":
+					mf = DataManipulation.HistoryResult;
+					break;
+			}
+			int i;
+			if (mf == null || Int32.TryParse(value, out i))
+				return value;
+			return mf.Display2DBValue(value);
+		}
+
+		/// <summary>
+		/// The table alias the SQL puts before the field ("A." for "A.Field"; "" when none).
+		/// </summary>
+		public string GetFieldPrefix(string sql, string field)
+		{
+			Match m = Regex.Match(sql, @"(\w+)\." + Regex.Escape(field) + @"\b", RegexOptions.IgnoreCase);
+			return m.Success ? m.Groups[1].Value + "." : "";
+		}
+
+		/// <summary>
+		/// The projects whose ID or description meets the condition (like: contains, * a wildcard).
+		/// </summary>
+		public WebProjects findProjects(string value, string condition)
+		{
+			Regex rxLike = new Regex(Regex.Escape(value).Replace(@"\*", ".*").Replace("%", ".*"), RegexOptions.IgnoreCase);
+			WebProjects found = new WebProjects();
+			foreach (WebProject p in projects)
+			{
+				bool bMatch;
+				switch (condition)
+				{
+					case "like":
+					case "not like":
+						bMatch = rxLike.IsMatch(p.ProjectID) || rxLike.IsMatch(p.ProjectDescription ?? "");
+						break;
+					case "<":
+						bMatch = string.Compare(p.ProjectID, value, true) < 0;
+						break;
+					case ">":
+						bMatch = string.Compare(p.ProjectID, value, true) > 0;
+						break;
+					default:
+						bMatch = string.Compare(p.ProjectID, value, true) == 0 || string.Compare(p.ProjectDescription, value, true) == 0;
+						break;
+				}
+				if (bMatch != (condition == "not like" || condition == "<>"))
+					found.Add(p);
+			}
+			return found;
+		}
+
+		/// <summary>
+		/// Writes the table as CSV (';' between the values, the captions first).
+		/// </summary>
+		public void Export(System.Data.DataTable dt, string path)
+		{
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path)));
+			using (System.IO.StreamWriter writer = new System.IO.StreamWriter(path, false, Encoding.UTF8))
+			{
+				string[] values = new string[dt.Columns.Count];
+				for (int i = 0; i < dt.Columns.Count; i++)
+					values[i] = CsvValue(dt.Columns[i].Caption);
+				writer.WriteLine(string.Join(";", values));
+				foreach (System.Data.DataRow row in dt.Rows)
+				{
+					for (int i = 0; i < dt.Columns.Count; i++)
+						values[i] = CsvValue(row[i].ToString());
+					writer.WriteLine(string.Join(";", values));
+				}
+			}
+		}
+
+		private static string CsvValue(string s)
+		{
+			if (s.IndexOfAny(new char[] { ';', '"', '\r', '\n' }) < 0)
+				return s;
+			return "\"" + s.Replace("\"", "\"\"") + "\"";
+		}
+
+		private static readonly string[] tblAnswerFields = { "idAnswer", "idxWASRequest", "SentKey", "Keytype", "IsAcknowledged", "Created" };
+		private static readonly string[] tblInstCodeFields = { "idInstCode", "idxWASRequest", "Code", "InstCode", "Created" };
+		private static readonly string[] tblWASRequestFields = { "idWASRequest", "RequestTime", "Requesttype", "Result", "Projectname", "ModuleID",
+			"TheKey", "Customername", "eMail", "LicenceID", "Hostname", "IPAddress", "OEMName", "LPVersion", "FileVersion", "FileDate", "RunNo",
+			"Reseller", "AppVersion", "CallerType", "Created", "CreatedBy" };
+
+		/// <summary>
+		/// The columns of a table for a select list with the alias, with tablePrefix each named
+		/// &lt;table&gt;_&lt;column&gt;.
+		/// </summary>
+		private static string GetTblFields(string table, string[] columns, string alias, bool tablePrefix)
+		{
+			string[] fields = new string[columns.Length];
+			for (int i = 0; i < fields.Length; i++)
+				fields[i] = alias + "." + columns[i] + (tablePrefix ? " AS " + table + "_" + columns[i] : "");
+			return string.Join(", ", fields);
+		}
+
+		public string GetTblAnswerFields(string alias)
+		{
+			return GetTblFields("tblAnswer", tblAnswerFields, alias, false);
+		}
+
+		public string GetTblInstCodeFields(string alias, bool tablePrefix)
+		{
+			return GetTblFields("tblInstCode", tblInstCodeFields, alias, tablePrefix);
+		}
+
+		public string GetTblWASRequestFields(string alias, bool tablePrefix)
+		{
+			return GetTblFields("tblWASRequest", tblWASRequestFields, alias, tablePrefix);
 		}
 
 		#endregion

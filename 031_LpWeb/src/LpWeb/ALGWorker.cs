@@ -26,11 +26,13 @@ namespace LpWeb
 				Directory.CreateDirectory(workDir);
 
 				WebProject proj = new WebProject();
-				proj.GeneratorPath = generatorPath;
+				// the generator is started with its path as working directory, so a relative path is made full
+				proj.GeneratorPath = (generatorPath != "") ? Path.GetFullPath(generatorPath) : "";
 				proj.GeneratorApp = generatorApp;
 				proj.GeneratorConfig = generatorConfig;
 
-				LPWASALGInterface alg = new LPWASALGInterface(proj, workDir, "english");
+				// ends with "/": the generator's command line takes a backslash for an escape character
+				LPWASALGInterface alg = new LPWASALGInterface(proj, workDir + "/", "english");
 				nRetVal = alg.GenerateKey4Service(product, regname, usedCopyProtection, instcode, ref algKeys, ref moreinfo);
 				log.Debug("execALG for product " + product + " returns " + nRetVal + " " + moreinfo);
 			}

@@ -140,7 +140,7 @@ namespace LpWeb
 			{
 				dw.setAckType(LPWebConstants.ACK_NONE);
 				rc = dw.licuploader.buildObjectsFromTransportstring(dbp, request.LVSName, request.LicData, dw.getWASActivationID(),
-				                                                   LPWebConstants.LVSSOURCE_UPLOAD, request.Code, proj.MultipleLVS,
+				                                                   LPWebConstants.LVSSOURCE_UPLOAD, request.SecurityCode, proj.MultipleLVS,
 				                                                   proj.LvsDefaultName, proj.LvsOverwriteServerChanges);
 				dw.useLicUploader = (rc == 0);
 			}
@@ -166,7 +166,7 @@ namespace LpWeb
 			{
 				dw.setAckType(LPWebConstants.ACK_NONE);
 				rc = dw.licuploader.downloadLic(dbp, request.LVSName, dw.getWASActivationID(), LPWebConstants.LVSSOURCE_UPLOAD,
-				                                request.DownloadMode != LPWebConstants.DOWNLOAD_CHANGEDDATA, request.Code, ref lic, proj.MultipleLVS);
+				                                request.DownloadMode != LPWebConstants.DOWNLOAD_CHANGEDDATA, request.SecurityCode, ref lic, proj.MultipleLVS);
 			}
 			finishCall(dw, rc, "", proj, result);
 			result.NewWebActivationState = LPWebConstants.WEBACTIVATION_DO_NOT_CHANGE;
@@ -328,7 +328,7 @@ namespace LpWeb
 				bool found = false;
 				for (int i = 0; i < prjs.Count; i++)
 				{
-					WebProject proj = prjs[i];
+					WebProject proj = (WebProject)prjs[i];
 					if (project != null && project != "" && proj.ProjectID != project)
 					{
 						continue;

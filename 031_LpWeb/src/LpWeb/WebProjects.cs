@@ -31,6 +31,12 @@ namespace LpWeb
 				XmlNodeList lst = doc.SelectNodes("//*[ProjectID]");
 				for (int i = 0; i < lst.Count; i++)
 				{
+					// a relative generator path is taken from the folder of the configuration file
+					XmlNode gp = lst.Item(i).SelectSingleNode("GeneratorPath");
+					if (gp != null && gp.InnerText != "" && !System.IO.Path.IsPathRooted(gp.InnerText))
+					{
+						gp.InnerText = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path)), gp.InnerText);
+					}
 					WebProject proj = new WebProject();
 					int pe = proj.readFromNodeList(lst.Item(i));
 					if (pe == 0)

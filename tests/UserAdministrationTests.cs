@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Net;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace LPWAS.Tests
+{
+	// Issue 8: ManageUsers, ManageUser with the project popup, UserSettings, DisplayFields,
+	// SecuritySettings and EmailSettings, driven as a browser would.
+	[Collection("Site")]
+	public class UserAdministrationTests
+	{
+		private readonly SiteFixture site;
+
+		public UserAdministrationTests(SiteFixture site)
+		{
+			this.site = site;
+		}
+
+		private object Sql(string sql, params object[] args)
+		{
+			using (var conn = new SqlConnection(site.ConnectionString))
+			{
+				conn.Open();
+				var cmd = new SqlCommand(sql, conn);
+				for (int i = 0; i < args.Length; i++)
+					cmd.Parameters.AddWithValue("@p" + i, args[i]);
+				return cmd.ExecuteScalar();
+			}
+		}
+
+		private int NewUser(string username, bool admin, int rows = 25)
+		{
+			if (Sql("select idUser from tblUser where Username = @p0", username) == null)
+				Sql("insert into tblUser (Username, Password, ChangePassword, Alias, Lastname, eMail, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
+					"values (@p0, '', 0, @p0, 'Doe', 'a@b.invalid', 'english', 1, @p1, 0, 0, 0, 0, @p2, 'DD/MM/YYYY')", username, admin, rows);
+			return Convert.ToInt32(Sql("select idUser from tblUser where Username = @p0", username));
+		}
+
+		// Logs in as a user of its own (empty password, no password change due).
+		private SiteClient LogIn(string username, bool admin = true, int rows = 25)
+		{
+			NewUser(username, admin, rows);
+			var client = site.NewClient();
+			string html = client.Get("Login.aspx");
+			client.PostBack("Login.aspx", html, new Dictionary<string, string> { { "tbUsername", username }, { "tbPassword", "" }, { "btnLogin", "Log in" } });
+			return client;
+		}
+
+		// The form name of the control with this id (inside the master page it carries a prefix).
+		private static string Name(string html, string id)
+		{
+			Match m = Regex.Match(html, "name=\"([^\"]*\\$" + id + "|" + id + ")\"");
+			Assert.True(m.Success, id + " not on the page");
+			return m.Groups[1].Value;
+		}
+
+		// The event target of a link button or grid (the name in its __doPostBack call).
+		private static string Target(string html, string id)
+		{
+			Match m = Regex.Match(html, "__doPostBack\\(&#39;([\\w$]*" + id + ")&#39;");
+			Assert.True(m.Success, id + " not on the page");
+			return m.Groups[1].Value;
+		}
+
+		private static string Post(SiteClient client, string path, string html, string target, params string[] idValues)
+		{
+			var fields = new Dictionary<string, string>();
+			for (int i = 0; i < idValues.Length; i += 2)
+				fields[Name(html, idValues[i])] = idValues[i + 1];
+			return client.PostBack(path, html, fields, target == null ? null : Target(html, target));
+		}
+
+		private static string Value(string html, string id)
+		{
+			Match tag = Regex.Match(html, "<input[^>]*id=\"[^\"]*" + id + "\"[^>]*>");
+			Match m = Regex.Match(tag.Value, "value=\"([^\"]*)\"");
+			return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : "";
+		}
+
+		private static string Ajax(SiteClient client, string type, string method, string body)
+		{
+			return client.Send("POST", "ajaxpro/" + type + ",LPWAS.ashx", "application/json", body, new Dictionary<string, string> { { "X-AjaxPro-Method", method } });
+		}
+
+		[Fact]
+		public void U1_GridListsUsersWithPaging()
+		{
+			for (int i = 0; i < 3; i++)
+				NewUser("u1_user" + i, false);
+			var client = LogIn("u1_admin", true, 2);
+			string html = client.Get("ManageUsers.aspx");
+			Assert.Equal(2, Regex.Matches(html, "ManageUser\\.aspx\\?MKWebRF_idUser=").Count);
+			var names = new List<string>();
+			using (var conn = new SqlConnection(site.ConnectionString))
+			{
+				conn.Open();
+				var reader = new SqlCommand("select Username from tblUser where Username != 'supervisor' order by Username", conn).ExecuteReader();
+				while (reader.Read())
+					names.Add(reader.GetString(0));
+			}
+			var fields = new Dictionary<string, string> { { "__EVENTARGUMENT", "Page$2" } };
+			html = client.PostBack("ManageUsers.aspx", html, fields, Target(html, "gvManageUsers"));
+			Assert.Contains(">" + names[2] + "</a>", html);
+			Assert.DoesNotContain(">" + names[0] + "</a>", html);
+		}
+
+		[Fact]
+		public void U2_CreateUserRefusesEmptyAliasAndTakenName()
+		{
+			var client = LogIn("u2_admin");
+			string html = client.Get("ManageUser.aspx?option=new&PI=0");
+			string answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_new", "tbAlias", "", "tbLastName", "New", "tbEmail", "n@b.invalid");
+			Assert.Contains("Please fill in 'Alias'.", answer);
+			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_admin", "tbAlias", "x", "tbLastName", "New", "tbEmail", "n@b.invalid");
+			Assert.Contains("This user name is already taken.", answer);
+			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_new", "tbAlias", "nu", "tbLastName", "New", "tbEmail", "n@b.invalid", "chkReports", "on");
+			Assert.Contains("The user has been saved.", answer);
+			Assert.Equal(true, Sql("select Reports from tblUser where Username = 'u2_new' and Alias = 'nu' and GridRowCount = 50"));
+		}
+
+		[Fact]
+		public void U3_EditUserDataAndRights()
+		{
+			int id = NewUser("u3_user", false);
+			var client = LogIn("u3_admin");
+			string path = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
+			string html = client.Get(path);
+			Assert.Equal("u3_user", Value(html, "tbUsername"));
+			string answer = Post(client, path, html, "lbSave", "tbFirstName", "Jane", "chkCreateKeys", "on");
+			Assert.Contains("The user has been saved.", answer);
+			Assert.Equal(true, Sql("select CreateKeys from tblUser where idUser = @p0 and Firstname = 'Jane'", id));
+		}
+
+		[Fact]
+		public void U4_DeleteUser()
+		{
+			int id = NewUser("u4_user", false);
+			var client = LogIn("u4_admin");
+			string path = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
+			string html = client.Get(path);
+			Post(client, path, html, "lbDelete", "hfDoDelete", "true");
+			Assert.Null(Sql("select idUser from tblUser where idUser = @p0", id));
+		}
+
+		[Fact]
+		public void U5_ResetPasswordForcesChangeAtNextLogin()
+		{
+			int id = NewUser("u5_user", false);
+			Sql("update tblUser set Password = 'ABC' where idUser = @p0", id);
+			var client = LogIn("u5_admin");
+			string path = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
+			string html = client.Get(path);
+			Assert.Contains("The password has been reset.", Post(client, path, html, "lbResetPassword", "hfDoReset", "true"));
+			Assert.Equal(true, Sql("select ChangePassword from tblUser where idUser = @p0 and Password = ''", id));
+			var user = site.NewClient();
+			html = user.Get("Login.aspx");
+			user.PostBack("Login.aspx", html, new Dictionary<string, string> { { "tbUsername", "u5_user" }, { "tbPassword", "" }, { "btnLogin", "Log in" } });
+			Assert.Contains("ChangePassword.aspx", user.LastUrl.ToString());
+		}
+
+		[Fact]
+		public void U6_AssignProjectsThroughThePopup()
+		{
+			int id = NewUser("u6_user", false);
+			var client = LogIn("u6_admin");
+			string path = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
+			string html = client.Get(path);
+			Assert.Contains("No projects assigned.", html);
+			Assert.Contains("\"error\":null", Ajax(client, "ManageUser", "PrepareMultipleSelection", "{\"field\":\"projects\"}"));
+			string popup = client.Get("WebForm4n.aspx");
+			Assert.Contains(">DemoProject</label>", popup);
+			popup = client.PostBack("WebForm4n.aspx", popup, new Dictionary<string, string> { { Name(popup, "chk0"), "on" }, { "btnSelect", "OK" } });
+			Assert.Equal("close", Value(popup, "tbToDo"));
+			string result = Ajax(client, "ManageUser", "GetMultipleSelectionResult", "{\"field\":\"projects\"}");
+			Assert.Contains("\"value\":\"selected#DemoProject\"", result);
+			Assert.Contains("\"value\":\"\"", Ajax(client, "ManageUser", "AssignProjects", "{\"userId\":\"" + id + "\",\"projects\":\"selected#DemoProject\"}"));
+			Assert.Equal("DemoProject", Sql("select P.ProjectId from tblProjectUser PU inner join tblProject P on P.idProject = PU.idxProject where PU.idxUser = @p0", id));
+			string answer = Post(client, path, html, null, "hfReloadProjects", "true");
+			Assert.DoesNotContain("No projects assigned.", answer);
+			Assert.Contains("<option value=\"DemoProject\">", answer);
+		}
+
+		[Fact]
+		public void U7_SecuritySettingsKeepPasswordWithoutRetyping()
+		{
+			var client = LogIn("u7_admin");
+			string html = client.Get("SecuritySettings.aspx");
+			string answer = Post(client, "SecuritySettings.aspx", html, "lbSave", "tbIPAdresses", "127.0.0.1, 10.0.0.2", "tbPassword", "s3cret");
+			Assert.Contains("The security settings have been saved.", answer);
+			html = client.Get("SecuritySettings.aspx");
+			Assert.Equal("127.0.0.1;10.0.0.2", Value(html, "tbIPAdresses"));
+			Assert.Equal("s3cret", Value(html, "hfTmp"));
+			// the page's script copies hfTmp into the password box
+			Post(client, "SecuritySettings.aspx", html, "lbSave", "tbIPAdresses", "127.0.0.1", "tbPassword", Value(html, "hfTmp"));
+			html = client.Get("SecuritySettings.aspx");
+			Assert.Equal("127.0.0.1", Value(html, "tbIPAdresses"));
+			Assert.Equal("s3cret", Value(html, "hfTmp"));
+		}
+
+		[Fact]
+		public void A5_UserSettingsRefuseRowsAbcAndSetPageSize()
+		{
+			for (int i = 0; i < 4; i++)
+				NewUser("a5_user" + i, false);
+			var client = LogIn("a5_admin");
+			int id = NewUser("a5_admin", true);
+			string path = "UserSettings.aspx?idUser=" + id;
+			string html = client.Get(path);
+			Assert.Contains("'Rows per page' must be a valid number.", Post(client, path, html, "lbSave", "TextBoxGridItemsCount", "abc"));
+			Assert.Contains("The settings have been saved.", Post(client, path, html, "lbSave", "TextBoxGridItemsCount", "3"));
+			Assert.Equal(3, Convert.ToInt32(Sql("select GridRowCount from tblUser where idUser = @p0", id)));
+			Assert.Equal(3, Regex.Matches(client.Get("ManageUsers.aspx"), "ManageUser\\.aspx\\?MKWebRF_idUser=").Count);
+		}
+
+		[Fact]
+		public void A6_DisplayFieldsStoreTheChosenColumns()
+		{
+			var client = LogIn("a6_user", false);
+			int id = NewUser("a6_user", false);
+			string path = "DisplayFields.aspx?idUser=" + id;
+			string html = client.Get(path);
+			Assert.Contains("The settings have been saved.", Post(client, path, html, "lbSave", "chkTries", "on", "chkRunNo", "on"));
+			Assert.Equal("70", Sql("select DisplayFieldsWASActivation from tblUser where idUser = @p0", id));
+			Assert.Equal("99", Sql("select DisplayFieldsWASRequest from tblUser where idUser = @p0", id));
+		}
+
+		[Fact]
+		public void T4_EmailSettingsRefuseDifferingPasswords()
+		{
+			var client = LogIn("t4_user", false);
+			string html = client.Get("EmailSettings.aspx");
+			string answer = Post(client, "EmailSettings.aspx", html, "lbSave", "tbServer", "mail.invalid", "tbPort", "25", "tbPassword", "one", "tbRepetition", "two");
+			Assert.Contains("The passwords do not match.", answer);
+			answer = Post(client, "EmailSettings.aspx", html, "lbSave", "tbServer", "mail.invalid", "tbPort", "25", "tbPassword", "one", "tbRepetition", "one");
+			Assert.Contains("The e-mail settings have been saved.", answer);
+			html = client.Get("EmailSettings.aspx");
+			Assert.Equal("mail.invalid", Value(html, "tbServer"));
+			Assert.Equal("one", Value(html, "hfTmp"));
+		}
+
+		[Fact]
+		public void NonAdministratorIsRefusedManageUsers()
+		{
+			var client = LogIn("na_user", false);
+			Assert.Contains("Access denied", client.Get("ManageUsers.aspx"));
+		}
+	}
+}
