@@ -50,13 +50,10 @@ namespace LPWAS.Tests
 		// A user of its own with the CreateKeys right (empty password, no password change due).
 		private SiteClient LogIn()
 		{
-			var client = site.NewClient();
-			string html = client.Get("Login.aspx");
 			if (Count("select count(*) from tblUser where Username = 'customers'") == 0)
 				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values ('customers', '', 0, 'english', 1, 0, 1, 1, 1, 1, 25, 'DD/MM/YYYY')");
-			client.PostBack("Login.aspx", html, new Dictionary<string, string> { { "tbUsername", "customers" }, { "tbPassword", "" }, { "btnLogin", "Log in" } });
-			return client;
+			return site.LogIn("customers");
 		}
 
 		// The form name of the control with this id (inside the master page it carries a prefix).

@@ -59,13 +59,10 @@ namespace LPWAS.Tests
 		// A user of its own with the ViewAndModify right only.
 		private SiteClient LogIn()
 		{
-			var client = site.NewClient();
-			string html = client.Get("Login.aspx");
 			if (Count("select count(*) from tblUser where Username = 'licences'") == 0)
 				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values ('licences', '', 0, 'english', 1, 0, 1, 0, 0, 0, 25, 'DD/MM/YYYY')");
-			client.PostBack("Login.aspx", html, new Dictionary<string, string> { { "tbUsername", "licences" }, { "tbPassword", "" }, { "btnLogin", "Log in" } });
-			return client;
+			return site.LogIn("licences");
 		}
 
 		// Posts the page back with the fields (by control id) and, when named, a link button or image button as event.

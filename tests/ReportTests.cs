@@ -45,13 +45,10 @@ namespace LPWAS.Tests
 		// A user with the Reports right (empty password), showing the key and project of requests.
 		private SiteClient LogIn(string user, bool admin)
 		{
-			var client = site.NewClient();
-			string html = client.Get("Login.aspx");
 			if (Convert.ToInt32(Sql("select count(*) from tblUser where Username = @p0", user)) == 0)
 				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat, DisplayFieldsWASRequest) " +
 					"values (@p0, '', 0, 'english', 1, @p1, 0, 0, 0, 1, 500, 'DD/MM/YYYY', '100;39;85;69')", user, admin);
-			client.PostBack("Login.aspx", html, new Dictionary<string, string> { { "tbUsername", user }, { "tbPassword", "" }, { "btnLogin", "Log in" } });
-			return client;
+			return site.LogIn(user);
 		}
 
 		// The keys <prefix>* the report's grid lists.
@@ -109,6 +106,7 @@ namespace LPWAS.Tests
 			string html = client.Get("Report.aspx?openreport=requests");
 			Assert.Equal("REUSE1,REUSE2", Listed(Post(client, html, "lbSearch", "tbEntrykey", "RPT-REUSE")));
 			Assert.Equal("ERR", Listed(Post(client, html, "lbSearch", "ddlSearchField", "Result", "ddlSearchCondition", "=", "TextBoxSearchValue", "3005", "tbEntrykey", "RPT-")));
+			Assert.Equal("LicFile", Listed(Post(client, client.Get("Report.aspx?openreport=licensefiles"), "lbSearch", "tbEntrykey", "RPT-OK")));
 			Post(client, html, "lbGenerateReport");
 			Assert.EndsWith("/Requests.xlsx", client.LastUrl.AbsolutePath);
 			Assert.Equal(System.Net.HttpStatusCode.OK, client.LastStatus);

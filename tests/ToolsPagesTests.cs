@@ -36,13 +36,10 @@ namespace LPWAS.Tests
 		// A user of its own with the Tools and CreateKeys rights (empty password, no password change due).
 		private SiteClient LogIn()
 		{
-			var client = site.NewClient();
-			string html = client.Get("Login.aspx");
 			if (Convert.ToInt32(Sql("select count(*) from tblUser where Username = 'tools9'")) == 0)
 				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values ('tools9', '', 0, 'english', 1, 1, 1, 1, 1, 1, 25, 'DD/MM/YYYY')");
-			client.PostBack("Login.aspx", html, new Dictionary<string, string> { { "tbUsername", "tools9" }, { "tbPassword", "" }, { "btnLogin", "Log in" } });
-			return client;
+			return site.LogIn("tools9");
 		}
 
 		private static string Name(string html, string id)

@@ -43,10 +43,7 @@ namespace LPWAS.Tests
 		private SiteClient LogIn(string username, bool admin = true, int rows = 25)
 		{
 			NewUser(username, admin, rows);
-			var client = site.NewClient();
-			string html = client.Get("Login.aspx");
-			client.PostBack("Login.aspx", html, new Dictionary<string, string> { { "tbUsername", username }, { "tbPassword", "" }, { "btnLogin", "Log in" } });
-			return client;
+			return site.LogIn(username);
 		}
 
 		// The form name of the control with this id (inside the master page it carries a prefix).
@@ -155,9 +152,7 @@ namespace LPWAS.Tests
 			string html = client.Get(path);
 			Assert.Contains("The password has been reset.", Post(client, path, html, "lbResetPassword", "hfDoReset", "true"));
 			Assert.Equal(true, Sql("select ChangePassword from tblUser where idUser = @p0 and Password = ''", id));
-			var user = site.NewClient();
-			html = user.Get("Login.aspx");
-			user.PostBack("Login.aspx", html, new Dictionary<string, string> { { "tbUsername", "u5_user" }, { "tbPassword", "" }, { "btnLogin", "Log in" } });
+			var user = site.LogIn("u5_user");
 			Assert.Contains("ChangePassword.aspx", user.LastUrl.ToString());
 		}
 

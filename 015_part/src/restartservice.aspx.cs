@@ -100,6 +100,9 @@ public partial class RestartService : System.Web.UI.Page
             // held locked by this process.
             File.Create(filepath).Dispose();
         }
+        // Mono's host watches only the *.dll files in bin, so the marker alone does not restart it:
+        // the application is unloaded a second later, once this answer has gone out.
+        System.Threading.ThreadPool.QueueUserWorkItem(state => { System.Threading.Thread.Sleep(1000); System.Web.HttpRuntime.UnloadAppDomain(); });
 
         Response.Redirect("Login.aspx");
     }

@@ -115,6 +115,7 @@ public class GenerateExport : System.Web.UI.Page, IRequiresSessionState
             //Pfad muß immer mit Backslash enden
             if (sExportPath[sExportPath.Length - 1].ToString() != "\\")
             { sExportPath = sExportPath + "\\"; }
+            System.IO.Directory.CreateDirectory(sExportPath);
 
             // Only "report" is taken from the argument. Otherwise the grid currently shown
             // decides. If none matches, the query stays empty, the fill fails, the catch reports

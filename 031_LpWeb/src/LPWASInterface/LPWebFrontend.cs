@@ -1085,7 +1085,6 @@ namespace LPWASInterface
 		/// </summary>
 		public void Export(System.Data.DataTable dt, string path)
 		{
-			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path)));
 			using (System.IO.StreamWriter writer = new System.IO.StreamWriter(path, false, Encoding.UTF8))
 			{
 				string[] values = new string[dt.Columns.Count];
@@ -1139,6 +1138,96 @@ namespace LPWASInterface
 		public string GetTblWASRequestFields(string alias, bool tablePrefix)
 		{
 			return GetTblFields("tblWASRequest", tblWASRequestFields, alias, tablePrefix);
+		}
+
+		#endregion
+
+		#region Keys (AddKey, CreateSerialnumber, CreateAdditionalKey, AddActivationRequest)
+
+		/// <summary>
+		/// The module list of AddKey.aspx, kept between its Ajax calls and postbacks.
+		/// </summary>
+		public System.Web.UI.WebControls.DropDownList ddlModules { get; set; }
+
+		/// <summary>
+		/// The presets of CreateAdditionalKey.aspx (pagecontent/AdditionalKeys.xml), read once.
+		/// </summary>
+		public LPWASKeyDefinitions kdFields { get; set; }
+
+		/// <summary>
+		/// Version of the site, sent with the requests made by hand.
+		/// </summary>
+		public string Version
+		{
+			get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); }
+		}
+
+		/// <summary>
+		/// The key of a key generator answer ("KEY&lt;br/&gt;..."): its first line.
+		/// </summary>
+		public static string AcquireKey(string s)
+		{
+			if (s == null)
+				return "";
+			int i = s.IndexOf("<br/>");
+			return (i >= 0 ? s.Substring(0, i) : s).Trim();
+		}
+
+		/// <summary>
+		/// Fills the list with installation code types (value the type, text its name, with
+		/// showType "&lt;type&gt; - &lt;name&gt;"): the project's types, all nine when allTypes is
+		/// set or the project names none, and first type 0 (no copy protection) with addNone.
+		/// </summary>
+		public void FillInstCodeCombo(System.Web.UI.WebControls.DropDownList ddl, WebProject project, bool showType, bool addNone, bool allTypes)
+		{
+			ddl.Items.Clear();
+			System.Collections.ArrayList types = new System.Collections.ArrayList();
+			if (addNone)
+				types.Add(0);
+			if (allTypes || project.InstCodeTypes.Count == 0)
+			{
+				for (int i = 1; i <= 9; i++)
+					types.Add(i);
+			}
+			else
+			{
+				foreach (object type in project.InstCodeTypes)
+					types.Add(Convert.ToInt32(type));
+			}
+			foreach (int type in types)
+			{
+				string text = LanguageCollection.getTextForID(Language, 2550 + type);
+				ddl.Items.Add(new System.Web.UI.WebControls.ListItem(showType ? type + " - " + text : text, type.ToString()));
+			}
+		}
+
+		/// <summary>
+		/// Fills the lists with the modules (FillModuleCombo) and, when one is given, the
+		/// installation code types of the project, for a page's script that refills its lists:
+		/// "&lt;value&gt;=&lt;text&gt;;..." for the modules, then "|" and the same for the types.
+		/// </summary>
+		public string DetermineModules(WebProject project, System.Web.UI.WebControls.DropDownList ddlModules, System.Web.UI.WebControls.DropDownList ddlInstCodeType, bool showId, bool showName)
+		{
+			FillModuleCombo(ddlModules, project, showId, showName);
+			string ret = ListItems2String(ddlModules);
+			if (ddlInstCodeType != null)
+			{
+				FillInstCodeCombo(ddlInstCodeType, project, true, false, false);
+				ret += "|" + ListItems2String(ddlInstCodeType);
+			}
+			return ret;
+		}
+
+		private static string ListItems2String(System.Web.UI.WebControls.DropDownList ddl)
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (System.Web.UI.WebControls.ListItem item in ddl.Items)
+			{
+				if (sb.Length > 0)
+					sb.Append(';');
+				sb.Append(item.Value).Append('=').Append(item.Text);
+			}
+			return sb.ToString();
 		}
 
 		#endregion
