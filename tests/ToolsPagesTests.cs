@@ -86,7 +86,7 @@ namespace LPWAS.Tests
 			Assert.Equal("PNGDATA-T5", client.Get("pagecontent/img/t5logo.png"));
 
 			Post(client, "CompanyInformationView.aspx", html, null, null, null, null, "imgbtnDelete.x", "2", "imgbtnDelete.y", "2");
-			Assert.Equal("", Sql("select Logo from tblCompanyInformation"));
+			Assert.Equal("", Convert.ToString(Sql("select Logo from tblCompanyInformation")));
 			Assert.False(File.Exists(Path.Combine(site.SiteDir, "pagecontent", "img", "t5logo.png")));
 			Assert.DoesNotContain("t5logo.png", client.Get("Tools.aspx"));
 		}

@@ -76,7 +76,7 @@ public partial class AddActivationRequest : System.Web.UI.Page
                 {
                     log.Debug("no use of copy protection");
                 }
-                request.Ticket = PelteLin.NET.SWUtil.getTicket((ManualActivation.sKey1 + "SKEY2_PLACEHOLDER" + ManualActivation.sKey3));
+                request.Ticket = PelteLin.NET.SWUtil.getTicket((ManualActivation.sKey1 + LPWebConstants.sTicketKey2 + ManualActivation.sKey3));
                 request.LPVersion = "MPA:" + lpwebfrontend.Version;
                 request.OEMName = LPWebFrontend.ValidateString(this.tbOEMname.Text);
                 request.Projectname = lpwebfrontend.projects.getProjectByIdOrDesc(this.ddlProjects.SelectedValue).ProjectID;

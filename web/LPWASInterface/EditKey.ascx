@@ -1,6 +1,7 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="LPWASInterface.LPWASEditKey" %>
 <table class="form">
-	<tr id="trLE1" runat="server"><td colspan="3"><asp:Label ID="lblError" runat="server" CssClass="error" /></td></tr>
+	<tr id="trLE1" runat="server"><td colspan="3"></td></tr>
+	<tr><td colspan="3"><asp:Label ID="lblError" runat="server" CssClass="error" /></td></tr>
 	<tr id="trLE2" runat="server"><td colspan="3"></td></tr>
 	<tr>
 		<td><asp:Label ID="lblKeytype" runat="server" /></td>
