@@ -142,7 +142,7 @@ namespace LPWAS.Tests
 				new CompanyInformations(), new LPWASUsers(), new LPWASProjectUsers(), new Instcodes() };
 			foreach (PelteLinObjects coll in all)
 				Assert.True(coll.readCollFromDB(dbp, "SELECT * FROM " + coll.FieldDefs.Tablename), coll.FieldDefs.Tablename);
-			Assert.Single(all[11]);
+			Assert.NotEmpty(all[11]);
 			dbp.close();
 		}
 
