@@ -5,6 +5,8 @@
 // when there is only one to choose.
 function FillList(items, ddl, tr) {
 	var list = document.getElementById(ClientIds[ddl]);
+	if (!list)
+		return;
 	list.options.length = 0;
 	var entries = items == '' ? [] : items.split(';');
 	for (var i = 0; i < entries.length; i++) {
