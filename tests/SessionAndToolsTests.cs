@@ -173,6 +173,7 @@ namespace LPWAS.Tests
 		}
 
 		// Waits until the application has started again after a change to web.config (the client's session is gone).
+		public static string Diag;
 		private static void WaitForRestart(SiteClient client)
 		{
 			DateTime end = DateTime.Now.AddSeconds(120);
@@ -183,7 +184,7 @@ namespace LPWAS.Tests
 				try { page = client.Get("Tools.aspx"); }
 				catch (WebException) { }
 			}
-			Assert.Contains("tbUsername", page);
+			Assert.True(page.Contains("tbUsername"), "DIAG " + page.Substring(0, Math.Min(3000, page.Length)) + "\nOUT " + Diag);
 		}
 
 		[Fact]
@@ -194,9 +195,11 @@ namespace LPWAS.Tests
 			Directory.CreateDirectory(dir);
 			NewUser("t3_admin7", true);
 			var client = site.LogIn("t3_admin7");
+			Diag = "";
 			File.WriteAllText(config, original.Replace("\"BackupPath\" value=\"\"", "\"BackupPath\" value=\"" + dir + "/\"").Replace("\"BackupURL\" value=\"\"", "\"BackupURL\" value=\"backup7/\""));
 			try
 			{
+				Diag = site.Output;
 				WaitForRestart(client);
 				client = site.LogIn("t3_admin7");
 				Assert.Contains("href=\"Tools.aspx?action=backup\"", client.Get("Tools.aspx?action=backup"));
