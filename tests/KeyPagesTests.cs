@@ -152,12 +152,13 @@ namespace LPWAS.Tests
 		public void P1_KeysInTextAnswer_WrongPasswordRefused()
 		{
 			NewKey("P1-KEY", "102", 0, 5);
+			string settings = Path.Combine(site.SiteDir, "pagecontent", "SecuritySettings.xml");
+			File.Delete(settings);
 			var client = site.NewClient();
 			string query = "keygenerator.aspx?projectname=DemoProject&entrykey=P1-KEY&instcode=1234ABCD&instcodetype=1&customername=Joe&requesttype=ma&moduleid=102";
 			string key = client.Get(query).Split('<')[0];
 			Assert.Matches("^[0-9A-Z]{5}(-[0-9A-Z]{5}){4}$", key);
 
-			string settings = Path.Combine(site.SiteDir, "pagecontent", "SecuritySettings.xml");
 			File.WriteAllText(settings, "<SecuritySettings><WebsiteActivation><RestrictedIPAddresses /><Password>secret</Password></WebsiteActivation></SecuritySettings>");
 			try
 			{
