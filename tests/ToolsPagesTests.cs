@@ -23,14 +23,7 @@ namespace LPWAS.Tests
 
 		private object Sql(string sql, params object[] args)
 		{
-			using (var conn = new SqlConnection(site.ConnectionString))
-			{
-				conn.Open();
-				var cmd = new SqlCommand(sql, conn);
-				for (int i = 0; i < args.Length; i++)
-					cmd.Parameters.AddWithValue("@p" + i, args[i]);
-				return cmd.ExecuteScalar();
-			}
+			return site.Sql(sql, args);
 		}
 
 		// A user of its own with the Tools and CreateKeys rights (empty password, no password change due).

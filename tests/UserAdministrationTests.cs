@@ -21,14 +21,7 @@ namespace LPWAS.Tests
 
 		private object Sql(string sql, params object[] args)
 		{
-			using (var conn = new SqlConnection(site.ConnectionString))
-			{
-				conn.Open();
-				var cmd = new SqlCommand(sql, conn);
-				for (int i = 0; i < args.Length; i++)
-					cmd.Parameters.AddWithValue("@p" + i, args[i]);
-				return cmd.ExecuteScalar();
-			}
+			return site.Sql(sql, args);
 		}
 
 		private int NewUser(string username, bool admin, int rows = 25)
