@@ -106,11 +106,13 @@ namespace LPWAS.Tests
 			string path = "ModuleView.aspx?MKWebRF_idLicValueGroup=-1&MKWebRF_idLicValueSet=" + idSet;
 			string html = client.Get(path);
 			Assert.Contains("<option value=\"102\">", html);
-			string answer = Post(client, path, html, "lbSave", "ddlModuleId", "101", "ddlValue", "0", "tbValidUntilDay", "31/12/2030");
+			// module 102 counts licences: the module change script writes its type into tbModuleType
+			string answer = Post(client, path, html, "lbSave", "ddlModuleId", "102", "tbModuleType", "Module type 1 (U)", "tbNumberOfLicenses", "3", "tbValidUntilDay", "31/12/2030");
 			Assert.Contains("LicenseView.aspx?MKWebRF_idLicValueSet=" + idSet + "&AccIdx=2", client.LastUrl.PathAndQuery);
-			Assert.Matches("ModuleView\\.aspx\\?MKWebRF_idLicValueSet=" + idSet + "&amp;MKWebRF_idLicValueGroup=\\d+&amp;MKWebRF_ModuleId=101", answer);
-			Assert.Equal("0", Sql("select LV.LVChangeValue from tblLicValue LV inner join tblLicValuePart P on LV.idxLicValuePart = P.idLicValuePart " +
-				"inner join tblLicValueGroup G on P.idxLicValueGroup = G.idLicValueGroup where G.idxLicValueSet = @p0 and G.ModuleId = '101' and LV.LVToken = 1", idSet));
+			Assert.Matches("ModuleView\\.aspx\\?MKWebRF_idLicValueSet=" + idSet + "&amp;MKWebRF_idLicValueGroup=\\d+&amp;MKWebRF_ModuleId=102&amp;MKWebRF_Desciption=DemoProject&amp;PI=0\">102</a></td><td>DemoProject</td><td>3</td><td>Module type 1 \\(U\\)</td><td>31/12/2030</td>", answer);
+			Assert.DoesNotContain("grid_column/U", answer);
+			Assert.Equal("3", Sql("select LV.LVChangeValue from tblLicValue LV inner join tblLicValuePart P on LV.idxLicValuePart = P.idLicValuePart " +
+				"inner join tblLicValueGroup G on P.idxLicValueGroup = G.idLicValueGroup where G.idxLicValueSet = @p0 and G.ModuleId = '102' and LV.LVToken = 1", idSet));
 		}
 
 		[Fact]

@@ -341,7 +341,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                 {
                     // idLicValueGroup - manipulates in table before
                     // ModuleId - manipulates in table before
-                    case "2":	//Modulbezeichnung
+                    case "7":	//Modulbezeichnung
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))
                         {
                             newRow[POS_MODULE_Desciption] = resultSetSQL.Rows[i]["LVChangeValue"];
@@ -351,7 +351,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_Desciption] = resultSetSQL.Rows[i]["LVValue"];
                         }
                         break;
-                    case "0":	//Ablauf AK
+                    case "5":	//Ablauf AK
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))
                         {
                             //Anzahl Ablauf
@@ -362,12 +362,12 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_ValidDays] = resultSetSQL.Rows[i]["LVValue"];
                         }
                         qtyFilled = true;
-                        // Tokens 0 and 3 can arrive in either order, so whichever comes second
-                        // applies the rule. qtyFilled means token 0 has been seen and
-                        // majModuleType means token 3 has been seen. When the type is "4" or "y"
+                        // Tokens 5 and 4 can arrive in either order, so whichever comes second
+                        // applies the rule. qtyFilled means token 5 has been seen and
+                        // majModuleType means token 4 has been seen. When the type is "4" or "y"
                         // (any case), the licence count is blanked. The type text then becomes
                         // text 231 if the count reads as yes, otherwise text 232. The check uses
-                        // NumberOfLicenses as token 6 has left it so far for this group.
+                        // NumberOfLicenses as token 1 has left it so far for this group.
                         if (majModuleType && (newRow[POS_MODULE_ModuleType].ToString() == "4" || newRow[POS_MODULE_ModuleType].ToString().ToLower() == "y"))
                         {
                             if (SWUtil.isStrYes(newRow[POS_MODULE_NumberOfLicenses].ToString()))
@@ -384,7 +384,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             }
                         }
                         break;
-                    case "1":	//Ablaufdatum
+                    case "2":	//Ablaufdatum
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))
                         {
                             //Ablaufdatum
@@ -402,7 +402,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_ValidUntilDay] = newRow[POS_MODULE_ValidUntilDay].ToString().Substring(0, gv.DataStringLength);
                         }
                         break;
-                    case "3":	//Dauer Demo
+                    case "4":	//Dauer Demo
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))
                         {
                             newRow[POS_MODULE_ModuleType] = resultSetSQL.Rows[i]["LVChangeValue"];
@@ -412,8 +412,8 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_ModuleType] = resultSetSQL.Rows[i]["LVValue"];
                         }
                         majModuleType = true;
-                        // Mirror of the token 0 branch. The raw type stays unless it is "4" or "y"
-                        // and token 0 was already seen; in that case count and type text are
+                        // Mirror of the token 5 branch. The raw type stays unless it is "4" or "y"
+                        // and token 5 was already seen; in that case count and type text are
                         // rewritten here.
                         if (!(newRow[POS_MODULE_ModuleType].ToString() == "4" || newRow[POS_MODULE_ModuleType].ToString().ToLower() == "y") ||
                             !qtyFilled)
@@ -433,7 +433,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_ModuleType] = LanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 232);//PerUser
                         }
                         break;
-                    case "4":	//Demo
+                    case "3":	//Demo
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))
                         {
                             newRow[POS_MODULE_Demo] = resultSetSQL.Rows[i]["LVChangeValue"];
@@ -443,9 +443,9 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_Demo] = resultSetSQL.Rows[i]["LVValue"];
                         }
                         break;
-                    case "5":	//Anzahl
-                        // Token 5 fills ValidUntilDay only when token 1 has not filled it yet for
-                        // this group. If token 5 arrives first, a later non-empty token 1 value
+                    case "6":	//Anzahl
+                        // Token 6 fills ValidUntilDay only when token 2 has not filled it yet for
+                        // this group. If token 6 arrives first, a later non-empty token 2 value
                         // still overwrites it.
                         if (newRow[POS_MODULE_ValidUntilDay] == null || String.IsNullOrEmpty(newRow[POS_MODULE_ValidUntilDay].ToString()))
                         {
@@ -464,7 +464,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             }
                         }
                         break;
-                    case "6":	//Anzahl
+                    case "1":	//Anzahl
                         // depends on Demo
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))
                         {
@@ -475,7 +475,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_NumberOfLicenses] = resultSetSQL.Rows[i]["LVValue"];
                         }
                         break;
-                    case "8": //InternalFlag
+                    case "9": //InternalFlag
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))
                         {
                             newRow[POS_MODULE_InternalFlag] = resultSetSQL.Rows[i]["LVChangeValue"];
@@ -492,7 +492,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_InternalFlag] = newRow[POS_MODULE_InternalFlag].ToString().Substring(1, newRow[POS_MODULE_InternalFlag].ToString().Length - 2);
                         }
                         break;
-                    case "9": //AfsActivationState
+                    case "10": //AfsActivationState
                         // depends on LVToken 17, 18 and 25
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))
                         {
@@ -503,7 +503,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                             newRow[POS_MODULE_ActivationState] = resultSetSQL.Rows[i]["LVValue"];
                         }
                         break;
-                    case "10":	//Web LicenseFile enabled = locked
+                    case "11":	//Web LicenseFile enabled = locked
                         // depends on idLicValueSet
                         string szImmState;
                         if (!String.IsNullOrEmpty(resultSetSQL.Rows[i]["LVChangeValue"].ToString()))

@@ -254,7 +254,8 @@ namespace BrimeVik
             set { sJSFunction = value; }
         }
 
-        public int DataStringLength { get; set; }
+        // the length of a date as ModuleView stores it, "2030-12-31 00:00:00"
+        public int DataStringLength { get; set; } = 19;
 
         /// <summary>
         /// Every constructor sets all string members to empty rather than null, so later EndsWith
