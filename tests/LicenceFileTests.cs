@@ -34,7 +34,7 @@ namespace LPWAS.Tests
 			return Count("select max(idWASActivation) from tblWASActivation where Entrykey = @p0", key);
 		}
 
-		// A licence file of a new key with the licence values copy protection 0 and manufacturer "Maker".
+		// A licence file of a new key with the licence values copy protection 0, manufacturer "Maker" and file id hex 1A.
 		private int NewLicenceFile(string key)
 		{
 			int idKey = NewKey(key);
@@ -45,7 +45,7 @@ namespace LPWAS.Tests
 			int idGroup = Count("select max(idLicValueGroup) from tblLicValueGroup where idxLicValueSet = @p0", idSet);
 			Sql("insert into tblLicValuePart (idxLicValueGroup, Parttype) values (@p0, 0)", idGroup);
 			int idPart = Count("select max(idLicValuePart) from tblLicValuePart where idxLicValueGroup = @p0", idGroup);
-			Sql("insert into tblLicValue (idxLicValuePart, LVToken, LVValue, IsVisible, IsSystem) values (@p0, 1, '0', 1, 0), (@p0, 3, 'Maker', 1, 0)", idPart);
+			Sql("insert into tblLicValue (idxLicValuePart, LVToken, LVValue, IsVisible, IsSystem) values (@p0, 1, '0', 1, 0), (@p0, 3, 'Maker', 1, 0), (@p0, 6, '1A', 1, 0)", idPart);
 			return idSet;
 		}
 
@@ -96,6 +96,7 @@ namespace LPWAS.Tests
 			html = LogIn().Get(path);
 			Assert.Equal("Other", Value(html, "tbManufacturer"));
 			Assert.Equal("1A2B3C4D", Value(html, "tbInstCode"));
+			Assert.Equal("26", Value(html, "tbLicenseFileId"));
 		}
 
 		[Fact]

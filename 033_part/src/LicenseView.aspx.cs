@@ -1253,7 +1253,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                 licValues.getValue(3, true).setValue(tbManufacturer.Text);
                 licValues.getValue(4, true).setValue(tbCustomer.Text);
                 licValues.getValue(5, true).setValue(tbLicenseFileVersion.Text);
-                licValues.getValue(6, true).setValue(tbLicenseFileId.Text);
+                licValues.getValue(6, true).setValue(String.IsNullOrEmpty(tbLicenseFileId.Text) ? "" : Convert.ToInt32(tbLicenseFileId.Text).ToString("X"));
                 licValues.getValue(8, true).setValue(tbLicenseFileDate.Text);
                 licValues.getValue(9, true).setValue(tbInternalFlagLicenseFile.Text);
                 licValues.getValue(12, true).setValue(tbProjectname.Text);
