@@ -119,6 +119,7 @@ namespace LPWAS.Tests
 			NewKey("K4-KEY", "102", 0, 1);
 			var client = LogIn();
 			string html = client.Get("AddActivationRequest.aspx");
+			Assert.Contains("(<img src=\"pagecontent/img/required.jpg\" alt=\"\" /> = required, <img src=\"pagecontent/img/required4check.jpg\" alt=\"\" /> = checked", html);
 			string[] request = { "ddlProjects", "DemoProject", "ddlModules", "102", "tbEntrykey", "K4-KEY", "tbCustomername", "Joe", "chkCopyProtection", "on", "ddmbInstCodes$r0c4", "" };
 
 			request[11] = "12AB";

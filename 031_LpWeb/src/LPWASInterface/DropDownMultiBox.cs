@@ -187,7 +187,8 @@ namespace LPWASInterface
 			writer.Write("<table id=\"" + ClientID + "\" cellspacing=\"0\" cellpadding=\"0\" style=\"" + HttpUtility.HtmlAttributeEncode(TableStyle) + "\">");
 			if (HeaderText != "")
 			{
-				writer.Write("<tr><td colspan=\"" + alColumns.Count + "\" style=\"" + HttpUtility.HtmlAttributeEncode(HeaderStyle) + "\">" + HeaderText + "</td></tr>");
+				// the markers {*} and {**} are drawn as the images of the rows' required and checked-on-reactivation columns
+				writer.Write("<tr><td colspan=\"" + alColumns.Count + "\" style=\"" + HttpUtility.HtmlAttributeEncode(HeaderStyle) + "\">" + HeaderText.Replace("{**}", "<img src=\"pagecontent/img/required4check.jpg\" alt=\"\" />").Replace("{*}", "<img src=\"pagecontent/img/required.jpg\" alt=\"\" />") + "</td></tr>");
 			}
 			for (int r = 0; r < alRows.Count; r++)
 			{
