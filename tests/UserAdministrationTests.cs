@@ -216,6 +216,28 @@ namespace LPWAS.Tests
 		}
 
 		[Fact]
+		public void A5_A6_OwnSettingsApplyAtOnceAfterAUserWasSaved()
+		{
+			// listed first by name, so the first page shows this login's date
+			int other = NewUser("0a56_user", false);
+			int id = NewUser("0a56_admin", true);
+			Sql("update tblUser set ViewAndModify = 1 where idUser = @p0", id);
+			var client = site.LogIn("0a56_admin");
+			string path = "ManageUser.aspx?MKWebRF_idUser=" + other + "&PI=0";
+			Assert.Contains("The user has been saved.", Post(client, path, client.Get(path), "lbSave", "tbFirstName", "Joe"));
+			path = "UserSettings.aspx?idUser=" + id;
+			Assert.Contains("The settings have been saved.", Post(client, path, client.Get(path), "lbSave", "TextBoxGridItemsCount", "2", "ddlDateFormat", "DD.MM.YYYY"));
+			string html = client.Get("ManageUsers.aspx");
+			Assert.Equal(2, Regex.Matches(html, "ManageUser\\.aspx\\?MKWebRF_idUser=").Count);
+			Assert.Matches("\\d\\d\\.\\d\\d\\.\\d{4}", html);
+			path = "DisplayFields.aspx?idUser=" + id;
+			Assert.Contains("The settings have been saved.", Post(client, path, client.Get(path), "lbSave", "chkTries", "on"));
+			html = client.Get("ManageActivations.aspx?showgrid=activations");
+			Assert.Contains("\"Activation_Tries\"", html);
+			Assert.DoesNotContain("\"Activation_Entrykey\"", html);
+		}
+
+		[Fact]
 		public void T4_EmailSettingsRefuseDifferingPasswords()
 		{
 			var client = LogIn("t4_user", false);

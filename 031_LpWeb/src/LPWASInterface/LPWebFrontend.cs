@@ -70,7 +70,12 @@ namespace LPWASInterface
 					{
 						dbp.open("", "");
 						if (users.readCollFromDB(dbp, "select * from tblUser"))
+						{
 							colUsers = users;
+							// the logged-in user is the one in the list, so the settings pages change him
+							if (usrLoggedIn != null)
+								usrLoggedIn = users.GetByID(usrLoggedIn.getFieldByName("idUser").AsString);
+						}
 					}
 					catch (Exception ex)
 					{
