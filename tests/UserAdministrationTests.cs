@@ -106,9 +106,11 @@ namespace LPWAS.Tests
 			Assert.Contains("Please fill in 'Alias'.", answer);
 			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_admin", "tbAlias", "x", "tbLastName", "New", "tbEmail", "n@b.invalid");
 			Assert.Contains("This user name is already taken.", answer);
-			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_new", "tbAlias", "nu", "tbLastName", "New", "tbEmail", "n@b.invalid", "chkReports", "on");
+			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_new", "tbAlias", "nu", "tbLastName", "New", "tbEmail", "n@b.invalid", "chkReports", "on", "chkActive", "on");
 			Assert.Contains("The user has been saved.", answer);
 			Assert.Equal(true, Sql("select Reports from tblUser where Username = 'u2_new' and Alias = 'nu' and GridRowCount = 50"));
+			// the new user has no password yet: he must choose one first
+			Assert.Contains("ChangePassword.aspx", site.LogIn("u2_new").LastUrl.ToString());
 		}
 
 		[Fact]

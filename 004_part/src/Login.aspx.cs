@@ -28,7 +28,7 @@ public class Login : System.Web.UI.Page
 
     /// <summary>
     /// Id of the active user with this name and password, null when there is none. An empty
-    /// password lets in an account whose password was reset.
+    /// password lets in an account whose password was reset or never set.
     /// </summary>
     private string CheckUser(string username, string password)
     {
@@ -119,7 +119,8 @@ public class Login : System.Web.UI.Page
         LPWebFrontend lpwebfrontend = new LPWebFrontend();
         lpwebfrontend.userloggedin = lpwebfrontend.Users.GetByID(sIdUser);
         lpwebfrontend.user4settings = lpwebfrontend.userloggedin;
-        lpwebfrontend.IsPasswordRequired = lpwebfrontend.userloggedin.getFieldByName("ChangePassword").AsBoolean;
+        lpwebfrontend.IsPasswordRequired = lpwebfrontend.userloggedin.getFieldByName("ChangePassword").AsBoolean
+            || lpwebfrontend.userloggedin.getFieldByName("Password").Null;
 
         int rval = lpwebfrontend.projects.readFromXML(PelteLin.NET.SWUtil.getAppConfig("LicProtectorWSConfig", "licprotectorws.config", true));
         if (rval > 0)
