@@ -106,9 +106,11 @@ namespace LPWAS.Tests
 			Assert.Contains("Please fill in 'Alias'.", answer);
 			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_admin", "tbAlias", "x", "tbLastName", "New", "tbEmail", "n@b.invalid");
 			Assert.Contains("This user name is already taken.", answer);
-			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_new", "tbAlias", "nu", "tbLastName", "New", "tbEmail", "n@b.invalid", "chkReports", "on");
+			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_new", "tbAlias", "nu", "tbLastName", "New", "tbEmail", "n@b.invalid", "chkReports", "on", "chkActive", "on");
 			Assert.Contains("The user has been saved.", answer);
 			Assert.Equal(true, Sql("select Reports from tblUser where Username = 'u2_new' and Alias = 'nu' and GridRowCount = 50"));
+			// the new user has no password yet: he must choose one first
+			Assert.Contains("ChangePassword.aspx", site.LogIn("u2_new").LastUrl.ToString());
 		}
 
 		[Fact]
@@ -213,6 +215,28 @@ namespace LPWAS.Tests
 			Assert.Contains("The settings have been saved.", Post(client, path, html, "lbSave", "chkTries", "on", "chkRunNo", "on"));
 			Assert.Equal("70", Sql("select DisplayFieldsWASActivation from tblUser where idUser = @p0", id));
 			Assert.Equal("99", Sql("select DisplayFieldsWASRequest from tblUser where idUser = @p0", id));
+		}
+
+		[Fact]
+		public void A5_A6_OwnSettingsApplyAtOnceAfterAUserWasSaved()
+		{
+			// listed first by name, so the first page shows this login's date
+			int other = NewUser("0a56_user", false);
+			int id = NewUser("0a56_admin", true);
+			Sql("update tblUser set ViewAndModify = 1 where idUser = @p0", id);
+			var client = site.LogIn("0a56_admin");
+			string path = "ManageUser.aspx?MKWebRF_idUser=" + other + "&PI=0";
+			Assert.Contains("The user has been saved.", Post(client, path, client.Get(path), "lbSave", "tbFirstName", "Joe"));
+			path = "UserSettings.aspx?idUser=" + id;
+			Assert.Contains("The settings have been saved.", Post(client, path, client.Get(path), "lbSave", "TextBoxGridItemsCount", "2", "ddlDateFormat", "DD.MM.YYYY"));
+			string html = client.Get("ManageUsers.aspx");
+			Assert.Equal(2, Regex.Matches(html, "ManageUser\\.aspx\\?MKWebRF_idUser=").Count);
+			Assert.Matches("\\d\\d\\.\\d\\d\\.\\d{4}", html);
+			path = "DisplayFields.aspx?idUser=" + id;
+			Assert.Contains("The settings have been saved.", Post(client, path, client.Get(path), "lbSave", "chkTries", "on"));
+			html = client.Get("ManageActivations.aspx?showgrid=activations");
+			Assert.Contains("\"Activation_Tries\"", html);
+			Assert.DoesNotContain("\"Activation_Entrykey\"", html);
 		}
 
 		[Fact]
