@@ -196,5 +196,28 @@ namespace LPWAS.Tests
 			Assert.DoesNotContain(">Licensee L7</a>", html);
 			Assert.Equal(0, Count("select count(*) from tblCustomerInfoWASActivation CIA inner join tblLVSActivation A on A.idxWASActivation = CIA.idxWASActivation where A.idxLicValueSet = @p0", idSet));
 		}
+
+		// The panes whose content the accordion shows (a hidden one is <div style="display:none;">).
+		private static string Shown(string html)
+		{
+			string shown = "";
+			foreach (Match m in Regex.Matches(html, "id=\"ctl00_cphMainPage_(ap\\w+)\">\\s*<div onclick[^>]*>\\s*<div class=\"subheader\">(?:(?!</div>).)*</div>\\s*</div><div>", RegexOptions.Singleline))
+				shown += m.Groups[1].Value;
+			return shown;
+		}
+
+		[Fact]
+		public void L8_AccordionShowsTheSelectedPaneAcrossPostbacks()
+		{
+			int idSet = NewLicenceFile("KEY-L8");
+			var client = LogIn();
+			string path = "LicenseView.aspx?MKWebRF_idLicValueSet=" + idSet;
+			string html = client.Get(path + "&AccIdx=2");
+			Assert.Equal("apModules", Shown(html));
+			// what a click on the header "Additional information" leaves in the hidden field
+			html = client.PostBack(path, html, new Dictionary<string, string> { { "ctl00_cphMainPage_accLicenseFile_SelectedIndex", "1" } });
+			Assert.Equal("apAdditionalInfo", Shown(html));
+			Assert.Contains("Calendar.attach(\"ctl00_cphMainPage_tbLicenseControlEnds\", \"dd/MM/yyyy\");", html);
+		}
 	}
 }

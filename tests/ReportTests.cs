@@ -131,5 +131,14 @@ namespace LPWAS.Tests
 			string answer = Post(client, html, "lbSearch", "tbStartDate", "20/02/2024", "tbEndDate", "10/02/2024");
 			Assert.Contains("&#39;From&#39; must not be later than &#39;To&#39;", answer.Replace("'", "&#39;"));
 		}
+
+		[Fact]
+		public void R3_DateBoxesGetTheCalendarInTheUsersFormat()
+		{
+			string html = LogIn("reports", true).Get("Report.aspx?openreport=requests");
+			Assert.Single(Regex.Matches(html, "var Calendar = "));
+			Assert.Contains("Calendar.attach(\"ctl00_cphMainPage_tbStartDate\", \"dd/MM/yyyy\");", html);
+			Assert.Contains("Calendar.attach(\"ctl00_cphMainPage_tbEndDate\", \"dd/MM/yyyy\");", html);
+		}
 	}
 }
