@@ -140,7 +140,7 @@ namespace LPWAS.Tests
 			Assert.Contains("\"value\":\"KEY-C4-7788\"", Ajax(client, "ManageCustomer", "GetLookupResult", "{\"field\":\"key\"}"));
 
 			string answer = Post(client, "ManageCustomer.aspx", html, null, "tbKey", "KEY-C4-7788");
-			Assert.Contains("The key has been assigned to the customer.", answer);
+			Assert.Contains("The key has been saved and assigned to the customer, if one was given.", answer);
 			Assert.Contains("KEY-C4-7788", answer);
 			Assert.Equal(1, Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0 and idxWASActivation = @p1", id, keyId));
 
