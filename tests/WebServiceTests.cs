@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Security;
@@ -57,18 +56,10 @@ namespace LPWAS.Tests
 				+ "<Requesttype>" + type + "</Requesttype>" + more + "</request>";
 		}
 
-		private object Sql(string sql)
+		// the values as @p0, @p1…
+		private int Count(string sql, params object[] args)
 		{
-			using (SqlConnection con = new SqlConnection(site.ConnectionString))
-			{
-				con.Open();
-				return new SqlCommand(sql, con).ExecuteScalar();
-			}
-		}
-
-		private int Count(string sql)
-		{
-			return Convert.ToInt32(Sql("SELECT COUNT(*) " + sql));
+			return Convert.ToInt32(site.Sql("SELECT COUNT(*) " + sql, args));
 		}
 
 		private static string NewKey()
@@ -77,11 +68,11 @@ namespace LPWAS.Tests
 		}
 
 		// an activation key row of DemoProject for module 101
-		private string AddKey(bool locked = false, int tries = 0, string maxTries = "NULL")
+		private string AddKey(bool locked = false, int tries = 0, object maxTries = null)
 		{
 			string key = NewKey();
-			Sql("INSERT INTO tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries) VALUES ('DemoProject', '101', 2, '"
-				+ key + "', " + (locked ? 1 : 0) + ", " + tries + ", " + maxTries + ")");
+			site.Sql("INSERT INTO tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries) VALUES ('DemoProject', '101', 2, @p0, @p1, @p2, @p3)",
+				key, locked ? 1 : 0, tries, maxTries ?? DBNull.Value);
 			return key;
 		}
 
@@ -93,7 +84,7 @@ namespace LPWAS.Tests
 			return keys.getKeys();
 		}
 
-		private const string HISTORY = "FROM tblHistory h JOIN tblWASActivation a ON h.idxWASActivation = a.idWASActivation WHERE a.Entrykey = ";
+		private const string HISTORY = "FROM tblHistory h JOIN tblWASActivation a ON h.idxWASActivation = a.idWASActivation WHERE a.Entrykey = @p0";
 
 		[Fact]
 		public void ActivateThenCheckModule()
@@ -103,14 +94,14 @@ namespace LPWAS.Tests
 			Assert.Equal(0, Code(r));
 			Assert.Equal(GeneratedKeys("101"), Field(r, "Keys"));
 			Assert.True(Convert.ToInt32(Field(r, "Ack")) > 0);
-			Assert.Equal(1, Count("FROM tblWASRequest WHERE TheKey = '" + key + "' AND Requesttype = 2 AND Result = 0 AND IPAddress = '127.0.0.1'"));
-			Assert.Equal(1, Count(HISTORY + "'" + key + "' AND h.Result = 1 AND h.Active = 1"));
-			Assert.Equal(1, Count("FROM tblAnswer n JOIN tblWASRequest q ON n.idxWASRequest = q.idWASRequest WHERE q.TheKey = '" + key + "' AND n.IsAcknowledged = 0"));
+			Assert.Equal(1, Count("FROM tblWASRequest WHERE TheKey = @p0 AND Requesttype = 2 AND Result = 0 AND IPAddress = '127.0.0.1'", key));
+			Assert.Equal(1, Count(HISTORY + " AND h.Result = 1 AND h.Active = 1", key));
+			Assert.Equal(1, Count("FROM tblAnswer n JOIN tblWASRequest q ON n.idxWASRequest = q.idWASRequest WHERE q.TheKey = @p0 AND n.IsAcknowledged = 0", key));
 
 			r = Call("CheckModule", Request(key, LPWebConstants.REQ_CHECKMODULE));
 			Assert.Equal(0, Code(r));
 			Assert.Matches("^\\d{4}-\\d\\d-\\d\\d", Field(r, "Keys"));
-			Assert.Equal(1, Count(HISTORY + "'" + key + "' AND h.Result = 2"));
+			Assert.Equal(1, Count(HISTORY + " AND h.Result = 2", key));
 		}
 
 		[Fact]
@@ -120,19 +111,19 @@ namespace LPWAS.Tests
 			Assert.Equal(0, Code(Call("ActivateModule", Request(key, LPWebConstants.REQ_ACTIVATEMODULE))));
 			Assert.Equal(LPWebConstants.lpwDeactivationNotPossible, Code(Call("DeactivateModule", Request(key, LPWebConstants.REQ_DEACTIVATEMODULE, "99999999"))));
 			Assert.Equal(0, Code(Call("DeactivateModule", Request(key, LPWebConstants.REQ_DEACTIVATEMODULE))));
-			Assert.Equal(0, Count(HISTORY + "'" + key + "' AND h.Active = 1"));
-			Assert.Equal(1, Count(HISTORY + "'" + key + "' AND h.Result = 4"));
+			Assert.Equal(0, Count(HISTORY + " AND h.Active = 1", key));
+			Assert.Equal(1, Count(HISTORY + " AND h.Result = 4", key));
 		}
 
 		[Fact]
 		public void RefusedActivationsGiveTheirCodes()
 		{
 			Assert.Equal(LPWebConstants.lpwKeyIsLocked, Code(Call("ActivateModule", Request(AddKey(locked: true), 2))));
-			Assert.Equal(LPWebConstants.lpwKeyAlreadyUsed, Code(Call("ActivateModule", Request(AddKey(tries: 1, maxTries: "1"), 2))));
+			Assert.Equal(LPWebConstants.lpwKeyAlreadyUsed, Code(Call("ActivateModule", Request(AddKey(tries: 1, maxTries: 1), 2))));
 			Assert.Equal(LPWebConstants.lpwUnknownProject, Code(Call("ActivateModule", Request(NewKey(), 2, project: "NoSuchProject"))));
 			string key = NewKey();
 			Assert.Equal(LPWebConstants.lpwSecurityError, Code(Call("ActivateModule", Request(key, 2, ticket: ""))));
-			Assert.Equal(0, Count("FROM tblWASActivation WHERE Entrykey = '" + key + "'"));
+			Assert.Equal(0, Count("FROM tblWASActivation WHERE Entrykey = @p0", key));
 		}
 
 		[Fact]
@@ -162,13 +153,13 @@ namespace LPWAS.Tests
 			string key = AddKey();
 			int ack = Convert.ToInt32(Field(Call("ActivateModule", Request(key, 2)), "Ack"));
 			Assert.Equal("0", Call("Acknowledge", "<ticket>" + Ticket() + "</ticket><ackID>" + ack + "</ackID><ok>true</ok>").Value);
-			Assert.Equal(0, Count("FROM tblToAcknowledge WHERE idToAcknowledge = " + ack));
-			Assert.Equal(1, Count("FROM tblAnswer n JOIN tblWASRequest q ON n.idxWASRequest = q.idWASRequest WHERE q.TheKey = '" + key + "' AND n.IsAcknowledged = 1"));
+			Assert.Equal(0, Count("FROM tblToAcknowledge WHERE idToAcknowledge = @p0", ack));
+			Assert.Equal(1, Count("FROM tblAnswer n JOIN tblWASRequest q ON n.idxWASRequest = q.idWASRequest WHERE q.TheKey = @p0 AND n.IsAcknowledged = 1", key));
 			Assert.Equal(LPWebConstants.lpwKeyDoesNotExist.ToString(), Call("Acknowledge", "<ticket>" + Ticket() + "</ticket><ackID>" + ack + "</ackID><ok>true</ok>").Value);
 
 			ack = Convert.ToInt32(Field(Call("ActivateModule", Request(key, 2)), "Ack"));
 			Assert.Equal("0", Call("Acknowledge", "<ticket>" + Ticket() + "</ticket><ackID>" + ack + "</ackID><ok>false</ok>").Value);
-			Assert.Equal(1, Count(HISTORY + "'" + key + "' AND h.Active = 2"));
+			Assert.Equal(1, Count(HISTORY + " AND h.Active = 2", key));
 		}
 
 		[Fact]
@@ -195,7 +186,7 @@ namespace LPWAS.Tests
 			string cust = "<cust><Ticket>" + Ticket() + "</Ticket><CompanyName>WS Customer Ltd</CompanyName><City>Bern</City><EntryKey>{0}</EntryKey><Projectname>DemoProject</Projectname></cust>";
 			Assert.Equal("0", Call("SendCustomerinfo", string.Format(cust, key)).Value);
 			Assert.Equal(1, Count("FROM tblCustomerInfo c JOIN tblCustomerInfoWASActivation l ON l.idxCustomerInfo = c.idCustomerInfo JOIN tblWASActivation a ON a.idWASActivation = l.idxWASActivation"
-				+ " WHERE a.Entrykey = '" + key + "' AND c.CompanyName = 'WS Customer Ltd' AND c.City = 'Bern' AND c.EntryKey = '" + key + "'"));
+				+ " WHERE a.Entrykey = @p0 AND c.CompanyName = 'WS Customer Ltd' AND c.City = 'Bern' AND c.EntryKey = @p0", key));
 			Assert.Equal(LPWebConstants.lpwKeyDoesNotExist.ToString(), Call("SendCustomerinfo", string.Format(cust, NewKey())).Value);
 		}
 

@@ -30,6 +30,7 @@ public class clMultipleSelection
 	public static void PrepareMultipleSelection(string field, string username, HttpSessionState session)
 	{
 		LPWASInterface.LPWebFrontend lpwebfrontend = session["LPWebFrontend"] as LPWASInterface.LPWebFrontend;
+		int idUser;
 		using (SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["AS3"].ConnectionString))
 		{
 			conn.Open();
@@ -40,6 +41,9 @@ public class clMultipleSelection
 				cmd.Parameters.AddWithValue("@ProjectId", p.ProjectID);
 				cmd.ExecuteNonQuery();
 			}
+			SqlCommand cmdUser = new SqlCommand("SELECT idUser FROM tblUser WHERE Username=@Username", conn);
+			cmdUser.Parameters.AddWithValue("@Username", username);
+			idUser = Convert.ToInt32(cmdUser.ExecuteScalar());
 		}
 
 		clMultipleSelection selection = new clMultipleSelection();
@@ -49,8 +53,9 @@ public class clMultipleSelection
 		selection.CheckField = "ProjectId";
 		selection.Result = "";
 		selection.SQLStatement = "SELECT P.ProjectId FROM tblProject P ORDER BY P.ProjectId";
+		// WebForm4n.aspx.cs (first commit) runs CheckSQLStatement as plain text, so only the integer id goes into it
 		selection.CheckSQLStatement = "SELECT P.ProjectId FROM tblProject P INNER JOIN tblProjectUser PU ON PU.idxProject = P.idProject"
-			+ " INNER JOIN tblUser U ON U.idUser = PU.idxUser WHERE U.Username = '" + username.Replace("'", "''") + "'";
+			+ " WHERE PU.idxUser = " + idUser;
 		session["MultipleSelectionSettings"] = selection;
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using PelteLin.NET;
 using LpWeb;
 
@@ -29,7 +30,8 @@ namespace LPWASInterface
 		public bool readProjects(SJDBProperty dbp)
 		{
 			projects = new LPWASProjectUsers();
-			return projects.readCollFromDB(dbp, "select PU.*, P.ProjectId from tblProjectUser PU inner join tblProject P on PU.idxProject = P.idProject where PU.idxUser = " + this.IDString);
+			return WSWorker.readCollFromDB(dbp, projects, "select PU.*, P.ProjectId from tblProjectUser PU inner join tblProject P on PU.idxProject = P.idProject where PU.idxUser = @id",
+			                               new SqlParameter("@id", getFieldByName("idUser").AsInteger));
 		}
 
 		/// <summary>

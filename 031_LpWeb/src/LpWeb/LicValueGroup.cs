@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using PelteLin.NET;
 
 namespace LpWeb
@@ -25,7 +26,8 @@ namespace LpWeb
 		public bool readAllData(SJDBProperty dbp)
 		{
 			parts = new LicValueParts();
-			bool retVal = parts.readCollFromDB(dbp, "select * from tblLicValuePart where idxLicValueGroup = " + this.IDString + " order by idLicValuePart");
+			bool retVal = WSWorker.readCollFromDB(dbp, parts, "select * from tblLicValuePart where idxLicValueGroup = @id order by idLicValuePart",
+			                                     new SqlParameter("@id", getFieldByName("idLicValueGroup").AsInteger));
 			foreach (LicValuePart part in parts)
 			{
 				retVal = retVal && part.readAllData(dbp);

@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using PelteLin.NET;
 
 namespace LpWeb
@@ -25,7 +26,8 @@ namespace LpWeb
 		public bool readAllData(SJDBProperty dbp)
 		{
 			values = new LicValues();
-			return values.readCollFromDB(dbp, "select * from tblLicValue where idxLicValuePart = " + this.IDString + " order by idLicValue");
+			return WSWorker.readCollFromDB(dbp, values, "select * from tblLicValue where idxLicValuePart = @id order by idLicValue",
+			                               new SqlParameter("@id", getFieldByName("idLicValuePart").AsInteger));
 		}
 
 		public bool storeAllData(SJDBProperty dbp)

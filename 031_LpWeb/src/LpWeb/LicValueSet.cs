@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data.SqlClient;
 using PelteLin.NET;
 
 namespace LpWeb
@@ -24,7 +25,8 @@ namespace LpWeb
 		public bool readAllData(SJDBProperty dbp)
 		{
 			groups = new LicValueGroups();
-			bool retVal = groups.readCollFromDB(dbp, "select * from tblLicValueGroup where idxLicValueSet = " + this.IDString + " order by idLicValueGroup");
+			bool retVal = WSWorker.readCollFromDB(dbp, groups, "select * from tblLicValueGroup where idxLicValueSet = @id order by idLicValueGroup",
+			                                     new SqlParameter("@id", getFieldByName("idLicValueSet").AsInteger));
 			foreach (LicValueGroup grp in groups)
 			{
 				retVal = retVal && grp.readAllData(dbp);

@@ -1,3 +1,4 @@
+using System.Data.SqlClient;
 using PelteLin.NET;
 
 namespace LpWeb
@@ -25,7 +26,8 @@ namespace LpWeb
 		public bool readInstcodes(SJDBProperty dbp)
 		{
 			instcodes = new Instcodes();
-			return instcodes.readCollFromDB(dbp, "select * from tblInstCode where idxWASRequest = " + this.IDString);
+			return WSWorker.readCollFromDB(dbp, instcodes, "select * from tblInstCode where idxWASRequest = @id",
+			                               new SqlParameter("@id", getFieldByName("idWASRequest").AsInteger));
 		}
 	}
 }

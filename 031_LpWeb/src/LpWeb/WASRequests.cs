@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data.SqlClient;
 using PelteLin.NET;
 
 namespace LpWeb
@@ -118,10 +119,7 @@ namespace LpWeb
 				{
 					int idHistory = ((WASRequest)this[i]).getFieldByName("idHistory").AsInteger;
 					log.Debug("Deactivating history " + idHistory + " for request " + ack.getFieldByName("idxWASRequest").AsInteger);
-					if (!dbp.execQuery("update tblHistory set Active = " + LPWebConstants.HIST_ACTIVE_NO + " where idHistory = " + idHistory))
-					{
-						nRetVal = 3009;
-					}
+					WSWorker.execSQL(dbp, "update tblHistory set Active = " + LPWebConstants.HIST_ACTIVE_NO + " where idHistory = @id", new SqlParameter("@id", idHistory));
 				}
 			}
 			catch (Exception e)

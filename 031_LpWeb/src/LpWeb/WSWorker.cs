@@ -882,7 +882,7 @@ namespace LpWeb
 			return null;
 		}
 
-		private static bool readCollFromDB(SJDBProperty dbp, PelteLinObjects coll, string sql, params SqlParameter[] parameters)
+		internal static bool readCollFromDB(SJDBProperty dbp, PelteLinObjects coll, string sql, params SqlParameter[] parameters)
 		{
 			bool ok = false;
 			coll.Clear();
@@ -909,7 +909,7 @@ namespace LpWeb
 			return ok;
 		}
 
-		private static void execSQL(SJDBProperty dbp, string sql, params SqlParameter[] parameters)
+		internal static void execSQL(SJDBProperty dbp, string sql, params SqlParameter[] parameters)
 		{
 			SJQuery q = dbp.SJQuery;
 			try
