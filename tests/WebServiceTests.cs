@@ -76,11 +76,11 @@ namespace LPWAS.Tests
 			return key;
 		}
 
-		private string GeneratedKeys(string product)
+		private string GeneratedKeys(string product, string config = "config-autogenerator.xml")
 		{
 			ALGkeys keys = new ALGkeys();
 			string info = "";
-			Assert.Equal(0, new ALGWorker().execALG(site.SiteDir + "/App_Data/keygen/", "KeyGen.exe", "config-autogenerator.xml", product, "Jane Doe", INSTCODE, 1, ref keys, ref info));
+			Assert.Equal(0, new ALGWorker().execALG(site.SiteDir + "/App_Data/keygen/", "KeyGen.exe", config, product, "Jane Doe", INSTCODE, 1, ref keys, ref info));
 			return keys.getKeys();
 		}
 
@@ -191,15 +191,24 @@ namespace LPWAS.Tests
 		}
 
 		[Fact]
-		public void AlgCallOnlyFromAllowedAddressesAfterRefresh()
+		public void AlgCallWithItsConfigOnlyFromAllowedAddressesAfterRefresh()
 		{
 			string order = SecurityElement.Escape("<LP-Order><Product><ProductID>101</ProductID></Product><Registration><RegistrationName>Jane Doe</RegistrationName>"
 				+ "<CopyProtection>1</CopyProtection><InstallationCode>" + INSTCODE + "</InstallationCode></Registration></LP-Order>");
-			string call = "<projectname>DemoProject</projectname><order>" + order + "</order><config></config>";
+			string keygen = site.SiteDir + "/App_Data/keygen/";
+			string generatorConfig = File.ReadAllText(keygen + "config-autogenerator.xml");
+			string call = "<projectname>DemoProject</projectname><order>" + order + "</order><config>" + SecurityElement.Escape(generatorConfig) + "</config>";
 			XElement r = Call("ALGCall", call);
 			Assert.Equal(0, Code(r));
 			Assert.Equal(GeneratedKeys("101"), Field(r, "Keys"));
-			Assert.Equal(LPWebConstants.lpwALGCallXMLOrderError, Code(Call("ALGCall", "<projectname>DemoProject</projectname><order>no order</order><config></config>")));
+			Assert.Equal(LPWebConstants.lpwALGCallXMLOrderError, Code(Call("ALGCall", call.Replace(order, "no order"))));
+			Assert.Equal(LPWebConstants.lpwALGCallXMLConfigError, Code(Call("ALGCall", call.Replace("&lt;/Products&gt;", ""))));
+
+			// a config of the call that differs from the project's file gives the generator's keys for that config
+			File.WriteAllText(keygen + "config-other.xml", generatorConfig.Replace(">DemoProject</ProductName>", ">Other</ProductName>"));
+			r = Call("ALGCall", call.Replace("&gt;DemoProject&lt;/ProductName", "&gt;Other&lt;/ProductName"));
+			Assert.Equal(0, Code(r));
+			Assert.Equal(GeneratedKeys("101", "config-other.xml"), Field(r, "Keys"));
 
 			// the configuration changed on disk counts after Refresh
 			string config = Path.Combine(site.SiteDir, "licprotectorws.config");

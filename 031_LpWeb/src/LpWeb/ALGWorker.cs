@@ -1,12 +1,13 @@
 using System;
 using System.IO;
+using System.Xml;
 using LPWASInterface;
 
 namespace LpWeb
 {
 	/// <summary>
 	/// Runs the project's key generator for a web service call, in a work directory of its own
-	/// for every call.
+	/// for every call; with the call's own configuration when one is given.
 	/// </summary>
 	public class ALGWorker
 	{
@@ -17,7 +18,8 @@ namespace LpWeb
 		}
 
 		public int execALG(string generatorPath, string generatorApp, string generatorConfig, string product, string regname,
-		                   string instcode, int usedCopyProtection, ref ALGkeys algKeys, ref string moreinfo)
+		                   string instcode, int usedCopyProtection, ref ALGkeys algKeys, ref string moreinfo,
+		                   XmlDocument config = null)
 		{
 			int nRetVal = LPWebConstants.lpwALGfailed;
 			string workDir = Path.Combine(Path.GetTempPath(), "lpws" + Guid.NewGuid().ToString("N"));
@@ -30,6 +32,22 @@ namespace LpWeb
 				proj.GeneratorPath = (generatorPath != "") ? Path.GetFullPath(generatorPath) : "";
 				proj.GeneratorApp = generatorApp;
 				proj.GeneratorConfig = generatorConfig;
+				if (config != null)
+				{
+					// written beside the order; LPWASALGInterface takes GeneratorPath + GeneratorConfig,
+					// so the way leads from GeneratorPath up to the root and down to the file
+					string configFile = Path.Combine(workDir, "config-algcall.xml");
+					config.Save(configFile);
+					proj.GeneratorConfig = configFile;
+					if (proj.GeneratorPath != "")
+					{
+						proj.GeneratorConfig = configFile.Substring(Path.GetPathRoot(configFile).Length);
+						for (DirectoryInfo d = new DirectoryInfo(proj.GeneratorPath); d.Parent != null; d = d.Parent)
+						{
+							proj.GeneratorConfig = "../" + proj.GeneratorConfig;
+						}
+					}
+				}
 
 				// ends with "/": the generator's command line takes a backslash for an escape character
 				LPWASALGInterface alg = new LPWASALGInterface(proj, workDir + "/", "english");

@@ -525,11 +525,22 @@ namespace LpWeb
 				result.Returncode = LPWebConstants.lpwALGCallXMLOrderError;
 				return result;
 			}
+			XmlDocument xmlConfig = new XmlDocument();
+			try
+			{
+				xmlConfig.LoadXml(config);
+			}
+			catch (Exception e)
+			{
+				log.Warn("ALGCall: the config is no XML.", e);
+				result.Returncode = LPWebConstants.lpwALGCallXMLConfigError;
+				return result;
+			}
 
 			ALGkeys algKeys = new ALGkeys();
 			string moreinfo = "";
 			int rc = new ALGWorker().execALG(proj.GeneratorPath, proj.GeneratorApp, proj.GeneratorConfig, product, regname,
-			                                 instcode, usedCopyProtection, ref algKeys, ref moreinfo);
+			                                 instcode, usedCopyProtection, ref algKeys, ref moreinfo, xmlConfig);
 			if (rc == LPWebConstants.lpwBadALGOutput)
 			{
 				rc = LPWebConstants.lpwALGCallKeyOutputXMLError;
