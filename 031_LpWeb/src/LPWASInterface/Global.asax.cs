@@ -38,7 +38,6 @@ namespace LPWASInterface
 
 				log.Debug("---------------------------------------");
 				log.Debug("LicenceProtector WebService started...");
-				LPWASLanguageCollection.ReadLanguageFile();
 				log.Debug("checking database...");
                 // A false result from the database check is only logged; the service still starts.
                 if (!DatabaseUpdater.CheckDatabase())
