@@ -163,5 +163,16 @@ namespace LPWAS.Tests
 				File.Delete(settings);
 			}
 		}
+
+		[Fact]
+		public void K5_NoticeThatLooksLikeADateStoredAsTyped()
+		{
+			var client = LogIn();
+			string html = client.Get("AddKey.aspx");
+			html = Post(client, "AddKey.aspx", html, "ddlActivation", "ddlProjects", "DemoProject", "ddlActivation", "MA");
+			string answer = Post(client, "AddKey.aspx", html, "lbSave", "ddlProjects", "DemoProject", "ddlActivation", "MA", "tbEntrykey", "K5-KEY", "tbNotice", "31.12.2030");
+			Assert.Equal("The key has been saved.", Label(answer, "lblError"));
+			Assert.Equal("31.12.2030", Sql("select Notice from tblWASActivation where Entrykey = 'K5-KEY'"));
+		}
 	}
 }

@@ -100,6 +100,8 @@ namespace LPWAS.Tests
 			string answer = Post(client, Activations, html, "lbSearch", "tbEntrykey", "VM1-F");
 			Assert.Contains("VM1-FREE", answer);
 			Assert.DoesNotContain("VM1-USED", answer);
+			Assert.Contains("VM1-FREE", Post(client, Activations, html, "lbSearch", "tbStartDate", "02/03/2024", "tbEndDate", "02/03/2024"));
+			Assert.DoesNotContain("VM1-FREE", Post(client, Activations, html, "lbSearch", "tbStartDate", "03/03/2024"));
 			answer = Post(client, Activations, html, "lbSearch", "tbStartDate", "05/03/2024", "tbEndDate", "01/03/2024");
 			Assert.Contains("'From' must not be later than 'To'", answer);
 		}

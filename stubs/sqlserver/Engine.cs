@@ -550,7 +550,7 @@ namespace SqlServerStandIn
 
 		Result Query(List<Tok> toks, Ctx ctx)
 		{
-			string sql = TSql.Rewrite(toks);
+			string sql = TSql.Rewrite(toks, toks.Any(x => x.K == TK.Str) ? DateColumns(toks) : null);
 			using var cmd = conn.CreateCommand();
 			cmd.CommandText = sql;
 			foreach (Tok p in toks.Where(x => x.K == TK.Param).GroupBy(x => x.Lower).Select(g => g.First()))
@@ -584,6 +584,19 @@ namespace SqlServerStandIn
 			{
 				throw new EngineError(ex.Message, 50000);
 			}
+			return res;
+		}
+
+		// the datetime columns of the tables the statement names
+		HashSet<string> DateColumns(List<Tok> toks)
+		{
+			var res = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			using var cmd = conn.CreateCommand();
+			cmd.CommandText = "SELECT m.name, p.name FROM sqlite_master m, pragma_table_info(m.name) p WHERE m.type = 'table' AND p.type LIKE '%date%'";
+			var names = new HashSet<string>(toks.Where(x => x.K == TK.Word || x.K == TK.QIdent).Select(x => x.T), StringComparer.OrdinalIgnoreCase);
+			using var r = cmd.ExecuteReader();
+			while (r.Read())
+				if (names.Contains(r.GetString(0))) res.Add(r.GetString(1));
 			return res;
 		}
 

@@ -151,7 +151,7 @@ namespace SqlServerStandIn
 		static Tok R(string s) => new Tok(TK.Raw, s);
 
 		// rewrites one statement's tokens to SQLite SQL
-		public static string Rewrite(List<Tok> input)
+		public static string Rewrite(List<Tok> input, ISet<string> dateColumns = null)
 		{
 			var t = input.Count > 2 && input[0].Is("create") && input[1].Is("table") ? CreateTable(input) : new List<Tok>(input);
 			for (int i = 0; i < t.Count; i++)
@@ -189,9 +189,8 @@ namespace SqlServerStandIn
 				else if (lw == "convert" && call) { ConvertCall(t, i); }
 				else if (lw == "collate" && i + 1 < t.Count) t[i + 1] = W(t[i + 1].T.IndexOf("_CS", StringComparison.OrdinalIgnoreCase) >= 0 ? "BINARY" : "NOCASE");
 			}
-			for (int i = 0; i < t.Count; i++)
-				if (t[i].K == TK.Str)
-					t[i] = new Tok(TK.Str, NormalizeDate(t[i].T));
+			if (dateColumns != null && dateColumns.Count > 0)
+				DateLiterals(t, dateColumns);
 			Top(t);
 			InsertSelectParens(t);
 			SelectLists(t);
@@ -289,6 +288,37 @@ namespace SqlServerStandIn
 			}
 			t.RemoveRange(i, close - i + 1);
 			t.InsertRange(i, repl);
+		}
+
+		// a literal stored into or compared with a datetime column becomes a date (text columns keep the text as given)
+		static void DateLiterals(List<Tok> t, ISet<string> cols)
+		{
+			string[] ops = { "=", "!=", "<>", "<", ">", "<=", ">=", "!<", "!>" };
+			bool IsCol(int j) => j >= 0 && j < t.Count && (t[j].K == TK.Word || t[j].K == TK.QIdent) && cols.Contains(t[j].T) && !(j + 1 < t.Count && t[j + 1].IsOp("("));
+			for (int i = 0; i < t.Count; i++)
+			{
+				if (t[i].K != TK.Str) continue;
+				int r = i + 2;
+				while (r + 2 < t.Count && t[r + 1].IsOp(".")) r += 2;
+				if ((i >= 2 && t[i - 1].K == TK.Op && ops.Contains(t[i - 1].T) && IsCol(i - 2))
+					|| (i + 2 < t.Count && t[i + 1].K == TK.Op && ops.Contains(t[i + 1].T) && IsCol(r)))
+					t[i] = new Tok(TK.Str, NormalizeDate(t[i].T));
+			}
+			// INSERT ... (columns) VALUES (...), (...)
+			int open = t.Count > 0 && t[0].Is("insert") ? t.FindIndex(k => k.IsOp("(")) : -1;
+			int v = open < 0 ? -1 : Match(t, open) + 1;
+			if (v <= 0 || v >= t.Count || !t[v].Is("values")) return;
+			var names = SplitCommas(t, open + 1, v - 1).Select(c => c.Count > 0 ? c[c.Count - 1].T : "").ToList();
+			int depth = 0, col = 0;
+			for (int i = v + 1; i < t.Count; i++)
+			{
+				if (t[i].IsOp("(")) { if (depth++ == 0) col = 0; }
+				else if (t[i].IsOp(")")) depth--;
+				else if (depth == 1 && t[i].IsOp(",")) col++;
+				else if (depth == 0 && !t[i].IsOp(",")) break;
+				else if (depth == 1 && t[i].K == TK.Str && col < names.Count && cols.Contains(names[col]) && (t[i - 1].IsOp("(") || t[i - 1].IsOp(",")) && i + 1 < t.Count && (t[i + 1].IsOp(")") || t[i + 1].IsOp(",")))
+					t[i] = new Tok(TK.Str, NormalizeDate(t[i].T));
+			}
 		}
 
 		// column op '' compares a number column with 0, as SQL Server converts '' to the column's type
