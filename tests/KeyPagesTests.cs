@@ -174,5 +174,24 @@ namespace LPWAS.Tests
 			Assert.Equal("The key has been saved.", Label(answer, "lblError"));
 			Assert.Equal("31.12.2030", Sql("select Notice from tblWASActivation where Entrykey = 'K5-KEY'"));
 		}
+
+		// A browser posts a text area's content without the one line break after its start tag.
+		private static string TextArea(string html, string id)
+		{
+			Match m = Regex.Match(html, "<textarea[^>]*id=\"ctl00_cphMainPage_" + id + "\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline);
+			return System.Net.WebUtility.HtmlDecode(Regex.Replace(m.Groups[1].Value, "^\r?\n", ""));
+		}
+
+		[Fact]
+		public void K6_EmptyNoticeBoxesPostNothing()
+		{
+			var client = LogIn();
+			Assert.Equal("", TextArea(client.Get("CreateSerialnumber.aspx"), "tbNotice"));
+			Assert.Equal("", TextArea(client.Get("CreateAdditionalKey.aspx"), "tbNotice"));
+			string html = client.Get("AddKey.aspx");
+			html = Post(client, "AddKey.aspx", html, "ddlActivation", "ddlProjects", "DemoProject", "ddlActivation", "MA");
+			Post(client, "AddKey.aspx", html, "lbSave", "ddlProjects", "DemoProject", "ddlActivation", "MA", "tbEntrykey", "K6-KEY", "tbNotice", TextArea(html, "tbNotice"));
+			Assert.Equal(1, Count("select count(*) from tblWASActivation where Entrykey = 'K6-KEY' and isnull(Notice, '') = ''"));
+		}
 	}
 }

@@ -69,7 +69,8 @@
 		</tr>
 		<tr>
 			<td id="TRNotice" runat="server"><asp:Label ID="lblNotice" runat="server" /></td>
-			<td><asp:TextBox ID="tbNotice" runat="server" TextMode="MultiLine" Rows="3" Width="300px" /></td>
+			<%-- Mono writes the table's indent after the line break it puts into a text area --%>
+			<td><% __output.Indent = 0; %><asp:TextBox ID="tbNotice" runat="server" TextMode="MultiLine" Rows="3" Width="300px" /></td>
 		</tr>
 		<tr>
 			<td><asp:Label ID="lblCustomer" runat="server" /></td>
