@@ -35,12 +35,12 @@ namespace LPWAS.Tests
 				Sql("insert into tblInstCode (idxWASRequest, Code, InstCode) values ((select idWASRequest from tblWASRequest where TheKey = @p0), 1, @p1)", key, instcode);
 		}
 
-		// A user with the Reports right (empty password), showing the key and project of requests.
+		// A user with the Reports and ViewAndModify rights (empty password), showing the key and project of requests.
 		private SiteClient LogIn(string user, bool admin)
 		{
 			if (Convert.ToInt32(Sql("select count(*) from tblUser where Username = @p0", user)) == 0)
 				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat, DisplayFieldsWASRequest) " +
-					"values (@p0, '', 0, 'english', 1, @p1, 0, 0, 0, 1, 500, 'DD/MM/YYYY', '100;39;85;69')", user, admin);
+					"values (@p0, '', 0, 'english', 1, @p1, 1, 0, 0, 1, 500, 'DD/MM/YYYY', '100;39;85;69')", user, admin);
 			return site.LogIn(user);
 		}
 
@@ -110,16 +110,28 @@ namespace LPWAS.Tests
 		{
 			Key("RPU-MINE", 1, false, 1, 0, null);
 			Key("RPU-FOREIGN", 1, false, 1, 0, null, "ForeignProject");
+			foreach (string key in new[] { "RPU-MINE", "RPU-FOREIGN" }) // a licence file of each key, named as the key
+			{
+				Sql("insert into tblLicValueSet (LVSName, Sourcetype) values (@p0, 1)", key);
+				Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values ((select max(idLicValueSet) from tblLicValueSet where LVSName = @p0), (select idWASActivation from tblWASActivation where Entrykey = @p0))", key);
+			}
 			if (Convert.ToInt32(Sql("select count(*) from tblProject where ProjectId = 'DemoProject'")) == 0)
 				Sql("insert into tblProject (ProjectId, Projectname) values ('DemoProject', 'DemoProject')");
 			var client = LogIn("reportsuser", false);
 			Sql("insert into tblProjectUser (idxProject, idxUser) values ((select min(idProject) from tblProject where ProjectId = 'DemoProject'), (select idUser from tblUser where Username = 'reportsuser'))");
-			foreach (string kind in new[] { "activation", "requests" })
+			foreach (string kind in new[] { "activation", "requests", "licensefiles" })
 			{
 				string listed = Listed(client.Get("Report.aspx?openreport=" + kind), "RPU-");
 				Assert.Contains("MINE", listed);
 				Assert.DoesNotContain("FOREIGN", listed);
 			}
+			string export = client.Send("POST", "ajaxpro/GenerateExport,LPWAS.ashx", "application/json", "{\"type\":\"report\"}", new Dictionary<string, string> { { "X-AjaxPro-Method", "DoExport" } });
+			string csv = client.Get(Regex.Match(export, "\"value\":\"([^\"#]+)").Groups[1].Value);
+			Assert.Contains("RPU-MINE", csv);
+			Assert.DoesNotContain("RPU-FOREIGN", csv);
+			string files = client.Get("ManageActivations.aspx?showgrid=licencefiles"); // V1 lists the licence files as the report does
+			Assert.Contains("RPU-MINE", files);
+			Assert.DoesNotContain("RPU-FOREIGN", files);
 			Assert.Contains("FOREIGN", Listed(LogIn("reports", true).Get("Report.aspx?openreport=activation"), "RPU-"));
 		}
 

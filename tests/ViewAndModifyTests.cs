@@ -48,12 +48,15 @@ namespace LPWAS.Tests
 			return id;
 		}
 
-		// A user with the ViewAndModify right (empty password).
+		// A user with the ViewAndModify right and DemoProject (empty password).
 		private SiteClient LogIn()
 		{
 			if (Count("select count(*) from tblUser where Username = 'vandm'") == 0)
 				Sql("insert into tblUser (Username, Password, ChangePassword, Alias, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat, DisplayFieldsWASRequest, DisplayFieldsWASActivation) " +
 					"values ('vandm', '', 0, 'vandm', 'english', 1, 0, 1, 0, 0, 0, 500, 'DD/MM/YYYY', '100;39;85;69', '39;35;36;70;89')");
+			if (Count("select count(*) from tblProjectUser where idxUser = (select idUser from tblUser where Username = 'vandm')") == 0)
+				Sql("insert into tblProject (ProjectId, Projectname) select 'DemoProject', 'DemoProject' where not exists (select * from tblProject where ProjectId = 'DemoProject'); " +
+					"insert into tblProjectUser (idxProject, idxUser) select min(idProject), (select idUser from tblUser where Username = 'vandm') from tblProject where ProjectId = 'DemoProject'");
 			return site.LogIn("vandm");
 		}
 
