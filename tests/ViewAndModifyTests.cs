@@ -157,6 +157,20 @@ namespace LPWAS.Tests
 		}
 
 		[Fact]
+		public void V4_HistoryShowsSuccess_SavesAnswerWithTheGridAlone()
+		{
+			int id = Key("VM4H-KEY", true);
+			var clients = new[] { LogIn(), LogIn() };
+			string url = "EditKey.aspx?MKWebRF_idWASActivation=" + id + "&PI=0";
+			string[] pages = clients.Select(c => c.Get(url)).ToArray();
+			Assert.Contains("Successful", Regex.Match(pages[0], "_gvHistory\".*?</table>", RegexOptions.Singleline).Value);
+			// two users save at once (as a browser's parallel requests do): no answer adds EditKey saying it failed
+			var saves = Enumerable.Range(0, 2).Select(n => System.Threading.Tasks.Task.Run(() =>
+				Enumerable.Range(0, 25).Count(i => Post(clients[n], url, pages[n], "lbSave", "tbNotice", "V4 " + i).Contains("could not be saved")))).ToArray();
+			Assert.Equal(0, saves.Sum(t => t.Result));
+		}
+
+		[Fact]
 		public void V5_UnusedKeyDeleted_UsedKeyKept()
 		{
 			int free = Key("VM5-FREE", false);

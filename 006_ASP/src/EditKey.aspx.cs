@@ -145,7 +145,7 @@ namespace ASP
             // Keep the filters and ORDER BY in step with the query in Deaktivate, since that
             // method addresses rows by position.
             this.sCheckDeactSQL = "SELECT " + sField + " FROM tblWASRequest R INNER JOIN tblHistory H ON R.idWASRequest=H.idxWASRequest INNER JOIN tblWASActivation A ON H.idxWASActivation=A.idWASActivation AND A.Keytype=3 AND H.Active=1 AND (R.Requesttype=4 OR R.Requesttype=5) AND A.idWASActivation = " + SafeIdWASActivation + " ORDER BY R.RequestTime ASC";
-            sField = "H.*, R.RequestType, R.RequestTime, R.IPAddress";
+            sField = "H.*, R.RequestType, R.RequestTime, R.IPAddress, R.Result AS tblWASRequest_Result";
             this.sHistorySQL = "SELECT " + sField + " FROM tblHistory H INNER JOIN tblWASRequest R ON R.idWASRequest = H.idxWASRequest AND H.idxWASActivation = " + SafeIdWASActivation + " ORDER BY R.RequestTime ASC";
             sField = "LVS.*, LVSA.idxWASActivation";
             this.sLicensesSQL = "SELECT " + sField + " FROM tblLicValueSet LVS INNER JOIN tblLVSActivation LVSA ON LVSA.idxLicValueSet = LVS.idLicValueSet AND LVSA.idxWASActivation = " + SafeIdWASActivation + " ORDER BY LVS.Created ASC";

@@ -189,8 +189,7 @@ namespace LPWASInterface
                     if (iMode == LPWASEditKey.Key_Mode)
                     {
                         // Server.Transfer ends the request by throwing ThreadAbortException. The
-                        // catch below therefore also runs and sets ErrorText, and the finally
-                        // block still closes the connection.
+                        // catch below lets it pass, and the finally block still closes the connection.
                         this.Server.Transfer("ManageActivations.aspx?showgrid=activations&PI=" + sPageCount);
                     }
                     else
@@ -199,7 +198,7 @@ namespace LPWASInterface
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is System.Threading.ThreadAbortException))
             {
                 log.Error("Error while saving changes: ", e);
                 ErrorText = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "save.failed");
