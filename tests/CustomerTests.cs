@@ -150,6 +150,18 @@ namespace LPWAS.Tests
 		}
 
 		[Fact]
+		public void C4_KeyAssignedRightAfterSavingANewCustomerIsHis()
+		{
+			int keyId = NewKey("KEY-C4-NEW");
+			var client = LogIn();
+			string html = client.Get("ManageCustomer.aspx?option=new&origin=mc&PI=0");
+			html = Post(client, "ManageCustomer.aspx", html, "lbSave", "tbCompanyname", "Newborn C4", "tbLastname", "Doe");
+			string answer = Post(client, "ManageCustomer.aspx", html, null, "tbKey", "KEY-C4-NEW");
+			Assert.Contains("KEY-C4-NEW", answer);
+			Assert.Equal(1, Count("select count(*) from tblCustomerInfoWASActivation where idxWASActivation = @p0 and idxCustomerInfo = (select idCustomerInfo from tblCustomerInfo where CompanyName = 'Newborn C4')", keyId));
+		}
+
+		[Fact]
 		public void C5_LookupPicksCustomerAndAddsNewOne()
 		{
 			int id = NewCustomer("Findme C5");

@@ -154,6 +154,9 @@ public partial class ManageCustomer : System.Web.UI.Page
         // Store Object
         if (customer.storeInRecord(dbp) == true)
         {
+          // A new customer now has its id: AddKey, the grid and the session entry use it from here on
+          hfCustomerId.Value = customer.getFieldByName("idCustomerInfo").AsString;
+          Session["customer" + hfCustomerId.Value] = customer;
           // Check if we came from the CreateSerialnumber-Site
           switch (hfOrigin.Value)
           {
