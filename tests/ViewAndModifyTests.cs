@@ -48,12 +48,15 @@ namespace LPWAS.Tests
 			return id;
 		}
 
-		// A user with the ViewAndModify right (empty password).
+		// A user with the ViewAndModify right and DemoProject (empty password).
 		private SiteClient LogIn()
 		{
 			if (Count("select count(*) from tblUser where Username = 'vandm'") == 0)
 				Sql("insert into tblUser (Username, Password, ChangePassword, Alias, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat, DisplayFieldsWASRequest, DisplayFieldsWASActivation) " +
 					"values ('vandm', '', 0, 'vandm', 'english', 1, 0, 1, 0, 0, 0, 500, 'DD/MM/YYYY', '100;39;85;69', '39;35;36;70;89')");
+			if (Count("select count(*) from tblProjectUser where idxUser = (select idUser from tblUser where Username = 'vandm')") == 0)
+				Sql("insert into tblProject (ProjectId, Projectname) select 'DemoProject', 'DemoProject' where not exists (select * from tblProject where ProjectId = 'DemoProject'); " +
+					"insert into tblProjectUser (idxProject, idxUser) select min(idProject), (select idUser from tblUser where Username = 'vandm') from tblProject where ProjectId = 'DemoProject'");
 			return site.LogIn("vandm");
 		}
 
@@ -153,6 +156,20 @@ namespace LPWAS.Tests
 			html = client.Get(url);
 			Assert.Contains("Note V4", html);
 			Assert.Matches("value=\"7\"[^>]*tbMaxTries", html);
+		}
+
+		[Fact]
+		public void V4_HistoryShowsSuccess_SavesAnswerWithTheGridAlone()
+		{
+			int id = Key("VM4H-KEY", true);
+			var clients = new[] { LogIn(), LogIn() };
+			string url = "EditKey.aspx?MKWebRF_idWASActivation=" + id + "&PI=0";
+			string[] pages = clients.Select(c => c.Get(url)).ToArray();
+			Assert.Contains("Successful", Regex.Match(pages[0], "_gvHistory\".*?</table>", RegexOptions.Singleline).Value);
+			// two users save at once (as a browser's parallel requests do): no answer adds EditKey saying it failed
+			var saves = Enumerable.Range(0, 2).Select(n => System.Threading.Tasks.Task.Run(() =>
+				Enumerable.Range(0, 25).Count(i => Post(clients[n], url, pages[n], "lbSave", "tbNotice", "V4 " + i).Contains("could not be saved")))).ToArray();
+			Assert.Equal(0, saves.Sum(t => t.Result));
 		}
 
 		[Fact]
