@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
+using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
@@ -18,66 +19,29 @@ namespace LPWAS.Tests
 			this.site = site;
 		}
 
-		private object Sql(string sql, params object[] args)
-		{
-			return site.Sql(sql, args);
-		}
-
-		private int Count(string sql, params object[] args)
-		{
-			return Convert.ToInt32(Sql(sql, args));
-		}
-
 		private int NewCustomer(string company)
 		{
-			Sql("insert into tblCustomerInfo (CompanyName, LastName, Newsletter1, Newsletter2, Newsletter3, Newsletter4) values (@p0, 'Smith', 0, 0, 0, 0)", company);
-			return Convert.ToInt32(Sql("select max(idCustomerInfo) from tblCustomerInfo where CompanyName = @p0", company));
+			site.Sql("insert into tblCustomerInfo (CompanyName, LastName, Newsletter1, Newsletter2, Newsletter3, Newsletter4) values (@p0, 'Smith', 0, 0, 0, 0)", company);
+			return Convert.ToInt32(site.Sql("select max(idCustomerInfo) from tblCustomerInfo where CompanyName = @p0", company));
 		}
 
 		private int NewKey(string key)
 		{
-			Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries) values ('DemoProject', '', 1, @p0, 0, 0, 5)", key);
-			return Convert.ToInt32(Sql("select idWASActivation from tblWASActivation where Entrykey = @p0", key));
+			site.Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries) values ('DemoProject', '', 1, @p0, 0, 0, 5)", key);
+			return Convert.ToInt32(site.Sql("select idWASActivation from tblWASActivation where Entrykey = @p0", key));
 		}
 
 		// A user of its own with the CreateKeys right (empty password, no password change due).
 		private SiteClient LogIn()
 		{
-			if (Count("select count(*) from tblUser where Username = 'customers'") == 0)
-				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
+			if (site.Count("select count(*) from tblUser where Username = 'customers'") == 0)
+				site.Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values ('customers', '', 0, 'english', 1, 0, 1, 1, 1, 1, 25, 'DD/MM/YYYY')");
 			return site.LogIn("customers");
 		}
 
 		// The form name of the control with this id (inside the master page it carries a prefix).
-		private static string Name(string html, string id)
-		{
-			Match m = Regex.Match(html, "name=\"([^\"]*\\$" + id + "|" + id + ")\"");
-			Assert.True(m.Success, id + " not on the page");
-			return m.Groups[1].Value;
-		}
-
-		private static string Post(SiteClient client, string path, string html, string target, params string[] idValues)
-		{
-			var fields = new Dictionary<string, string>();
-			for (int i = 0; i < idValues.Length; i += 2)
-				fields[idValues[i].Contains(".") ? idValues[i] : Name(html, idValues[i])] = idValues[i + 1];
-			return client.PostBack(path, html, fields, target == null ? null : Target(html, target));
-		}
-
 		// The event target of the link button with this id.
-		private static string Target(string html, string id)
-		{
-			Match m = Regex.Match(html, "__doPostBack\\((?:'|&#39;)((?:[^'&]*\\$)?" + id + ")(?:'|&#39;)");
-			Assert.True(m.Success, id + " not on the page");
-			return m.Groups[1].Value;
-		}
-
-		private static string Ajax(SiteClient client, string type, string method, string body)
-		{
-			return client.Send("POST", "ajaxpro/" + type + ",LPWAS.ashx", "application/json", body, new Dictionary<string, string> { { "X-AjaxPro-Method", method } });
-		}
-
 		[Fact]
 		public void C1_SearchFindsByPartOfCompanyName()
 		{
@@ -100,26 +64,26 @@ namespace LPWAS.Tests
 			Assert.Contains("Please fill in 'Company name'.", answer);
 			answer = Post(client, "ManageCustomer.aspx", html, "lbSave", "tbCompanyname", "Acme C2", "tbLastname", "Doe");
 			Assert.Contains("The customer has been saved.", answer);
-			int id = Convert.ToInt32(Sql("select idCustomerInfo from tblCustomerInfo where CompanyName = 'Acme C2'"));
+			int id = Convert.ToInt32(site.Sql("select idCustomerInfo from tblCustomerInfo where CompanyName = 'Acme C2'"));
 
 			html = client.Get("ManageCustomer.aspx?MKWebRF_idCustomerInfo=" + id + "&PI=0");
 			Assert.Contains("Acme C2", html);
 			answer = Post(client, "ManageCustomer.aspx", html, "lbSave", "tbCity", "Berlin");
 			Assert.Contains("The customer has been saved.", answer);
-			Assert.Equal("Berlin", Sql("select City from tblCustomerInfo where idCustomerInfo = @p0", id));
+			Assert.Equal("Berlin", site.Sql("select City from tblCustomerInfo where idCustomerInfo = @p0", id));
 		}
 
 		[Fact]
 		public void C3_DeleteCustomerWithItsKeyLinks()
 		{
 			int id = NewCustomer("Gone C3");
-			Sql("insert into tblCustomerInfoWASActivation (idxCustomerInfo, idxWASActivation) values (@p0, @p1)", id, NewKey("KEY-C3"));
+			site.Sql("insert into tblCustomerInfoWASActivation (idxCustomerInfo, idxWASActivation) values (@p0, @p1)", id, NewKey("KEY-C3"));
 			var client = LogIn();
 			string html = client.Get("ManageCustomer.aspx?MKWebRF_idCustomerInfo=" + id + "&PI=0");
 			Post(client, "ManageCustomer.aspx", html, "lbDelete", "hfDoDelete", "true");
 			Assert.EndsWith("ManageCustomers.aspx", client.LastUrl.AbsolutePath);
-			Assert.Equal(0, Count("select count(*) from tblCustomerInfo where idCustomerInfo = @p0", id));
-			Assert.Equal(0, Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0", id));
+			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfo where idCustomerInfo = @p0", id));
+			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0", id));
 		}
 
 		[Fact]
@@ -142,11 +106,11 @@ namespace LPWAS.Tests
 			string answer = Post(client, "ManageCustomer.aspx", html, null, "tbKey", "KEY-C4-7788");
 			Assert.Contains("The key has been saved and assigned to the customer, if one was given.", answer);
 			Assert.Contains("KEY-C4-7788", answer);
-			Assert.Equal(1, Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0 and idxWASActivation = @p1", id, keyId));
+			Assert.Equal(1, site.Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0 and idxWASActivation = @p1", id, keyId));
 
 			answer = client.Get("ManageCustomer.aspx?MKWebRF_idWASActivation=" + keyId + "&MKWebRF_idCustomerInfo=" + id + "&PI=0");
 			Assert.Contains("The key assignment has been removed.", answer);
-			Assert.Equal(0, Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0", id));
+			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0", id));
 		}
 
 		[Fact]
@@ -158,7 +122,7 @@ namespace LPWAS.Tests
 			html = Post(client, "ManageCustomer.aspx", html, "lbSave", "tbCompanyname", "Newborn C4", "tbLastname", "Doe");
 			string answer = Post(client, "ManageCustomer.aspx", html, null, "tbKey", "KEY-C4-NEW");
 			Assert.Contains("KEY-C4-NEW", answer);
-			Assert.Equal(1, Count("select count(*) from tblCustomerInfoWASActivation where idxWASActivation = @p0 and idxCustomerInfo = (select idCustomerInfo from tblCustomerInfo where CompanyName = 'Newborn C4')", keyId));
+			Assert.Equal(1, site.Count("select count(*) from tblCustomerInfoWASActivation where idxWASActivation = @p0 and idxCustomerInfo = (select idCustomerInfo from tblCustomerInfo where CompanyName = 'Newborn C4')", keyId));
 		}
 
 		[Fact]
@@ -182,7 +146,7 @@ namespace LPWAS.Tests
 			popup = client.PostBack("lookup.aspx", popup, new Dictionary<string, string> { { "ddmbNewFields$r0c1", "Newco C5" }, { "ddmbNewFields$r2c1", "Neu" } }, "lbSave");
 			Assert.Contains("value=\"done\"", popup);
 			string result = Ajax(client, "LicenseView", "GetLookupResult", "{\"field\":\"customer\"}");
-			int newId = Convert.ToInt32(Sql("select idCustomerInfo from tblCustomerInfo where CompanyName = 'Newco C5' and LastName = 'Neu'"));
+			int newId = Convert.ToInt32(site.Sql("select idCustomerInfo from tblCustomerInfo where CompanyName = 'Newco C5' and LastName = 'Neu'"));
 			Assert.Contains("\"value\":\"" + newId + "#Newco C5\"", result);
 		}
 
@@ -194,7 +158,7 @@ namespace LPWAS.Tests
 			var client = site.NewClient();
 			string answer = client.Get("SendCustomerInfo.aspx?companyname=Sender%20P2&firstname=Ann&lastname=Lee&projectname=DemoProject&entrykey=KEY-P2&newsletter1=yes");
 			Assert.StartsWith("SendCustomerInfo ends with: ", answer);
-			Assert.Equal(1, Count("select count(*) from tblCustomerInfo where CompanyName = 'Sender P2' and FirstName = 'Ann' and Newsletter1 = 1"));
+			Assert.Equal(1, site.Count("select count(*) from tblCustomerInfo where CompanyName = 'Sender P2' and FirstName = 'Ann' and Newsletter1 = 1"));
 			Assert.StartsWith("Please fill in 'Companyname'.", client.Get("SendCustomerInfo.aspx?firstname=Ann&lastname=Lee&projectname=DemoProject"));
 			Assert.StartsWith("The project you specified doesn't exist!", client.Get("SendCustomerInfo.aspx?companyname=X&firstname=Ann&lastname=Lee&projectname=NoSuchProject"));
 		}

@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
+using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
@@ -19,44 +20,26 @@ namespace LPWAS.Tests
 			this.site = site;
 		}
 
-		private object Sql(string sql, params object[] args)
-		{
-			return site.Sql(sql, args);
-		}
-
-		private int Count(string sql, params object[] args)
-		{
-			return Convert.ToInt32(Sql(sql, args));
-		}
-
 		private void NewKey(string key, string module, int tries, int maxTries)
 		{
-			Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries) values ('DemoProject', @p1, 2, @p0, 0, @p2, @p3)", key, module, tries, maxTries);
+			site.Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries) values ('DemoProject', @p1, 2, @p0, 0, @p2, @p3)", key, module, tries, maxTries);
 		}
 
 		// A user with the CreateKeys right (not an administrator) to whom DemoProject is assigned.
 		private SiteClient LogIn()
 		{
-			if (Count("select count(*) from tblUser where Username = 'keys'") == 0)
+			if (site.Count("select count(*) from tblUser where Username = 'keys'") == 0)
 			{
-				Sql("insert into tblUser (Username, Alias, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
+				site.Sql("insert into tblUser (Username, Alias, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values ('keys', 'keys', '', 0, 'english', 1, 0, 0, 0, 1, 0, 25, 'DD/MM/YYYY')");
-				if (Count("select count(*) from tblProject where ProjectId = 'DemoProject'") == 0)
-					Sql("insert into tblProject (ProjectId, Projectname) values ('DemoProject', 'Demo project')");
-				Sql("insert into tblProjectUser (idxProject, idxUser) values ((select idProject from tblProject where ProjectId = 'DemoProject'), (select idUser from tblUser where Username = 'keys'))");
+				if (site.Count("select count(*) from tblProject where ProjectId = 'DemoProject'") == 0)
+					site.Sql("insert into tblProject (ProjectId, Projectname) values ('DemoProject', 'Demo project')");
+				site.Sql("insert into tblProjectUser (idxProject, idxUser) values ((select idProject from tblProject where ProjectId = 'DemoProject'), (select idUser from tblUser where Username = 'keys'))");
 			}
 			return site.LogIn("keys");
 		}
 
 		// Posts the form back with the fields given by control id (inside the master page they carry a prefix).
-		private static string Post(SiteClient client, string path, string html, string target, params string[] idValues)
-		{
-			var fields = new Dictionary<string, string>();
-			for (int i = 0; i < idValues.Length; i += 2)
-				fields["ctl00$cphMainPage$" + idValues[i]] = idValues[i + 1];
-			return client.PostBack(path, html, fields, target == null ? null : "ctl00$cphMainPage$" + target);
-		}
-
 		private static string Label(string html, string id)
 		{
 			Match m = Regex.Match(html, "id=\"ctl00_cphMainPage_" + id + "\"[^>]*>(.*?)</span>", RegexOptions.Singleline);
@@ -69,28 +52,28 @@ namespace LPWAS.Tests
 			var client = LogIn();
 			string html = client.Get("AddKey.aspx");
 			html = Post(client, "AddKey.aspx", html, "ddlActivation", "ddlProjects", "DemoProject", "ddlActivation", "MA");
-			client.Send("POST", "ajaxpro/AddKey,LPWAS.ashx", "application/json", "{\"module\":\"102\"}", new Dictionary<string, string> { { "X-AjaxPro-Method", "ModuleChange" } });
+			Ajax(client, "AddKey", "ModuleChange", "{\"module\":\"102\"}");
 			string answer = Post(client, "AddKey.aspx", html, "lbSave", "ddlProjects", "DemoProject", "ddlActivation", "MA", "tbEntrykey", "K1-KEY", "tbMaxTries", "7", "tbExternalGroup", "Group K1");
 			Assert.Equal("The key has been saved.", Label(answer, "lblError"));
-			Assert.Equal(1, Count("select count(*) from tblWASActivation where Entrykey = 'K1-KEY' and Projectname = 'DemoProject' and ModuleID = '102' and Keytype = 2 and MaxTries = 7 and ExternalGroup = 'Group K1' and CreatedBy = 'keys'"));
+			Assert.Equal(1, site.Count("select count(*) from tblWASActivation where Entrykey = 'K1-KEY' and Projectname = 'DemoProject' and ModuleID = '102' and Keytype = 2 and MaxTries = 7 and ExternalGroup = 'Group K1' and CreatedBy = 'keys'"));
 
 			answer = Post(client, "AddKey.aspx", html, "lbSave", "ddlProjects", "DemoProject", "ddlActivation", "MA", "tbEntrykey", "K1-KEY");
 			Assert.Equal("An entry with this key already exists.", Label(answer, "lblError"));
-			Assert.Equal(1, Count("select count(*) from tblWASActivation where Entrykey = 'K1-KEY'"));
+			Assert.Equal(1, site.Count("select count(*) from tblWASActivation where Entrykey = 'K1-KEY'"));
 		}
 
 		[Fact]
 		public void K2_SerialNumbersShownAndStored_MaxTriesNotANumberRefused()
 		{
 			var client = LogIn();
-			int before = Count("select count(*) from tblWASActivation where Keytype = 2 and ModuleID = '101'");
+			int before = site.Count("select count(*) from tblWASActivation where Keytype = 2 and ModuleID = '101'");
 			string html = client.Get("CreateSerialnumber.aspx");
 			string answer = Post(client, "CreateSerialnumber.aspx", html, "lbSave", "ddlProjects", "DemoProject", "ddlModules", "101", "ddlNumberOfSNs", "3", "chkStoreInDB", "on", "tbMaxTries", "4");
 			string[] keys = Label(answer, "lblKeys").Split(new[] { "<br/>" }, StringSplitOptions.RemoveEmptyEntries);
 			Assert.Equal(3, keys.Length);
 			foreach (string key in keys)
-				Assert.Equal(1, Count("select count(*) from tblWASActivation where Entrykey = @p0 and Keytype = 2 and ModuleID = '101' and MaxTries = 4", key));
-			Assert.Equal(before + 3, Count("select count(*) from tblWASActivation where Keytype = 2 and ModuleID = '101'"));
+				Assert.Equal(1, site.Count("select count(*) from tblWASActivation where Entrykey = @p0 and Keytype = 2 and ModuleID = '101' and MaxTries = 4", key));
+			Assert.Equal(before + 3, site.Count("select count(*) from tblWASActivation where Keytype = 2 and ModuleID = '101'"));
 
 			answer = Post(client, "CreateSerialnumber.aspx", html, "lbSave", "ddlProjects", "DemoProject", "ddlModules", "101", "tbMaxTries", "x");
 			Assert.Equal("'Max. tries' must be a valid number.", Label(answer, "lblError"));
@@ -106,7 +89,7 @@ namespace LPWAS.Tests
 			string answer = Post(client, "CreateAdditionalKey.aspx", html, "lbSave", "tbInstCode", "1234ABCD", "chkStoreInDB", "on");
 			string key = Label(answer, "lblKeys").Replace("<br/>", "");
 			Assert.Matches("^[0-9A-Z]{5}(-[0-9A-Z]{5}){4}$", key);
-			Assert.Equal(1, Count("select count(*) from tblWASActivation where Entrykey = @p0 and Keytype = 1", key));
+			Assert.Equal(1, site.Count("select count(*) from tblWASActivation where Entrykey = @p0 and Keytype = 1", key));
 
 			answer = Post(client, "CreateAdditionalKey.aspx", html, "lbSave", "tbInstCode", "GGGGGGGG");
 			Assert.Equal("'Installation code (1)' must be a valid hexadecimal number.", Label(answer, "lblError"));
@@ -130,7 +113,7 @@ namespace LPWAS.Tests
 			answer = Post(client, "AddActivationRequest.aspx", html, "lbSave", request);
 			string key = Label(answer, "lblKeys");
 			Assert.Matches("^[0-9A-Z]{5}(-[0-9A-Z]{5}){4}$", key);
-			Assert.Equal(1, Count("select Tries from tblWASActivation where Entrykey = 'K4-KEY'"));
+			Assert.Equal(1, site.Count("select Tries from tblWASActivation where Entrykey = 'K4-KEY'"));
 
 			// the one try is used up: the page asks to raise the maximum, the script confirms and posts back
 			answer = Post(client, "AddActivationRequest.aspx", html, "lbSave", request);
@@ -139,7 +122,7 @@ namespace LPWAS.Tests
 			var confirmed = new List<string>(request) { "hfRaiseMaxTriesConfirmResult", "create" };
 			answer = Post(client, "AddActivationRequest.aspx", answer, null, confirmed.ToArray());
 			Assert.Equal(key, Label(answer, "lblKeys"));
-			Assert.Equal(2, Count("select MaxTries from tblWASActivation where Entrykey = 'K4-KEY'"));
+			Assert.Equal(2, site.Count("select MaxTries from tblWASActivation where Entrykey = 'K4-KEY'"));
 		}
 
 		[Fact]
@@ -173,7 +156,7 @@ namespace LPWAS.Tests
 			html = Post(client, "AddKey.aspx", html, "ddlActivation", "ddlProjects", "DemoProject", "ddlActivation", "MA");
 			string answer = Post(client, "AddKey.aspx", html, "lbSave", "ddlProjects", "DemoProject", "ddlActivation", "MA", "tbEntrykey", "K5-KEY", "tbNotice", "31.12.2030");
 			Assert.Equal("The key has been saved.", Label(answer, "lblError"));
-			Assert.Equal("31.12.2030", Sql("select Notice from tblWASActivation where Entrykey = 'K5-KEY'"));
+			Assert.Equal("31.12.2030", site.Sql("select Notice from tblWASActivation where Entrykey = 'K5-KEY'"));
 		}
 
 		// A browser posts a text area's content without the one line break after its start tag.
@@ -192,7 +175,7 @@ namespace LPWAS.Tests
 			string html = client.Get("AddKey.aspx");
 			html = Post(client, "AddKey.aspx", html, "ddlActivation", "ddlProjects", "DemoProject", "ddlActivation", "MA");
 			Post(client, "AddKey.aspx", html, "lbSave", "ddlProjects", "DemoProject", "ddlActivation", "MA", "tbEntrykey", "K6-KEY", "tbNotice", TextArea(html, "tbNotice"));
-			Assert.Equal(1, Count("select count(*) from tblWASActivation where Entrykey = 'K6-KEY' and isnull(Notice, '') = ''"));
+			Assert.Equal(1, site.Count("select count(*) from tblWASActivation where Entrykey = 'K6-KEY' and isnull(Notice, '') = ''"));
 		}
 	}
 }

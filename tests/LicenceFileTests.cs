@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
+using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
@@ -18,69 +19,37 @@ namespace LPWAS.Tests
 			this.site = site;
 		}
 
-		private object Sql(string sql, params object[] args)
-		{
-			return site.Sql(sql, args);
-		}
-
-		private int Count(string sql, params object[] args)
-		{
-			return Convert.ToInt32(Sql(sql, args));
-		}
-
 		private int NewKey(string key)
 		{
-			Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey) values ('DemoProject', 'Licence', 3, @p0)", key);
-			return Count("select max(idWASActivation) from tblWASActivation where Entrykey = @p0", key);
+			site.Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey) values ('DemoProject', 'Licence', 3, @p0)", key);
+			return site.Count("select max(idWASActivation) from tblWASActivation where Entrykey = @p0", key);
 		}
 
 		// A licence file of a new key with the licence values copy protection 0, manufacturer "Maker" and file id hex 1A.
 		private int NewLicenceFile(string key)
 		{
 			int idKey = NewKey(key);
-			Sql("insert into tblLicValueSet (LVSName, Sourcetype) values (@p0, 1)", key + ".lic");
-			int idSet = Count("select max(idLicValueSet) from tblLicValueSet where LVSName = @p0", key + ".lic");
-			Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values (@p0, @p1)", idSet, idKey);
-			Sql("insert into tblLicValueGroup (idxLicValueSet, Grouptype, ModuleId) values (@p0, 0, '')", idSet);
-			int idGroup = Count("select max(idLicValueGroup) from tblLicValueGroup where idxLicValueSet = @p0", idSet);
-			Sql("insert into tblLicValuePart (idxLicValueGroup, Parttype) values (@p0, 0)", idGroup);
-			int idPart = Count("select max(idLicValuePart) from tblLicValuePart where idxLicValueGroup = @p0", idGroup);
-			Sql("insert into tblLicValue (idxLicValuePart, LVToken, LVValue, IsVisible, IsSystem) values (@p0, 1, '0', 1, 0), (@p0, 3, 'Maker', 1, 0), (@p0, 6, '1A', 1, 0)", idPart);
+			site.Sql("insert into tblLicValueSet (LVSName, Sourcetype) values (@p0, 1)", key + ".lic");
+			int idSet = site.Count("select max(idLicValueSet) from tblLicValueSet where LVSName = @p0", key + ".lic");
+			site.Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values (@p0, @p1)", idSet, idKey);
+			site.Sql("insert into tblLicValueGroup (idxLicValueSet, Grouptype, ModuleId) values (@p0, 0, '')", idSet);
+			int idGroup = site.Count("select max(idLicValueGroup) from tblLicValueGroup where idxLicValueSet = @p0", idSet);
+			site.Sql("insert into tblLicValuePart (idxLicValueGroup, Parttype) values (@p0, 0)", idGroup);
+			int idPart = site.Count("select max(idLicValuePart) from tblLicValuePart where idxLicValueGroup = @p0", idGroup);
+			site.Sql("insert into tblLicValue (idxLicValuePart, LVToken, LVValue, IsVisible, IsSystem) values (@p0, 1, '0', 1, 0), (@p0, 3, 'Maker', 1, 0), (@p0, 6, '1A', 1, 0)", idPart);
 			return idSet;
 		}
 
 		// A user of its own with the ViewAndModify right only.
 		private SiteClient LogIn()
 		{
-			if (Count("select count(*) from tblUser where Username = 'licences'") == 0)
-				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
+			if (site.Count("select count(*) from tblUser where Username = 'licences'") == 0)
+				site.Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values ('licences', '', 0, 'english', 1, 0, 1, 0, 0, 0, 25, 'DD/MM/YYYY')");
 			return site.LogIn("licences");
 		}
 
 		// Posts the page back with the fields (by control id) and, when named, a link button or image button as event.
-		private static string Post(SiteClient client, string path, string html, string target, params string[] idValues)
-		{
-			var fields = new Dictionary<string, string>();
-			for (int i = 0; i < idValues.Length; i += 2)
-			{
-				string id = Regex.Replace(idValues[i], "\\.[xy]$", "");
-				Match m = Regex.Match(html, "name=\"([^\"]*\\$" + id + ")\"");
-				Assert.True(m.Success, id + " not on the page");
-				fields[m.Groups[1].Value + idValues[i].Substring(id.Length)] = idValues[i + 1];
-			}
-			string eventTarget = null;
-			if (target != null)
-				eventTarget = Regex.Match(html, "__doPostBack\\(&#39;([\\w$]*" + target + ")&#39;").Groups[1].Value;
-			return client.PostBack(path, html, fields, eventTarget);
-		}
-
-		private static string Value(string html, string id)
-		{
-			Match m = Regex.Match(html, "<input[^>]*value=\"([^\"]*)\"[^>]*id=\"[^\"]*" + id + "\"");
-			return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : "";
-		}
-
 		[Fact]
 		public void L1_ValuesSavedAndCopyProtectionNeedsInstallationCode()
 		{
@@ -112,7 +81,7 @@ namespace LPWAS.Tests
 			Assert.Contains("LicenseView.aspx?MKWebRF_idLicValueSet=" + idSet + "&AccIdx=2", client.LastUrl.PathAndQuery);
 			Assert.Matches("ModuleView\\.aspx\\?MKWebRF_idLicValueSet=" + idSet + "&amp;MKWebRF_idLicValueGroup=\\d+&amp;MKWebRF_ModuleId=102&amp;MKWebRF_Desciption=DemoProject&amp;PI=0\">102</a></td><td>DemoProject</td><td>3</td><td>Module type 1 \\(U\\)</td><td>31/12/2030</td>", answer);
 			Assert.DoesNotContain("grid_column/U", answer);
-			Assert.Equal("3", Sql("select LV.LVChangeValue from tblLicValue LV inner join tblLicValuePart P on LV.idxLicValuePart = P.idLicValuePart " +
+			Assert.Equal("3", site.Sql("select LV.LVChangeValue from tblLicValue LV inner join tblLicValuePart P on LV.idxLicValuePart = P.idLicValuePart " +
 				"inner join tblLicValueGroup G on P.idxLicValueGroup = G.idLicValueGroup where G.idxLicValueSet = @p0 and G.ModuleId = '102' and LV.LVToken = 1", idSet));
 		}
 
@@ -127,7 +96,7 @@ namespace LPWAS.Tests
 			Assert.Contains("Please fill in &#39;Parameter&#39;.", answer.Replace("'", "&#39;"));
 			answer = Post(client, path, html, "lbSave", "tbParameter", "Colour", "tbValue", "blue");
 			Assert.Matches("DataView\\.aspx\\?MKWebRF_idLicValueSet=" + idSet + "&amp;MKWebRF_idLicValueGroup=\\d+&amp;MKWebRF_idLicValuePart=\\d+&amp;MKWebRF_Parameter=Colour", answer);
-			Assert.Equal(1, Count("select count(*) from tblLicValuePart P inner join tblLicValueGroup G on P.idxLicValueGroup = G.idLicValueGroup where G.idxLicValueSet = @p0 and P.Partname = 'Colour'", idSet));
+			Assert.Equal(1, site.Count("select count(*) from tblLicValuePart P inner join tblLicValueGroup G on P.idxLicValueGroup = G.idLicValueGroup where G.idxLicValueSet = @p0 and P.Partname = 'Colour'", idSet));
 		}
 
 		[Fact]
@@ -139,8 +108,8 @@ namespace LPWAS.Tests
 			Post(client, "ModuleView.aspx?MKWebRF_idLicValueGroup=-1&MKWebRF_idLicValueSet=" + idSet, html, "lbSave", "ddlModuleId", "103");
 			html = client.Get("DataView.aspx?MKWebRF_idLicValuePart=-1&MKWebRF_idLicValueGroup=-1&MKWebRF_idLicValueSet=" + idSet);
 			Post(client, "DataView.aspx?MKWebRF_idLicValuePart=-1&MKWebRF_idLicValueGroup=-1&MKWebRF_idLicValueSet=" + idSet, html, "lbSave", "tbParameter", "Size");
-			string idModule = Sql("select idLicValueGroup from tblLicValueGroup where idxLicValueSet = @p0 and Grouptype = 1", idSet).ToString();
-			string idData = Sql("select P.idLicValuePart from tblLicValuePart P inner join tblLicValueGroup G on P.idxLicValueGroup = G.idLicValueGroup where G.idxLicValueSet = @p0 and G.Grouptype = 2", idSet).ToString();
+			string idModule = site.Sql("select idLicValueGroup from tblLicValueGroup where idxLicValueSet = @p0 and Grouptype = 1", idSet).ToString();
+			string idData = site.Sql("select P.idLicValuePart from tblLicValuePart P inner join tblLicValueGroup G on P.idxLicValueGroup = G.idLicValueGroup where G.idxLicValueSet = @p0 and G.Grouptype = 2", idSet).ToString();
 
 			string path = "LicenseView.aspx?MKWebRF_idLicValueSet=" + idSet;
 			html = client.Get(path);
@@ -150,8 +119,8 @@ namespace LPWAS.Tests
 			Assert.Contains("deleteData(&#39;" + idSet + "&#39;, &#39;", html);
 			html = Post(client, path, html, null, "hfIdData", idData);
 			Assert.Contains("The data has been deleted.", html);
-			Assert.Equal(0, Count("select count(*) from tblLicValueGroup where idLicValueGroup = @p0", idModule));
-			Assert.Equal(0, Count("select count(*) from tblLicValuePart where idLicValuePart = @p0", idData));
+			Assert.Equal(0, site.Count("select count(*) from tblLicValueGroup where idLicValueGroup = @p0", idModule));
+			Assert.Equal(0, site.Count("select count(*) from tblLicValuePart where idLicValuePart = @p0", idData));
 		}
 
 		[Fact]
@@ -164,7 +133,7 @@ namespace LPWAS.Tests
 			string html = client.Get(path);
 			Assert.Contains("Please fill in &#39;Key&#39;.", Post(client, path, html, "lbDoCopyLicense", "tbCopyLicenseKey", "").Replace("'", "&#39;"));
 			string answer = Post(client, path, html, "lbDoCopyLicense", "tbCopyLicenseKey", "KEY-L5-TO");
-			int idCopy = Count("select idxLicValueSet from tblLVSActivation where idxWASActivation = @p0", idKey);
+			int idCopy = site.Count("select idxLicValueSet from tblLVSActivation where idxWASActivation = @p0", idKey);
 			Assert.NotEqual(idSet, idCopy);
 			Assert.EndsWith("LicenseView.aspx?MKWebRF_idLicValueSet=" + idCopy, client.LastUrl.PathAndQuery);
 			Assert.Equal("Maker", Value(answer, "tbManufacturer"));
@@ -178,26 +147,26 @@ namespace LPWAS.Tests
 			string path = "LicenseView.aspx?MKWebRF_idLicValueSet=" + idSet;
 			Post(client, path, client.Get(path), "lbDeleteLicense");
 			Assert.EndsWith("ManageActivations.aspx?showgrid=licencefiles", client.LastUrl.PathAndQuery);
-			Assert.Equal(0, Count("select count(*) from tblLicValueSet where idLicValueSet = @p0", idSet));
-			Assert.Equal(0, Count("select count(*) from tblLVSActivation where idxLicValueSet = @p0", idSet));
-			Assert.Equal(0, Count("select count(*) from tblLicValueGroup where idxLicValueSet = @p0", idSet));
+			Assert.Equal(0, site.Count("select count(*) from tblLicValueSet where idLicValueSet = @p0", idSet));
+			Assert.Equal(0, site.Count("select count(*) from tblLVSActivation where idxLicValueSet = @p0", idSet));
+			Assert.Equal(0, site.Count("select count(*) from tblLicValueGroup where idxLicValueSet = @p0", idSet));
 		}
 
 		[Fact]
 		public void L7_CustomerLinkedAndUnlinked()
 		{
 			int idSet = NewLicenceFile("KEY-L7");
-			Sql("insert into tblCustomerInfo (CompanyName, LastName) values ('Licensee L7', 'Smith')");
-			string idCustomer = Sql("select max(idCustomerInfo) from tblCustomerInfo where CompanyName = 'Licensee L7'").ToString();
+			site.Sql("insert into tblCustomerInfo (CompanyName, LastName) values ('Licensee L7', 'Smith')");
+			string idCustomer = site.Sql("select max(idCustomerInfo) from tblCustomerInfo where CompanyName = 'Licensee L7'").ToString();
 			var client = LogIn();
 			string path = "LicenseView.aspx?MKWebRF_idLicValueSet=" + idSet;
 			// what the lookup script does with the customer picked: the id into hfCustomerResult, then a postback
 			string html = Post(client, path, client.Get(path), null, "hfCustomerResult", idCustomer);
 			Assert.Contains(">Licensee L7</a>", html);
-			Assert.Equal(1, Count("select count(*) from tblCustomerInfoWASActivation CIA inner join tblLVSActivation A on A.idxWASActivation = CIA.idxWASActivation where A.idxLicValueSet = @p0", idSet));
+			Assert.Equal(1, site.Count("select count(*) from tblCustomerInfoWASActivation CIA inner join tblLVSActivation A on A.idxWASActivation = CIA.idxWASActivation where A.idxLicValueSet = @p0", idSet));
 			html = Post(client, path, html, null, "imgbtnClearCustomer.x", "2", "imgbtnClearCustomer.y", "2");
 			Assert.DoesNotContain(">Licensee L7</a>", html);
-			Assert.Equal(0, Count("select count(*) from tblCustomerInfoWASActivation CIA inner join tblLVSActivation A on A.idxWASActivation = CIA.idxWASActivation where A.idxLicValueSet = @p0", idSet));
+			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfoWASActivation CIA inner join tblLVSActivation A on A.idxWASActivation = CIA.idxWASActivation where A.idxLicValueSet = @p0", idSet));
 		}
 
 		// The panes whose content the accordion shows (a hidden one is <div style="display:none;">).

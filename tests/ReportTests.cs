@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
@@ -18,28 +19,23 @@ namespace LPWAS.Tests
 			this.site = site;
 		}
 
-		private object Sql(string sql, params object[] args)
-		{
-			return site.Sql(sql, args);
-		}
-
 		// A key of the project with one request (and its installation code) in its history.
 		private void Key(string key, int keytype, bool locked, int requesttype, int result, string instcode, string project = "DemoProject")
 		{
-			if (Convert.ToInt32(Sql("select count(*) from tblWASActivation where Entrykey = @p0", key)) > 0)
+			if (Convert.ToInt32(site.Sql("select count(*) from tblWASActivation where Entrykey = @p0", key)) > 0)
 				return;
-			Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries, Created) values (@p0, 'M1', @p1, @p2, @p3, 1, 5, '2024-02-01 10:00:00')", project, keytype, key, locked);
-			Sql("insert into tblWASRequest (RequestTime, Requesttype, Result, Projectname, ModuleID, TheKey, Customername) values ('2024-02-01 10:00:00', @p0, @p1, @p2, 'M1', @p3, 'Customer')", requesttype, result, project, key);
-			Sql("insert into tblHistory (idxWASRequest, idxWASActivation, Result) values ((select idWASRequest from tblWASRequest where TheKey = @p0), (select idWASActivation from tblWASActivation where Entrykey = @p0), 1)", key);
+			site.Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries, Created) values (@p0, 'M1', @p1, @p2, @p3, 1, 5, '2024-02-01 10:00:00')", project, keytype, key, locked);
+			site.Sql("insert into tblWASRequest (RequestTime, Requesttype, Result, Projectname, ModuleID, TheKey, Customername) values ('2024-02-01 10:00:00', @p0, @p1, @p2, 'M1', @p3, 'Customer')", requesttype, result, project, key);
+			site.Sql("insert into tblHistory (idxWASRequest, idxWASActivation, Result) values ((select idWASRequest from tblWASRequest where TheKey = @p0), (select idWASActivation from tblWASActivation where Entrykey = @p0), 1)", key);
 			if (instcode != null)
-				Sql("insert into tblInstCode (idxWASRequest, Code, InstCode) values ((select idWASRequest from tblWASRequest where TheKey = @p0), 1, @p1)", key, instcode);
+				site.Sql("insert into tblInstCode (idxWASRequest, Code, InstCode) values ((select idWASRequest from tblWASRequest where TheKey = @p0), 1, @p1)", key, instcode);
 		}
 
 		// A user with the Reports and ViewAndModify rights (empty password), showing the key and project of requests.
 		private SiteClient LogIn(string user, bool admin)
 		{
-			if (Convert.ToInt32(Sql("select count(*) from tblUser where Username = @p0", user)) == 0)
-				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat, DisplayFieldsWASRequest) " +
+			if (Convert.ToInt32(site.Sql("select count(*) from tblUser where Username = @p0", user)) == 0)
+				site.Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat, DisplayFieldsWASRequest) " +
 					"values (@p0, '', 0, 'english', 1, @p1, 1, 0, 0, 1, 500, 'DD/MM/YYYY', '100;39;85;69')", user, admin);
 			return site.LogIn(user);
 		}
@@ -52,14 +48,6 @@ namespace LPWAS.Tests
 			return string.Join(",", Regex.Matches(grid.Value, prefix + "[A-Za-z0-9]+").Cast<Match>().Select(m => m.Value.Substring(prefix.Length)).Distinct().OrderBy(k => k));
 		}
 
-		private static string Post(SiteClient client, string html, string target, params string[] idValues)
-		{
-			var fields = new Dictionary<string, string>();
-			for (int i = 0; i < idValues.Length; i += 2)
-				fields[Regex.Match(html, "name=\"([^\"]*\\$" + idValues[i] + ")\"").Groups[1].Value] = idValues[i + 1];
-			return client.PostBack("Report.aspx", html, fields, "ctl00$cphMainPage$" + target);
-		}
-
 		[Fact]
 		public void R1_ReportListWithHelpAndProjectPreset()
 		{
@@ -67,7 +55,7 @@ namespace LPWAS.Tests
 			string html = client.Get("Reports.aspx");
 			Assert.Equal(13, Regex.Matches(html, "<td><a href=\"Report\\.aspx\\?openreport=\\w+\">").Count);
 			Assert.Contains("help/index.htm?reports.htm", html);
-			client.Send("POST", "ajaxpro/Reports,LPWAS.ashx", "application/json", "{\"project\":\"DemoProject\"}", new Dictionary<string, string> { { "X-AjaxPro-Method", "SetProjectName" } });
+			Ajax(client, "Reports", "SetProjectName", "{\"project\":\"DemoProject\"}");
 			Assert.Contains("<option selected=\"selected\" value=\"DemoProject\">", client.Get("Report.aspx?openreport=activation"));
 		}
 
@@ -83,9 +71,9 @@ namespace LPWAS.Tests
 			Key("RPT-REACT2", 2, false, 1, 0, "RPT-IC-REACT");
 			Key("RPT-REUSE1", 1, false, 1, 0, "RPT-IC-REUSE");
 			Key("RPT-REUSE2", 1, false, 1, 0, "RPT-IC-REUSE");
-			Sql("insert into tblCustomerInfo (CompanyName, LastName, EntryKey, Projectname) values ('RPT-AddressCo', 'Smith', 'RPT-OK', 'DemoProject')");
-			Sql("insert into tblLicValueSet (LVSName, Sourcetype) values ('RPT-LicFile', 1)");
-			Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values ((select max(idLicValueSet) from tblLicValueSet where LVSName = 'RPT-LicFile'), (select idWASActivation from tblWASActivation where Entrykey = 'RPT-OK'))");
+			site.Sql("insert into tblCustomerInfo (CompanyName, LastName, EntryKey, Projectname) values ('RPT-AddressCo', 'Smith', 'RPT-OK', 'DemoProject')");
+			site.Sql("insert into tblLicValueSet (LVSName, Sourcetype) values ('RPT-LicFile', 1)");
+			site.Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values ((select max(idLicValueSet) from tblLicValueSet where LVSName = 'RPT-LicFile'), (select idWASActivation from tblWASActivation where Entrykey = 'RPT-OK'))");
 
 			const string all = "CHECK,ERR,LOCKED,MOVED,OK,REACT1,REACT2,REUSE1,REUSE2", successful = "LOCKED,OK,REACT1,REACT2,REUSE1,REUSE2";
 			var expected = new Dictionary<string, string> {
@@ -97,10 +85,10 @@ namespace LPWAS.Tests
 				Assert.True(kind.Value == Listed(client.Get("Report.aspx?openreport=" + kind.Key)), kind.Key + ": " + Listed(client.Get("Report.aspx?openreport=" + kind.Key)));
 
 			string html = client.Get("Report.aspx?openreport=requests");
-			Assert.Equal("REUSE1,REUSE2", Listed(Post(client, html, "lbSearch", "tbEntrykey", "RPT-REUSE")));
-			Assert.Equal("ERR", Listed(Post(client, html, "lbSearch", "ddlSearchField", "Result", "ddlSearchCondition", "=", "TextBoxSearchValue", "3005", "tbEntrykey", "RPT-")));
-			Assert.Equal("LicFile", Listed(Post(client, client.Get("Report.aspx?openreport=licensefiles"), "lbSearch", "tbEntrykey", "RPT-OK")));
-			Post(client, html, "lbGenerateReport");
+			Assert.Equal("REUSE1,REUSE2", Listed(Post(client, "Report.aspx", html, "lbSearch", "tbEntrykey", "RPT-REUSE")));
+			Assert.Equal("ERR", Listed(Post(client, "Report.aspx", html, "lbSearch", "ddlSearchField", "Result", "ddlSearchCondition", "=", "TextBoxSearchValue", "3005", "tbEntrykey", "RPT-")));
+			Assert.Equal("LicFile", Listed(Post(client, "Report.aspx", client.Get("Report.aspx?openreport=licensefiles"), "lbSearch", "tbEntrykey", "RPT-OK")));
+			Post(client, "Report.aspx", html, "lbGenerateReport");
 			Assert.EndsWith("/Requests.xlsx", client.LastUrl.AbsolutePath);
 			Assert.Equal(System.Net.HttpStatusCode.OK, client.LastStatus);
 		}
@@ -112,20 +100,20 @@ namespace LPWAS.Tests
 			Key("RPU-FOREIGN", 1, false, 1, 0, null, "ForeignProject");
 			foreach (string key in new[] { "RPU-MINE", "RPU-FOREIGN" }) // a licence file of each key, named as the key
 			{
-				Sql("insert into tblLicValueSet (LVSName, Sourcetype) values (@p0, 1)", key);
-				Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values ((select max(idLicValueSet) from tblLicValueSet where LVSName = @p0), (select idWASActivation from tblWASActivation where Entrykey = @p0))", key);
+				site.Sql("insert into tblLicValueSet (LVSName, Sourcetype) values (@p0, 1)", key);
+				site.Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values ((select max(idLicValueSet) from tblLicValueSet where LVSName = @p0), (select idWASActivation from tblWASActivation where Entrykey = @p0))", key);
 			}
-			if (Convert.ToInt32(Sql("select count(*) from tblProject where ProjectId = 'DemoProject'")) == 0)
-				Sql("insert into tblProject (ProjectId, Projectname) values ('DemoProject', 'DemoProject')");
+			if (Convert.ToInt32(site.Sql("select count(*) from tblProject where ProjectId = 'DemoProject'")) == 0)
+				site.Sql("insert into tblProject (ProjectId, Projectname) values ('DemoProject', 'DemoProject')");
 			var client = LogIn("reportsuser", false);
-			Sql("insert into tblProjectUser (idxProject, idxUser) values ((select min(idProject) from tblProject where ProjectId = 'DemoProject'), (select idUser from tblUser where Username = 'reportsuser'))");
+			site.Sql("insert into tblProjectUser (idxProject, idxUser) values ((select min(idProject) from tblProject where ProjectId = 'DemoProject'), (select idUser from tblUser where Username = 'reportsuser'))");
 			foreach (string kind in new[] { "activation", "requests", "licensefiles" })
 			{
 				string listed = Listed(client.Get("Report.aspx?openreport=" + kind), "RPU-");
 				Assert.Contains("MINE", listed);
 				Assert.DoesNotContain("FOREIGN", listed);
 			}
-			string export = client.Send("POST", "ajaxpro/GenerateExport,LPWAS.ashx", "application/json", "{\"type\":\"report\"}", new Dictionary<string, string> { { "X-AjaxPro-Method", "DoExport" } });
+			string export = Ajax(client, "GenerateExport", "DoExport", "{\"type\":\"report\"}");
 			string csv = client.Get(Regex.Match(export, "\"value\":\"([^\"#]+)").Groups[1].Value);
 			Assert.Contains("RPU-MINE", csv);
 			Assert.DoesNotContain("RPU-FOREIGN", csv);
@@ -140,7 +128,7 @@ namespace LPWAS.Tests
 		{
 			var client = LogIn("reports", true);
 			string html = client.Get("Report.aspx?openreport=requests");
-			string answer = Post(client, html, "lbSearch", "tbStartDate", "20/02/2024", "tbEndDate", "10/02/2024");
+			string answer = Post(client, "Report.aspx", html, "lbSearch", "tbStartDate", "20/02/2024", "tbEndDate", "10/02/2024");
 			Assert.Contains("&#39;From&#39; must not be later than &#39;To&#39;", answer.Replace("'", "&#39;"));
 		}
 

@@ -6,6 +6,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
@@ -21,32 +22,13 @@ namespace LPWAS.Tests
 			this.site = site;
 		}
 
-		private object Sql(string sql, params object[] args)
-		{
-			return site.Sql(sql, args);
-		}
-
 		// A user of its own with an empty password, no change due, all rights or none.
 		private int NewUser(string username, bool rights, bool active = true)
 		{
-			if (Sql("select idUser from tblUser where Username = @p0", username) == null)
-				Sql("insert into tblUser (Username, Password, ChangePassword, eMail, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
+			if (site.Sql("select idUser from tblUser where Username = @p0", username) == null)
+				site.Sql("insert into tblUser (Username, Password, ChangePassword, eMail, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values (@p0, '', 0, 'u@b.invalid', 'english', @p1, @p2, @p2, @p2, @p2, @p2, 25, 'DD/MM/YYYY')", username, active, rights);
-			return Convert.ToInt32(Sql("select idUser from tblUser where Username = @p0", username));
-		}
-
-		private static string Post(SiteClient client, string path, string html, string target, params string[] idValues)
-		{
-			var fields = new Dictionary<string, string>();
-			for (int i = 0; i < idValues.Length; i += 2)
-				fields[Regex.Match(html, "name=\"([^\"]*\\$" + idValues[i] + ")\"").Groups[1].Value] = idValues[i + 1];
-			string eventTarget = target == null ? null : Regex.Match(html, "__doPostBack\\(&#39;([\\w$]*" + target + ")&#39;").Groups[1].Value;
-			return client.PostBack(path, html, fields, eventTarget);
-		}
-
-		private string Ajax(SiteClient client, string method, string body)
-		{
-			return client.Send("POST", "ajaxpro/Tools,LPWAS.ashx", "application/json", body, new Dictionary<string, string> { { "X-AjaxPro-Method", method } });
+			return Convert.ToInt32(site.Sql("select idUser from tblUser where Username = @p0", username));
 		}
 
 		[Fact]
@@ -60,8 +42,8 @@ namespace LPWAS.Tests
 			Assert.Equal("/Login.aspx", client.LastUrl.AbsolutePath);
 
 			client = site.LogIn("admin");
-			Assert.Equal("/ChangePassword.aspx?idUser=" + Sql("select idUser from tblUser where Username = 'admin'"), client.LastUrl.PathAndQuery);
-			Assert.NotEqual(DBNull.Value, Sql("select LastLogin from tblUser where Username = 'admin'"));
+			Assert.Equal("/ChangePassword.aspx?idUser=" + site.Sql("select idUser from tblUser where Username = 'admin'"), client.LastUrl.PathAndQuery);
+			Assert.NotEqual(DBNull.Value, site.Sql("select LastLogin from tblUser where Username = 'admin'"));
 			string session = client.Cookies.GetCookies(client.LastUrl)["ASP.NET_SessionId"].Value;
 			Assert.True(Directory.Exists(Path.Combine(site.SiteDir, "pagecontent", "UserDirectories", session)));
 			html = client.Get(client.LastUrl.PathAndQuery);
@@ -75,7 +57,7 @@ namespace LPWAS.Tests
 			NewUser("inactive7", true, false);
 			Assert.Equal("/Login.aspx", site.LogIn("inactive7").LastUrl.AbsolutePath);
 			NewUser("haspw7", true);
-			Sql("update tblUser set Password = 'E5E9FA1BA31ECD1AE84F75CAAA474F3A663F05F4' where Username = 'haspw7'"); // SHA-1 of "secret"
+			site.Sql("update tblUser set Password = 'E5E9FA1BA31ECD1AE84F75CAAA474F3A663F05F4' where Username = 'haspw7'"); // SHA-1 of "secret"
 			Assert.Equal("/Login.aspx", site.LogIn("haspw7").LastUrl.AbsolutePath);
 		}
 
@@ -92,13 +74,13 @@ namespace LPWAS.Tests
 				Assert.Contains("Please enter a valid e-mail address.", Post(client, path, html, "lbSave", "tbNewPassword", "secret1", "tbRepetition", "secret1", "tbEmail", "none"));
 				Post(client, path, html, "lbSave", "tbNewPassword", "secret1", "tbRepetition", "secret1", "tbEmail", "a@b.invalid");
 				Assert.Equal("/Tools.aspx", client.LastUrl.AbsolutePath);
-				Assert.Equal("a@b.invalid", Sql("select eMail from tblUser where Username = 'admin' and ChangePassword = 0"));
+				Assert.Equal("a@b.invalid", site.Sql("select eMail from tblUser where Username = 'admin' and ChangePassword = 0"));
 				Assert.Equal("/Login.aspx", site.LogIn("admin").LastUrl.AbsolutePath);
 				Assert.Equal("/Tools.aspx", site.LogIn("admin", "secret1").LastUrl.AbsolutePath);
 			}
 			finally
 			{
-				Sql("update tblUser set Password = '', ChangePassword = 1, eMail = '' where Username = 'admin'");
+				site.Sql("update tblUser set Password = '', ChangePassword = 1, eMail = '' where Username = 'admin'");
 			}
 		}
 
@@ -145,11 +127,11 @@ namespace LPWAS.Tests
 				Assert.Contains("href=\"" + link + "\"", html);
 			Assert.Matches("href=\"Tools.aspx\\?action=logfile\" target=\"_blank\"|target=\"_blank\" href=\"Tools.aspx\\?action=logfile\"", html);
 
-			Assert.Contains("\"value\":\"pagecontent/InfoBox/t1_admin7_Import.xml\"", Ajax(client, "XML4Link", "{\"link\":\"Import\"}"));
+			Assert.Contains("\"value\":\"pagecontent/InfoBox/t1_admin7_Import.xml\"", Ajax(client, "Tools", "XML4Link", "{\"link\":\"Import\"}"));
 			string box = client.Get("pagecontent/InfoBox/t1_admin7_Import.xml");
 			Assert.Contains("<td id='InfoBoxHeader'>Import</td>", box);
 			Assert.Contains("<td colspan='2' id='InfoBoxDetail'>Import keys or module activations from a CSV file.</td>", box);
-			Assert.Contains("\"value\":\"\"", Ajax(client, "XML4Link", "{\"link\":\"AddKey\"}"));
+			Assert.Contains("\"value\":\"\"", Ajax(client, "Tools", "XML4Link", "{\"link\":\"AddKey\"}"));
 		}
 
 		[Fact]

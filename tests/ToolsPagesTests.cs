@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
@@ -21,25 +22,13 @@ namespace LPWAS.Tests
 			this.site = site;
 		}
 
-		private object Sql(string sql, params object[] args)
-		{
-			return site.Sql(sql, args);
-		}
-
 		// A user of its own with the Tools and CreateKeys rights (empty password, no password change due).
 		private SiteClient LogIn()
 		{
-			if (Convert.ToInt32(Sql("select count(*) from tblUser where Username = 'tools9'")) == 0)
-				Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
+			if (Convert.ToInt32(site.Sql("select count(*) from tblUser where Username = 'tools9'")) == 0)
+				site.Sql("insert into tblUser (Username, Password, ChangePassword, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values ('tools9', '', 0, 'english', 1, 1, 1, 1, 1, 1, 25, 'DD/MM/YYYY')");
 			return site.LogIn("tools9");
-		}
-
-		private static string Name(string html, string id)
-		{
-			Match m = Regex.Match(html, "(?:name=\"|__doPostBack\\(&#39;)([^\"&]*\\$" + id + "|" + id + ")(?:\"|&#39;)");
-			Assert.True(m.Success, id + " not on the page");
-			return m.Groups[1].Value;
 		}
 
 		// Posts the page's form back as multipart/form-data, as a browser does for a form with a file
@@ -50,7 +39,7 @@ namespace LPWAS.Tests
 			if (target != null)
 				fields["__EVENTTARGET"] = Name(html, target);
 			for (int i = 0; i < idValues.Length; i += 2)
-				fields[idValues[i].EndsWith(".x") || idValues[i].EndsWith(".y") ? Name(html, idValues[i].Substring(0, idValues[i].Length - 2)) + idValues[i].Substring(idValues[i].Length - 2) : Name(html, idValues[i])] = idValues[i + 1];
+				fields[Name(html, idValues[i])] = idValues[i + 1];
 			string b = "----t9" + Guid.NewGuid().ToString("N");
 			var sb = new StringBuilder();
 			foreach (var kv in fields)
@@ -68,18 +57,18 @@ namespace LPWAS.Tests
 			string html = client.Get("CompanyInformationView.aspx");
 			string answer = Post(client, "CompanyInformationView.aspx", html, "lbSave", "uploadLogo", "", "", "tbCompanyName", "Acme T5");
 			Assert.Contains("The company information has been saved.", answer);
-			Assert.Equal("Acme T5", Sql("select CompanyName from tblCompanyInformation"));
+			Assert.Equal("Acme T5", site.Sql("select CompanyName from tblCompanyInformation"));
 			Assert.Contains("value=\"Acme T5\"", client.Get("CompanyInformationView.aspx"));
 
 			Assert.Contains("Please fill in &#39;Logo&#39;.", Post(client, "CompanyInformationView.aspx", answer, null, "uploadLogo", "", "", "imgbtnUpload.x", "2", "imgbtnUpload.y", "2").Replace("'", "&#39;"));
 			html = Post(client, "CompanyInformationView.aspx", answer, null, "uploadLogo", "t5logo.png", "PNGDATA-T5", "imgbtnUpload.x", "2", "imgbtnUpload.y", "2");
-			Assert.Equal("t5logo.png", Sql("select Logo from tblCompanyInformation"));
+			Assert.Equal("t5logo.png", site.Sql("select Logo from tblCompanyInformation"));
 			Assert.Equal("PNGDATA-T5", File.ReadAllText(Path.Combine(site.SiteDir, "pagecontent", "img", "t5logo.png")));
 			Assert.Matches("<img[^>]*src=\"[^\"]*pagecontent/img/t5logo.png\"[^>]*class=\"companylogo\"|class=\"companylogo\"[^>]*src=\"[^\"]*pagecontent/img/t5logo.png\"", client.Get("Tools.aspx"));
 			Assert.Equal("PNGDATA-T5", client.Get("pagecontent/img/t5logo.png"));
 
 			Post(client, "CompanyInformationView.aspx", html, null, null, null, null, "imgbtnDelete.x", "2", "imgbtnDelete.y", "2");
-			Assert.Equal("", Convert.ToString(Sql("select Logo from tblCompanyInformation")));
+			Assert.Equal("", Convert.ToString(site.Sql("select Logo from tblCompanyInformation")));
 			Assert.False(File.Exists(Path.Combine(site.SiteDir, "pagecontent", "img", "t5logo.png")));
 			Assert.DoesNotContain("t5logo.png", client.Get("Tools.aspx"));
 		}
@@ -110,15 +99,15 @@ namespace LPWAS.Tests
 		[Fact]
 		public void T7_ImportKeysFromCsv()
 		{
-			Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries) values ('DemoProject', '', 1, 'T7-DUP', 0, 0, 5)");
+			site.Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries) values ('DemoProject', '', 1, 'T7-DUP', 0, 0, 5)");
 			var client = LogIn();
 			string html = client.Get("Import.aspx");
 			string csv = "EntryKey;IsLocked;MaxTries;Notice\r\nT7-KEY-1;no;3;first\r\nT7-KEY-2;yes;;second\r\nT7-DUP;no;1;dup\r\nT7-KEY-3;maybe;2;bad\r\n";
 			string answer = Post(client, "Import.aspx", html, null, "uploadCSV", "keys.csv", csv, "ddlProjects", "DemoProject", "ddlImporttype", "key", "ButtonStartImport", " Start import ");
 			Assert.Contains("2 rows imported&nbsp;&nbsp;2 errors", answer);
-			Assert.Equal(1, Convert.ToInt32(Sql("select count(*) from tblWASActivation where Entrykey = 'T7-KEY-1' and Projectname = 'DemoProject' and Keytype = 1 and IsLocked = 0 and MaxTries = 3 and CreatedBy = 'tools9'")));
-			Assert.Equal(1, Convert.ToInt32(Sql("select count(*) from tblWASActivation where Entrykey = 'T7-KEY-2' and IsLocked = 1 and MaxTries = 1")));
-			Assert.Equal(0, Convert.ToInt32(Sql("select count(*) from tblWASActivation where Entrykey = 'T7-KEY-3'")));
+			Assert.Equal(1, Convert.ToInt32(site.Sql("select count(*) from tblWASActivation where Entrykey = 'T7-KEY-1' and Projectname = 'DemoProject' and Keytype = 1 and IsLocked = 0 and MaxTries = 3 and CreatedBy = 'tools9'")));
+			Assert.Equal(1, Convert.ToInt32(site.Sql("select count(*) from tblWASActivation where Entrykey = 'T7-KEY-2' and IsLocked = 1 and MaxTries = 1")));
+			Assert.Equal(0, Convert.ToInt32(site.Sql("select count(*) from tblWASActivation where Entrykey = 'T7-KEY-3'")));
 			string link = WebUtility.HtmlDecode(Regex.Match(answer, "href=\"([^\"]*errors\\.csv)\"").Groups[1].Value);
 			Assert.Equal("export/errors.csv", link);
 			Assert.Equal("EntryKey;IsLocked;MaxTries;Notice;Errors\nT7-KEY-3;maybe;2;bad;'IsLocked' must be a valid yes/no value. \nT7-DUP;no;1;dup;An activation with this entry key already exists.\n", client.Get(link));

@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
+using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
@@ -19,17 +20,12 @@ namespace LPWAS.Tests
 			this.site = site;
 		}
 
-		private object Sql(string sql, params object[] args)
-		{
-			return site.Sql(sql, args);
-		}
-
 		private int NewUser(string username, bool admin, int rows = 25)
 		{
-			if (Sql("select idUser from tblUser where Username = @p0", username) == null)
-				Sql("insert into tblUser (Username, Password, ChangePassword, Alias, Lastname, eMail, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
+			if (site.Sql("select idUser from tblUser where Username = @p0", username) == null)
+				site.Sql("insert into tblUser (Username, Password, ChangePassword, Alias, Lastname, eMail, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat) " +
 					"values (@p0, '', 0, @p0, 'Doe', 'a@b.invalid', 'english', 1, @p1, 0, 0, 0, 0, @p2, 'DD/MM/YYYY')", username, admin, rows);
-			return Convert.ToInt32(Sql("select idUser from tblUser where Username = @p0", username));
+			return Convert.ToInt32(site.Sql("select idUser from tblUser where Username = @p0", username));
 		}
 
 		// Logs in as a user of its own (empty password, no password change due).
@@ -40,41 +36,7 @@ namespace LPWAS.Tests
 		}
 
 		// The form name of the control with this id (inside the master page it carries a prefix).
-		private static string Name(string html, string id)
-		{
-			Match m = Regex.Match(html, "name=\"([^\"]*\\$" + id + "|" + id + ")\"");
-			Assert.True(m.Success, id + " not on the page");
-			return m.Groups[1].Value;
-		}
-
 		// The event target of a link button or grid (the name in its __doPostBack call).
-		private static string Target(string html, string id)
-		{
-			Match m = Regex.Match(html, "__doPostBack\\(&#39;([\\w$]*" + id + ")&#39;");
-			Assert.True(m.Success, id + " not on the page");
-			return m.Groups[1].Value;
-		}
-
-		private static string Post(SiteClient client, string path, string html, string target, params string[] idValues)
-		{
-			var fields = new Dictionary<string, string>();
-			for (int i = 0; i < idValues.Length; i += 2)
-				fields[Name(html, idValues[i])] = idValues[i + 1];
-			return client.PostBack(path, html, fields, target == null ? null : Target(html, target));
-		}
-
-		private static string Value(string html, string id)
-		{
-			Match tag = Regex.Match(html, "<input[^>]*id=\"[^\"]*" + id + "\"[^>]*>");
-			Match m = Regex.Match(tag.Value, "value=\"([^\"]*)\"");
-			return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : "";
-		}
-
-		private static string Ajax(SiteClient client, string type, string method, string body)
-		{
-			return client.Send("POST", "ajaxpro/" + type + ",LPWAS.ashx", "application/json", body, new Dictionary<string, string> { { "X-AjaxPro-Method", method } });
-		}
-
 		[Fact]
 		public void U1_GridListsUsersWithPaging()
 		{
@@ -92,7 +54,7 @@ namespace LPWAS.Tests
 					names.Add(reader.GetString(0));
 			}
 			var fields = new Dictionary<string, string> { { "__EVENTARGUMENT", "Page$2" } };
-			html = client.PostBack("ManageUsers.aspx", html, fields, Target(html, "gvManageUsers"));
+			html = client.PostBack("ManageUsers.aspx", html, fields, Name(html, "gvManageUsers"));
 			Assert.Contains(">" + names[2] + "</a>", html);
 			Assert.DoesNotContain(">" + names[0] + "</a>", html);
 		}
@@ -108,7 +70,7 @@ namespace LPWAS.Tests
 			Assert.Contains("This user name is already taken.", answer);
 			answer = Post(client, "ManageUser.aspx?option=new&PI=0", html, "lbSave", "tbUsername", "u2_new", "tbAlias", "nu", "tbLastName", "New", "tbEmail", "n@b.invalid", "chkReports", "on", "chkActive", "on");
 			Assert.Contains("The user has been saved.", answer);
-			Assert.Equal(true, Sql("select Reports from tblUser where Username = 'u2_new' and Alias = 'nu' and GridRowCount = 50"));
+			Assert.Equal(true, site.Sql("select Reports from tblUser where Username = 'u2_new' and Alias = 'nu' and GridRowCount = 50"));
 			// the new user has no password yet: he must choose one first
 			Assert.Contains("ChangePassword.aspx", site.LogIn("u2_new").LastUrl.ToString());
 		}
@@ -123,7 +85,7 @@ namespace LPWAS.Tests
 			Assert.Equal("u3_user", Value(html, "tbUsername"));
 			string answer = Post(client, path, html, "lbSave", "tbFirstName", "Jane", "chkCreateKeys", "on");
 			Assert.Contains("The user has been saved.", answer);
-			Assert.Equal(true, Sql("select CreateKeys from tblUser where idUser = @p0 and Firstname = 'Jane'", id));
+			Assert.Equal(true, site.Sql("select CreateKeys from tblUser where idUser = @p0 and Firstname = 'Jane'", id));
 		}
 
 		[Fact]
@@ -134,19 +96,19 @@ namespace LPWAS.Tests
 			string path = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
 			string html = client.Get(path);
 			Post(client, path, html, "lbDelete", "hfDoDelete", "true");
-			Assert.Null(Sql("select idUser from tblUser where idUser = @p0", id));
+			Assert.Null(site.Sql("select idUser from tblUser where idUser = @p0", id));
 		}
 
 		[Fact]
 		public void U5_ResetPasswordForcesChangeAtNextLogin()
 		{
 			int id = NewUser("u5_user", false);
-			Sql("update tblUser set Password = 'ABC' where idUser = @p0", id);
+			site.Sql("update tblUser set Password = 'ABC' where idUser = @p0", id);
 			var client = LogIn("u5_admin");
 			string path = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
 			string html = client.Get(path);
 			Assert.Contains("The password has been reset.", Post(client, path, html, "lbResetPassword", "hfDoReset", "true"));
-			Assert.Equal(true, Sql("select ChangePassword from tblUser where idUser = @p0 and Password = ''", id));
+			Assert.Equal(true, site.Sql("select ChangePassword from tblUser where idUser = @p0 and Password = ''", id));
 			var user = site.LogIn("u5_user");
 			Assert.Contains("ChangePassword.aspx", user.LastUrl.ToString());
 		}
@@ -167,7 +129,7 @@ namespace LPWAS.Tests
 			string result = Ajax(client, "ManageUser", "GetMultipleSelectionResult", "{\"field\":\"projects\"}");
 			Assert.Contains("\"value\":\"selected#DemoProject\"", result);
 			Assert.Contains("\"value\":\"\"", Ajax(client, "ManageUser", "AssignProjects", "{\"userId\":\"" + id + "\",\"projects\":\"selected#DemoProject\"}"));
-			Assert.Equal("DemoProject", Sql("select P.ProjectId from tblProjectUser PU inner join tblProject P on P.idProject = PU.idxProject where PU.idxUser = @p0", id));
+			Assert.Equal("DemoProject", site.Sql("select P.ProjectId from tblProjectUser PU inner join tblProject P on P.idProject = PU.idxProject where PU.idxUser = @p0", id));
 			string answer = Post(client, path, html, null, "hfReloadProjects", "true");
 			Assert.DoesNotContain("No projects assigned.", answer);
 			Assert.Contains("<option value=\"DemoProject\">", answer);
@@ -201,7 +163,7 @@ namespace LPWAS.Tests
 			string html = client.Get(path);
 			Assert.Contains("'Rows per page' must be a valid number.", Post(client, path, html, "lbSave", "TextBoxGridItemsCount", "abc"));
 			Assert.Contains("The settings have been saved.", Post(client, path, html, "lbSave", "TextBoxGridItemsCount", "3"));
-			Assert.Equal(3, Convert.ToInt32(Sql("select GridRowCount from tblUser where idUser = @p0", id)));
+			Assert.Equal(3, Convert.ToInt32(site.Sql("select GridRowCount from tblUser where idUser = @p0", id)));
 			Assert.Equal(3, Regex.Matches(client.Get("ManageUsers.aspx"), "ManageUser\\.aspx\\?MKWebRF_idUser=").Count);
 		}
 
@@ -213,8 +175,8 @@ namespace LPWAS.Tests
 			string path = "DisplayFields.aspx?idUser=" + id;
 			string html = client.Get(path);
 			Assert.Contains("The settings have been saved.", Post(client, path, html, "lbSave", "chkTries", "on", "chkRunNo", "on"));
-			Assert.Equal("70", Sql("select DisplayFieldsWASActivation from tblUser where idUser = @p0", id));
-			Assert.Equal("99", Sql("select DisplayFieldsWASRequest from tblUser where idUser = @p0", id));
+			Assert.Equal("70", site.Sql("select DisplayFieldsWASActivation from tblUser where idUser = @p0", id));
+			Assert.Equal("99", site.Sql("select DisplayFieldsWASRequest from tblUser where idUser = @p0", id));
 		}
 
 		[Fact]
@@ -223,7 +185,7 @@ namespace LPWAS.Tests
 			// listed first by name, so the first page shows this login's date
 			int other = NewUser("0a56_user", false);
 			int id = NewUser("0a56_admin", true);
-			Sql("update tblUser set ViewAndModify = 1 where idUser = @p0", id);
+			site.Sql("update tblUser set ViewAndModify = 1 where idUser = @p0", id);
 			var client = site.LogIn("0a56_admin");
 			string path = "ManageUser.aspx?MKWebRF_idUser=" + other + "&PI=0";
 			Assert.Contains("The user has been saved.", Post(client, path, client.Get(path), "lbSave", "tbFirstName", "Joe"));

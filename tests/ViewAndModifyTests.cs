@@ -7,6 +7,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using DocumentFormat.OpenXml.Packaging;
 using Xunit;
+using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
@@ -22,28 +23,18 @@ namespace LPWAS.Tests
 			this.site = site;
 		}
 
-		private object Sql(string sql, params object[] args)
-		{
-			return site.Sql(sql, args);
-		}
-
-		private int Count(string sql, params object[] args)
-		{
-			return Convert.ToInt32(Sql(sql, args));
-		}
-
 		// A key; a used one has a request (with an answer and an installation code) in its history.
 		private int Key(string key, bool used)
 		{
-			Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries, CheckLicenceDays, Created) values ('DemoProject', 'M1', 2, @p0, 0, 0, 5, 0, '2024-03-02 10:00:00')", key);
-			int id = Count("select idWASActivation from tblWASActivation where Entrykey = @p0", key);
+			site.Sql("insert into tblWASActivation (Projectname, ModuleID, Keytype, Entrykey, IsLocked, Tries, MaxTries, CheckLicenceDays, Created) values ('DemoProject', 'M1', 2, @p0, 0, 0, 5, 0, '2024-03-02 10:00:00')", key);
+			int id = site.Count("select idWASActivation from tblWASActivation where Entrykey = @p0", key);
 			if (used)
 			{
-				Sql("insert into tblWASRequest (RequestTime, Requesttype, Result, Projectname, ModuleID, TheKey, Customername) values ('2024-03-03 10:00:00', 1, 0, 'DemoProject', 'M1', @p0, 'Customer')", key);
-				int req = Count("select idWASRequest from tblWASRequest where TheKey = @p0", key);
-				Sql("insert into tblHistory (idxWASRequest, idxWASActivation, [Try], Result, Active) values (@p0, @p1, 1, 1, 1)", req, id);
-				Sql("insert into tblAnswer (idxWASRequest, SentKey, Keytype) values (@p0, @p1, 2)", req, "SENT-" + key);
-				Sql("insert into tblInstCode (idxWASRequest, Code, InstCode) values (@p0, 1, 'ABCD1234')", req);
+				site.Sql("insert into tblWASRequest (RequestTime, Requesttype, Result, Projectname, ModuleID, TheKey, Customername) values ('2024-03-03 10:00:00', 1, 0, 'DemoProject', 'M1', @p0, 'Customer')", key);
+				int req = site.Count("select idWASRequest from tblWASRequest where TheKey = @p0", key);
+				site.Sql("insert into tblHistory (idxWASRequest, idxWASActivation, [Try], Result, Active) values (@p0, @p1, 1, 1, 1)", req, id);
+				site.Sql("insert into tblAnswer (idxWASRequest, SentKey, Keytype) values (@p0, @p1, 2)", req, "SENT-" + key);
+				site.Sql("insert into tblInstCode (idxWASRequest, Code, InstCode) values (@p0, 1, 'ABCD1234')", req);
 			}
 			return id;
 		}
@@ -51,39 +42,16 @@ namespace LPWAS.Tests
 		// A user with the ViewAndModify right and DemoProject (empty password).
 		private SiteClient LogIn()
 		{
-			if (Count("select count(*) from tblUser where Username = 'vandm'") == 0)
-				Sql("insert into tblUser (Username, Password, ChangePassword, Alias, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat, DisplayFieldsWASRequest, DisplayFieldsWASActivation) " +
+			if (site.Count("select count(*) from tblUser where Username = 'vandm'") == 0)
+				site.Sql("insert into tblUser (Username, Password, ChangePassword, Alias, Language, IsActive, IsAdministrator, ViewAndModify, Tools, CreateKeys, Reports, GridRowCount, DateFormat, DisplayFieldsWASRequest, DisplayFieldsWASActivation) " +
 					"values ('vandm', '', 0, 'vandm', 'english', 1, 0, 1, 0, 0, 0, 500, 'DD/MM/YYYY', '100;39;85;69', '39;35;36;70;89')");
-			if (Count("select count(*) from tblProjectUser where idxUser = (select idUser from tblUser where Username = 'vandm')") == 0)
-				Sql("insert into tblProject (ProjectId, Projectname) select 'DemoProject', 'DemoProject' where not exists (select * from tblProject where ProjectId = 'DemoProject'); " +
+			if (site.Count("select count(*) from tblProjectUser where idxUser = (select idUser from tblUser where Username = 'vandm')") == 0)
+				site.Sql("insert into tblProject (ProjectId, Projectname) select 'DemoProject', 'DemoProject' where not exists (select * from tblProject where ProjectId = 'DemoProject'); " +
 					"insert into tblProjectUser (idxProject, idxUser) select min(idProject), (select idUser from tblUser where Username = 'vandm') from tblProject where ProjectId = 'DemoProject'");
 			return site.LogIn("vandm");
 		}
 
 		// The form name of the control with this id (a link button names it only in its __doPostBack).
-		private static string Name(string html, string id)
-		{
-			Match m = Regex.Match(html, "name=\"([^\"]*\\$" + id + ")\"|__doPostBack\\(&#39;([^&]*\\$" + id + ")&#39;");
-			Assert.True(m.Success, id + " not on the page");
-			return m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value;
-		}
-
-		private static string Post(SiteClient client, string path, string html, string target, params string[] idValues)
-		{
-			var fields = new Dictionary<string, string>();
-			for (int i = 0; i < idValues.Length; i += 2)
-			{
-				string[] id = idValues[i].Split('.');
-				fields[Name(html, id[0]) + (id.Length > 1 ? "." + id[1] : "")] = idValues[i + 1];
-			}
-			return client.PostBack(path, html, fields, target == null ? null : Name(html, target));
-		}
-
-		private static string Ajax(SiteClient client, string type, string method, string body)
-		{
-			return client.Send("POST", "ajaxpro/" + type + ",LPWAS.ashx", "application/json", body, new Dictionary<string, string> { { "X-AjaxPro-Method", method } });
-		}
-
 		private const string Activations = "ManageActivations.aspx?showgrid=activations";
 
 		[Fact]
@@ -91,8 +59,8 @@ namespace LPWAS.Tests
 		{
 			int used = Key("VM1-USED", true);
 			Key("VM1-FREE", false);
-			Sql("insert into tblLicValueSet (LVSName, Created) values ('LVS-VM1', '2024-03-03 10:00:00')");
-			Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values ((select idLicValueSet from tblLicValueSet where LVSName = 'LVS-VM1'), @p0)", used);
+			site.Sql("insert into tblLicValueSet (LVSName, Created) values ('LVS-VM1', '2024-03-03 10:00:00')");
+			site.Sql("insert into tblLVSActivation (idxLicValueSet, idxWASActivation) values ((select idLicValueSet from tblLicValueSet where LVSName = 'LVS-VM1'), @p0)", used);
 			var client = LogIn();
 			Assert.Contains("VM1-USED", client.Get("ManageActivations.aspx?showgrid=requests"));
 			Assert.Contains("LVS-VM1", client.Get("ManageActivations.aspx?showgrid=licencefiles"));
@@ -152,7 +120,7 @@ namespace LPWAS.Tests
 			string html = client.Get(url);
 			Assert.Contains("'Max. tries' must be a valid number", Post(client, url, html, "lbSave", "tbMaxTries", "x"));
 			Post(client, url, html, "lbSave", "tbMaxTries", "7", "chkIsLocked", "on", "tbCheckLicenceDays", "30", "tbNotice", "Note V4", "tbReseller", "Res V4");
-			Assert.Equal(1, Count("select count(*) from tblWASActivation where idWASActivation = @p0 and IsLocked = 1 and MaxTries = 7 and CheckLicenceDays = 30 and Notice = 'Note V4' and Reseller = 'Res V4' and ModifiedBy = 'vandm'", id));
+			Assert.Equal(1, site.Count("select count(*) from tblWASActivation where idWASActivation = @p0 and IsLocked = 1 and MaxTries = 7 and CheckLicenceDays = 30 and Notice = 'Note V4' and Reseller = 'Res V4' and ModifiedBy = 'vandm'", id));
 			html = client.Get(url);
 			Assert.Contains("Note V4", html);
 			Assert.Matches("value=\"7\"[^>]*tbMaxTries", html);
@@ -182,16 +150,16 @@ namespace LPWAS.Tests
 			Assert.Contains("The key could not be deleted.", Post(client, url, client.Get(url), "lbDelete"));
 			url = "EditKey.aspx?MKWebRF_idWASActivation=" + free + "&PI=0";
 			Post(client, url, client.Get(url), "lbDelete");
-			Assert.Equal(0, Count("select count(*) from tblWASActivation where idWASActivation = @p0", free));
-			Assert.Equal(1, Count("select count(*) from tblWASActivation where idWASActivation = @p0", used));
+			Assert.Equal(0, site.Count("select count(*) from tblWASActivation where idWASActivation = @p0", free));
+			Assert.Equal(1, site.Count("select count(*) from tblWASActivation where idWASActivation = @p0", used));
 		}
 
 		[Fact]
 		public void V6_LinkKeyToCustomerThroughLookup_Unlink()
 		{
 			int id = Key("VM6-KEY", false);
-			Sql("insert into tblCustomerInfo (CompanyName, LastName, Newsletter1, Newsletter2, Newsletter3, Newsletter4) values ('Linked V6 Co', 'Lee', 0, 0, 0, 0)");
-			int customer = Count("select idCustomerInfo from tblCustomerInfo where CompanyName = 'Linked V6 Co'");
+			site.Sql("insert into tblCustomerInfo (CompanyName, LastName, Newsletter1, Newsletter2, Newsletter3, Newsletter4) values ('Linked V6 Co', 'Lee', 0, 0, 0, 0)");
+			int customer = site.Count("select idCustomerInfo from tblCustomerInfo where CompanyName = 'Linked V6 Co'");
 			var client = LogIn();
 			string url = "EditKey.aspx?MKWebRF_idWASActivation=" + id + "&PI=0";
 			string html = client.Get(url);
@@ -203,16 +171,16 @@ namespace LPWAS.Tests
 
 			string answer = Post(client, url, html, null, "hfCustomerResult", customer.ToString());
 			Assert.Contains("ManageCustomer.aspx?MKWebRF_idCustomerInfo=" + customer + "&amp;origin=ek", answer);
-			Assert.Equal(1, Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0 and idxWASActivation = @p1", customer, id));
+			Assert.Equal(1, site.Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0 and idxWASActivation = @p1", customer, id));
 			Post(client, url, answer, null, "hfCustomerResult", "", "imgbtnClearCustomer.x", "3", "imgbtnClearCustomer.y", "3");
-			Assert.Equal(0, Count("select count(*) from tblCustomerInfoWASActivation where idxWASActivation = @p0", id));
+			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfoWASActivation where idxWASActivation = @p0", id));
 		}
 
 		[Fact]
 		public void V7_RequestShowsAnswersCodesAndKey()
 		{
 			int id = Key("VM7-KEY", true);
-			int req = Count("select idWASRequest from tblWASRequest where TheKey = 'VM7-KEY'");
+			int req = site.Count("select idWASRequest from tblWASRequest where TheKey = 'VM7-KEY'");
 			string html = LogIn().Get("EditActivationRequest.aspx?MKWebRF_idWASRequest=" + req + "&PI=0");
 			Assert.Contains("SENT-VM7-KEY", html);
 			Assert.Contains("ABCD1234", html);

@@ -795,7 +795,7 @@ namespace LPWASInterface
 					+ " INNER JOIN tblLicValueSet LVS ON LVS.idLicValueSet = LVSA.idxLicValueSet"
 					+ " LEFT JOIN tblWASRequest R ON R.idWASRequest = (SELECT MAX(H3.idxWASRequest) FROM tblHistory H3 WHERE H3.idxWASActivation = A.idWASActivation)" // the key's last request, for Report.aspx's filters
 					+ " WHERE 1=1" + (usrLoggedIn.getFieldByName("IsAdministrator").AsBoolean ? "" : " AND A.Projectname IN (SELECT P.ProjectId FROM tblProject P"
-					+ " INNER JOIN tblProjectUser PU ON PU.idxProject = P.idProject WHERE PU.idxUser = " + usrLoggedIn.getFieldByName("idUser").AsInteger + ")") // a non-administrator's projects
+					+ " INNER JOIN tblProjectUser PU ON PU.idxProject = P.idProject WHERE PU.idxUser = " + usrLoggedIn.getFieldByName("idUser").AsInteger + ")") // a non-administrator's projects; Report.aspx and ManageActivations (first commit) run this as text, so only the integer id goes in
 					+ " ORDER BY A.Created DESC";
 			}
 		}
