@@ -132,6 +132,11 @@ namespace LPWAS.Tests
 			string path = "LicenseView.aspx?MKWebRF_idLicValueSet=" + idSet;
 			string html = client.Get(path);
 			Assert.Contains("Please fill in &#39;Key&#39;.", Post(client, path, html, "lbDoCopyLicense", "tbCopyLicenseKey", "").Replace("'", "&#39;"));
+			int files = site.Count("select count(*) from tblLicValueSet");
+			string failed = Post(client, path, html, "lbDoCopyLicense", "tbCopyLicenseKey", "NO-SUCH-KEY");
+			Assert.Contains("The licence file could not be copied.", failed);
+			Assert.DoesNotContain("The module has been deleted.", failed);
+			Assert.Equal(files, site.Count("select count(*) from tblLicValueSet"));
 			string answer = Post(client, path, html, "lbDoCopyLicense", "tbCopyLicenseKey", "KEY-L5-TO");
 			int idCopy = site.Count("select idxLicValueSet from tblLVSActivation where idxWASActivation = @p0", idKey);
 			Assert.NotEqual(idSet, idCopy);

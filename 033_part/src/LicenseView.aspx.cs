@@ -1657,7 +1657,7 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
             }
             else
             {
-                lblError.Text = LanguageCollection.LanguageCollection.getTextForID(((PelteLinObject)lpwebfrontend.userloggedin).getFieldByName("Language").AsString, 473);
+                lblError.Text = LanguageCollection.LanguageCollection.getTextForID(((PelteLinObject)lpwebfrontend.userloggedin).getFieldByName("Language").AsString, 498);
                 lblError.Visible = true;
             }
         }
