@@ -278,13 +278,14 @@ public class ManageUsers : System.Web.UI.Page
 
     protected void GridViewManageUsers_PageIndexChanging(object sender, GridViewPageEventArgs e)
     {
-        // The page change is passed with an empty sort expression.
-        FillGrid(e.NewPageIndex, "");
+        // The page change is passed with the last sort expression chosen by the user.
+        FillGrid(e.NewPageIndex, ViewState["SortExpression"] as string ?? "");
     }
 
     protected void GridViewManageUsers_Sorting(object sender, GridViewSortEventArgs e)
     {
         // A new sort always starts again at the first page.
+        ViewState["SortExpression"] = e.SortExpression;
         FillGrid(0, e.SortExpression);
     }
 }
