@@ -126,6 +126,10 @@ namespace ASP
                     sqlTran.Rollback();
                     cnAS3.Close();
                 }
+                finally
+                {
+                    cnAS3.Close();
+                }
             }
             catch (System.Exception ex)
             {
