@@ -62,15 +62,16 @@ namespace LPWAS.Tests
 
 			Assert.Contains("Please fill in &#39;Logo&#39;.", Post(client, "CompanyInformationView.aspx", answer, null, "uploadLogo", "", "", "imgbtnUpload.x", "2", "imgbtnUpload.y", "2").Replace("'", "&#39;"));
 			html = Post(client, "CompanyInformationView.aspx", answer, null, "uploadLogo", "t5logo.png", "PNGDATA-T5", "imgbtnUpload.x", "2", "imgbtnUpload.y", "2");
-			Assert.Equal("t5logo.png", site.Sql("select Logo from tblCompanyInformation"));
-			Assert.Equal("PNGDATA-T5", File.ReadAllText(Path.Combine(site.SiteDir, "pagecontent", "img", "t5logo.png")));
-			Assert.Matches("<img[^>]*src=\"[^\"]*pagecontent/img/t5logo.png\"[^>]*class=\"companylogo\"|class=\"companylogo\"[^>]*src=\"[^\"]*pagecontent/img/t5logo.png\"", client.Get("Tools.aspx"));
-			Assert.Equal("PNGDATA-T5", client.Get("pagecontent/img/t5logo.png"));
+			string logo = Convert.ToString(site.Sql("select Logo from tblCompanyInformation"));
+			Assert.Matches("^[0-9a-f]{32}\\.png$", logo);
+			Assert.Equal("PNGDATA-T5", File.ReadAllText(Path.Combine(site.SiteDir, "pagecontent", "img", logo)));
+			Assert.Matches("<img[^>]*src=\"[^\"]*pagecontent/img/" + logo + "\"[^>]*class=\"companylogo\"|class=\"companylogo\"[^>]*src=\"[^\"]*pagecontent/img/" + logo + "\"", client.Get("Tools.aspx"));
+			Assert.Equal("PNGDATA-T5", client.Get("pagecontent/img/" + logo));
 
 			Post(client, "CompanyInformationView.aspx", html, null, null, null, null, "imgbtnDelete.x", "2", "imgbtnDelete.y", "2");
 			Assert.Equal("", Convert.ToString(site.Sql("select Logo from tblCompanyInformation")));
-			Assert.False(File.Exists(Path.Combine(site.SiteDir, "pagecontent", "img", "t5logo.png")));
-			Assert.DoesNotContain("t5logo.png", client.Get("Tools.aspx"));
+			Assert.False(File.Exists(Path.Combine(site.SiteDir, "pagecontent", "img", logo)));
+			Assert.DoesNotContain(logo, client.Get("Tools.aspx"));
 		}
 
 		[Fact]

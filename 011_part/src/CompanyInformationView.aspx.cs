@@ -173,6 +173,12 @@ public partial class CompanyInformationView : System.Web.UI.Page
             {
                 log.Debug(@"Upload file: " + filename);
                 string fname = Path.GetFileName(filename.Replace('/', '\\'));
+                string ext = Path.GetExtension(fname).ToLowerInvariant();
+                if (!new[] { ".png", ".jpg", ".jpeg", ".gif", ".bmp" }.Contains(ext))
+                {
+                    throw new ArgumentException("Invalid upload file type: " + filename);
+                }
+                fname = Guid.NewGuid().ToString("N") + ext;
                 string imgDir = Path.GetFullPath(Server.MapPath(".\\pagecontent\\img\\"));
                 if (!imgDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
@@ -309,7 +315,8 @@ public partial class CompanyInformationView : System.Web.UI.Page
                 }
                 Session["CompanyInformation"] = compInfo;
                 FillLabels();
-                FillForm();
+                if (compInfo != null)
+                    FillForm();
                 FillCombos();
             }
             else
