@@ -715,6 +715,7 @@ namespace LPWASInterface
                     {
                         ErrorText = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "save.failed");
                     }
+                    hfCustomerResult.Value = "";
                 }
             }
         }
