@@ -112,6 +112,7 @@ public partial class EmailSettings : System.Web.UI.Page
                 this.lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "wrong.type", this.lblPort.Text.Replace(":", ""), LanguageCollection.getTextForID(lpwebfrontend.Language, 61));
                 this.lblError.Visible = true;
                 esObj.Port = -1;
+                bWrite = false;
             }
         }
         else
