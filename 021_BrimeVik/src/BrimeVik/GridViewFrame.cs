@@ -107,7 +107,9 @@ namespace BrimeVik
         /// </summary>
         public void OnSorting(object sender, GridViewSortEventArgs e)
         {
-            gv.Sort(e.SortExpression, e.SortDirection);
+            DataTable dt = gv.DataSource as DataTable;
+            dt.DefaultView.Sort = e.SortExpression + (e.SortDirection == SortDirection.Descending ? " DESC" : " ASC");
+            gv.DataBind();
         }
         /// <summary>
         /// Regelt Events, die gelten sollen, wenn das Binding abgeschlossen ist
@@ -123,6 +125,7 @@ namespace BrimeVik
                 DataField df = DataFields.Get(dbtable.Columns[i].ColumnName);
                 if (df != null)
                 {
+                    Grid.Columns[df.Index].Visible = df.VisibleInGrid;
                     // Bei den Bildern wird geprüft, ob ein Bild in den Daten vorhanden ist
                     // Wenn ja die Spalte angezeigt, falls nicht ausblenden
                     if (df.IsImageField)
@@ -140,7 +143,6 @@ namespace BrimeVik
                             df.DisplayImage = false;
                         }
                     }
-                    Grid.Columns[df.Index].Visible = df.VisibleInGrid;
                 }
             }
             // With no rows the grid gets one blank row instead of nothing, so the headers stay
@@ -178,6 +180,7 @@ namespace BrimeVik
                     // field count are looked up by the row item's string instead.
                     if (i < dfColumns.Count) temp = dfColumns.Get(i);
                     else temp = dfColumns.Get(e.Row.DataItem.ToString());
+                    if (temp == null) continue;
 
                     // Für die Anfügung von Links
                     if (temp.Manipulate)
@@ -361,9 +364,9 @@ namespace BrimeVik
                         else if (temp.ManipulationData.IsDepending)
                         {
                             // The second argument is the value of another column in the same
-                            // DataTable row, chosen by GetDepGridIndex. e.Row.RowIndex serves as
-                            // the index into the table rows.
-                            e.Row.Cells[i].Text = temp.ManipulationData.DB2DisplayValue(e.Row.Cells[i].Text, dtable.Rows[e.Row.RowIndex].ItemArray.GetValue(temp.ManipulationData.GetDepGridIndex(dtable.Columns, e.Row.Cells[i].Text)).ToString());
+                            // DataTable row, chosen by GetDepGridIndex. The row is taken from the
+                            // bound data item.
+                            e.Row.Cells[i].Text = temp.ManipulationData.DB2DisplayValue(e.Row.Cells[i].Text, ((DataRowView)e.Row.DataItem).Row.ItemArray.GetValue(temp.ManipulationData.GetDepGridIndex(dtable.Columns, e.Row.Cells[i].Text)).ToString());
                         }
                         else
                         {
