@@ -110,8 +110,9 @@ namespace BrimeVik
                         return SqlDbType.Money;
                     case TypeCode.Int16:
                     case TypeCode.Int32:
-                    case TypeCode.Int64:
                         return SqlDbType.Int;
+                    case TypeCode.Int64:
+                        return SqlDbType.BigInt;
                     case TypeCode.SByte:
                         return SqlDbType.Binary;
                     case TypeCode.String:
@@ -427,7 +428,7 @@ namespace BrimeVik
                 linkField.DataTextField = sField;
                 // The URL format placeholders {i} from GetURL index into this array, so both must
                 // be built from the same collection.
-                string[] urlFields = dfsParent.DataNavigateUrlFields;
+                string[] urlFields = sNavigationURL == "{VALUE}" ? new string[] { sField } : dfsParent.DataNavigateUrlFields;
                 linkField.DataNavigateUrlFields = urlFields;
                 linkField.SortExpression = sField;
                 linkField.DataNavigateUrlFormatString = GetURL();
@@ -441,7 +442,7 @@ namespace BrimeVik
             {
                 HyperLinkField linkField = new HyperLinkField();
                 linkField.DataTextField = sField;
-                string[] urlFields = dfsParent.DataNavigateUrlFields;
+                string[] urlFields = sNavigationURL == "{VALUE}" ? new string[] { sField } : dfsParent.DataNavigateUrlFields;
                 linkField.DataNavigateUrlFields = urlFields;
                 linkField.DataNavigateUrlFormatString = GetURL();
                 return linkField;
@@ -456,9 +457,10 @@ namespace BrimeVik
                 linkField.HeaderText = sCaption;
                 linkField.DataTextField = sField;
                 linkField.SortExpression = sField;
-                // Only the prefix "mailto:" is set and no DataNavigateUrlFields are given, so the
-                // grid fills in no field value for the link target.
-                linkField.DataNavigateUrlFormatString = "mailto:";
+                // The field itself is the only URL field, so the grid fills its value into the
+                // mailto link target.
+                linkField.DataNavigateUrlFields = new string[] { sField };
+                linkField.DataNavigateUrlFormatString = "mailto:{0}";
                 return linkField;
             }
         }
@@ -470,27 +472,28 @@ namespace BrimeVik
 
         /// <summary>
         /// Builds the DataNavigateUrlFormatString for link columns. The special value "{VALUE}"
-        /// makes the link target the field's own value, given as its position placeholder.
+        /// makes the link target the field's own value, given as placeholder {0}.
         /// </summary>
         public string GetURL()
         {
             if (sNavigationURL == "{VALUE}")
             {
-                // This loop matches by field name, so with fields A,B,C and this field C the
-                // result is "{2}". Returns empty if the field is not in its parent.
+                // This loop matches by field name and gives "{0}", the single own-value URL field
+                // the link builders pass. Returns empty if the field is not in its parent.
                 for (int i = 0; i < dfsParent.Count; i++)
                 {
                     if (dfsParent.Get(i).Field == Field)
                     {
-                        return "{" + i + "}";
+                        return "{0}";
                     }
                 }
                 return "";
             }
 
             // Otherwise lists every Requested field as MKWebRF_<name>={i}. For "page.aspx" with A
-            // and C requested this gives "page.aspx?MKWebRF_A={0}&MKWebRF_C={2}".
+            // and C requested this gives "page.aspx?MKWebRF_A={0}&MKWebRF_C={1}".
             string query = "";
+            int position = 0;
             for (int i = 0; i < dfsParent.Count; i++)
             {
                 if (dfsParent.Get(i).Requested)
@@ -499,10 +502,11 @@ namespace BrimeVik
                     {
                         query += "&";
                     }
-                    // The placeholder uses the position in the whole collection, not among
-                    // requested fields only, while DataNavigateUrlFields holds only requested
+                    // The placeholder uses the position among requested fields only, matching
+                    // DataNavigateUrlFields, which holds only requested
                     // fields.
-                    query = query + "MKWebRF_" + dfsParent.Get(i).Field + "={" + i + "}";
+                    query = query + "MKWebRF_" + dfsParent.Get(i).Field + "={" + position + "}";
+                    position++;
                 }
             }
             // With no requested field the result still ends with "?".
@@ -564,7 +568,9 @@ namespace BrimeVik
                 {
                     if (Get(i).Field.ToLower() == datafield.ToLower())
                     {
-                        // The replacement gets neither Parent nor Index set here.
+                        // The replacement gets Parent and Index set here.
+                        value.Parent = this;
+                        value.Index = i;
                         List[i] = value;
                     }
                 }
