@@ -170,7 +170,7 @@ namespace DraveMex
         }
         /// <summary>
         /// Percent-encodes text for the body of a mailto link, e.g. "Hallo Welt!" becomes
-        /// "Hallo%20Welt%21". Characters not listed, such as "&amp;" or "=", pass through
+        /// "Hallo%20Welt%21". Characters not listed, such as "=", pass through
         /// unchanged.
         /// </summary>
         public static string ValidateEmailBody(string message)
@@ -186,6 +186,7 @@ namespace DraveMex
 
             message = message.Replace("!", "%21");
             message = message.Replace("#", "%23");
+            message = message.Replace("&", "%26");
             message = message.Replace("*", "%2A");
             message = message.Replace("/", "%2F");
             message = message.Replace("<", "%3C");
