@@ -12,11 +12,11 @@ namespace MKLanguageCollection
     public class LanguageCollection
     {
         /// <summary>
-        /// Static, so every request shares one collection. Reads and reloads from parallel requests
-        /// are not synchronised.
+        /// Static, so every request shares one collection. A reload fills a new collection and then
+        /// replaces the shared one, so readers never see it cleared or half-filled.
         /// </summary>
         private static string sPath;
-        private static Languages languages = new Languages();
+        private static volatile Languages languages = new Languages();
 
         public LanguageCollection()
         {
@@ -64,16 +64,17 @@ namespace MKLanguageCollection
             document.Load(path);
             XmlNodeList languageNodes = document.GetElementsByTagName("language");
             XmlNodeList referenceNodes = document.GetElementsByTagName("reference");
-            // Cleared only after the load succeeded. An exception thrown by a Language constructor
-            // below, though, leaves the collection partly filled.
-            Languages.Clear();
+            // Filled into a new collection that replaces the shared one only once complete, so an
+            // exception thrown by a Language constructor below leaves the current languages intact.
+            Languages loaded = new Languages();
             if (languageNodes.Count > 0)
             {
                 for (int i = 0; i < languageNodes.Count; i++)
                 {
-                    Languages.Add(new Language(languageNodes.Item(i), referenceNodes));
+                    loaded.Add(new Language(languageNodes.Item(i), referenceNodes));
                 }
             }
+            languages = loaded;
         }
 
         /// <summary>
@@ -87,11 +88,12 @@ namespace MKLanguageCollection
             {
                 ReadLanguageFile();
             }
-            for (int i = 0; i < Languages.Count; i++)
+            Languages current = Languages;
+            for (int i = 0; i < current.Count; i++)
             {
-                if (Languages[i].TagName.ToLower() == language.ToLower())
+                if (current[i].TagName.ToLower() == language.ToLower())
                 {
-                    text = Languages[i].getTextForID(id).Replace("\t", "").Trim();
+                    text = current[i].getTextForID(id).Replace("\t", "").Trim();
                     break;
                 }
             }
