@@ -12,7 +12,7 @@ public class ManuallyActivationField {
     string sDefaultValue;
     int iLanguageID;
     bool bIsRequired;
-    static string sLanguage;
+    string sLanguage;
 
     public ManuallyActivationField() {
         this.sName = "";
