@@ -757,6 +757,8 @@ public class ManageActivations : System.Web.UI.Page
                             }
                             if (sPlainConditions != "" && sFieldConditions != "")
                                 sPlainConditions = "(" + sPlainConditions + ") OR (" + sFieldConditions + ")";
+                            else if (sPlainConditions == "")
+                                sPlainConditions = sFieldConditions;
                             prepareSearchCondition();
                             sSearchCondition = sSearchCondition + "(" + sPlainConditions + ")";
                         }
@@ -880,7 +882,7 @@ public class ManageActivations : System.Web.UI.Page
                         if (bEquals)
                             sSearchCondition = sSearchCondition + sColumn + " >= " + lpwebfrontend.GetSQLDate(dtDay) + " AND " + sColumn + " < " + lpwebfrontend.GetSQLDate(dtNextDay);
                         else if (bNegated)
-                            sSearchCondition = sSearchCondition + sColumn + " < " + lpwebfrontend.GetSQLDate(dtDay) + " AND " + sColumn + " >= " + lpwebfrontend.GetSQLDate(dtNextDay);
+                            sSearchCondition = sSearchCondition + "(" + sColumn + " < " + lpwebfrontend.GetSQLDate(dtDay) + " OR " + sColumn + " >= " + lpwebfrontend.GetSQLDate(dtNextDay) + ")";
                         else
                             sSearchCondition = sSearchCondition + sColumn + sCondition + lpwebfrontend.GetSQLDate(dtDay);
                     }
