@@ -65,6 +65,10 @@ public class GenerateExport : System.Web.UI.Page, IRequiresSessionState
                 this.Server.Transfer("Login.aspx?timeout=true");
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             this.Server.Transfer("Login.aspx?timeout=true");
@@ -263,6 +267,7 @@ public class GenerateExport : System.Web.UI.Page, IRequiresSessionState
         // Ajax calls do not go through Page_Load, so the session object has to be fetched again
         // here.
         lpwebfrontend = (LPWebFrontend)Session["LPWebFrontend"];
+        lpwebfrontend.ErrorString = "";
 
         // The client receives the download link and the error text joined by "#". After a failure
         // the link is empty, so the result starts with "#".
