@@ -637,6 +637,10 @@ public partial class ManageUser : System.Web.UI.Page
         try
         {
             lpwebfrontend = Session["LPWebFrontend"] as LPWASInterface.LPWebFrontend;
+            if (!lpwebfrontend.userloggedin.getFieldByName("IsAdministrator").AsBoolean)
+            {
+                return "error";
+            }
             dbp = Session["dbp"] as SJDBProperty;
             if (dbp == null)
             {
