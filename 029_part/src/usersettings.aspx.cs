@@ -293,6 +293,7 @@ public partial class UserSettings : System.Web.UI.Page
 		{
 			lblUser.Text  = "";
 		}
+		FillCombos();
 		FillControls();
 	}
 }
