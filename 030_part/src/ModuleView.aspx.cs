@@ -275,12 +275,12 @@ public class ModuleView : System.Web.UI.Page, System.Web.SessionState.IRequiresS
                     if (this.ddlModuleId.Items.Count > 0)
                     {
                         this.ddlModuleId.SelectedIndex = 0;
-                        this.tbModuleName.Text = project.Modules[0].ModuleName;
-                        this.tbModuleType.Text = this.lpwebfrontend.DataManipulation.ModuleType.DB2DisplayValue(project.Modules[0].ModuleType, "");
+                        this.tbModuleName.Text = project.Modules[this.ddlModuleId.SelectedValue].ModuleName;
+                        this.tbModuleType.Text = this.lpwebfrontend.DataManipulation.ModuleType.DB2DisplayValue(project.Modules[this.ddlModuleId.SelectedValue].ModuleType, "");
 
                         // Type "4" modules hold a yes/no flag. The dropdown (values "1"/"0")
                         // replaces the number textbox.
-                        if (project.Modules[0].ModuleType == "4")
+                        if (project.Modules[this.ddlModuleId.SelectedValue].ModuleType == "4")
                         {
                             this.lblNumberOfLicenses.Text = MKLanguageCollection.LanguageCollection.getTextForID(this.lpwebfrontend.Language, 379); // "Flag";
                             this.ddlValue.Style.Remove("display");
@@ -371,7 +371,7 @@ public class ModuleView : System.Web.UI.Page, System.Web.SessionState.IRequiresS
                                     // Keeps the first 10 characters, the date part, e.g.
                                     // "31.12.2011 00:00:00" becomes "31.12.2011". A non-empty
                                     // value shorter than 10 characters throws here, and the catch
-                                    // below only logs it.
+                                    // below reports it and makes the page read-only.
                                     this.tbValidUntilDay.Text = this.tbValidUntilDay.Text.Substring(0, 10);
                                 }
                                 break;
@@ -458,6 +458,10 @@ public class ModuleView : System.Web.UI.Page, System.Web.SessionState.IRequiresS
         catch (Exception ex)
         {
             log.Error("ModuleView.FillTextboxes causes an exception: ", ex);
+            DisablePage();
+            this.lbSave.Enabled = false;
+            this.lblError.Text = MKLanguageCollection.LanguageCollection.getTextForID(this.lpwebfrontend.Language, 455); // "Unable to read module values!"
+            this.lblError.Visible = true;
         }
         finally
         {
