@@ -339,7 +339,7 @@ namespace LPWASInterface
                 for (int i = 0; i < frame.DataFields.Count; i++)
                 {
                     DataField field1 = frame.DataFields.Get(i);
-                    if (field1.VisibleInGrid)
+                    if (field1.VisibleInGrid && !string.IsNullOrEmpty(field1.Caption))
                     {
                         cell = new Cell(new InlineString(new Text(field1.Caption)))
                         { DataType = CellValues.InlineString };
