@@ -183,9 +183,9 @@ namespace LPWASInterface
 
 					this.sLog = this.sOutputDirectory + "lpwassn.log";
 
-					// Paths are joined with single spaces and no quotes, so a directory containing
-					// a space splits into separate generator arguments.
-					string sParameter = "-o " + sOrderPath + " -c " + sNewConfig + " -xk " + this.sKeyFile + " -l " + this.sLog;
+					// Paths are joined with single spaces and each is quoted, so a directory
+					// containing a space stays a single generator argument.
+					string sParameter = "-o \"" + sOrderPath + "\" -c \"" + sNewConfig + "\" -xk \"" + this.sKeyFile + "\" -l \"" + this.sLog + "\"";
                     if ((type == KT_Service) || (type == KT_WithoutCopyProtection))
                     {
                         sParameter += " -xml yes";
