@@ -633,6 +633,11 @@ namespace LpWeb
                             nRetVal = 3030;
                         }
                     }
+                    else
+                    {
+                        log.Error("Error at reading InstCode date for Activations");
+                        nRetVal = 3009;
+                    }
                 }
                 else
                 {
