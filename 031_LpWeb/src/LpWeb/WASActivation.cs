@@ -61,6 +61,7 @@ namespace LpWeb
 					hist.getFieldByName("Try").AsInteger = this.getFieldByName("Tries").AsInteger;
 					hist.getFieldByName("Result").AsInteger = 1;
 					hist.getFieldByName("idxWASActivation").AsInteger = getFieldByName("idWASActivation").AsInteger;
+					hist.getFieldByName("idxWASRequest").AsInteger = idxWASRequest;
 				}
 				else
 				{
