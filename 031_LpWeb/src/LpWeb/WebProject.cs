@@ -765,16 +765,18 @@ namespace LpWeb
 					// up in it by ID. Modules found there are merged and marked
 					// IsConfiguredForALG; the rest are added unmarked.
 					modules.Path = str + GeneratorConfig;
-					e = modules.ReadModules();
-					e = ReadProjectFileInfo(str, GeneratorConfig);
+					int readResult = modules.ReadModules();
+					if (e == 0) e = readResult;
+					readResult = ReadProjectFileInfo(str, GeneratorConfig);
+					if (e == 0) e = readResult;
 					log.Debug("add IsSerial modules if neccessary");
 					// This runs after both reads so that the IsSerial flags from the product files
 					// are known. A serial module is added by number when it has one, otherwise by
-					// name, and only if neither already appears in the joined IsSerial string.
+					// name, and only if neither is already an entry of the joined IsSerial string.
 					for (int j = 0; j < modules.Count; j++)
 					{
 						var clModule = modules[j];
-						if (clModule.IsSerial && IsSerial.IndexOf(clModule.ModuleName) == -1 && IsSerial.IndexOf(clModule.ModuleNumber) == -1)
+						if (clModule.IsSerial && !isListedSerial(clModule.ModuleName) && !isListedSerial(clModule.ModuleNumber))
 						{
 							if (clModule.ModuleNumber != "")
 							{
@@ -910,16 +912,18 @@ namespace LpWeb
 									  {
 										  module.IsSerial = SWUtil.isStrYes(node.InnerText);
 									  }
-									  e = module.readFromNodeList(moduleLst.Item(j), true);
+									  int moduleResult = module.readFromNodeList(moduleLst.Item(j), true);
+									  if (e == 0) e = moduleResult;
 									  module.IsConfiguredForALG = true;
 								  }
 								  else
 								  {
 									  clModule newModule = new clModule();
-									  e = newModule.readFromNodeList(moduleLst.Item(j), false);
-									  if (e!=0)
+									  int newResult = newModule.readFromNodeList(moduleLst.Item(j), false);
+									  if (newResult!=0)
 									  {
-                                          log.Error("Reading from node list of module " + mid + " failed with error " + e);
+                                          log.Error("Reading from node list of module " + mid + " failed with error " + newResult);
+										  if (e == 0) e = newResult;
 									  }
 									  node = moduleLst.Item(j).SelectSingleNode("ModuleType");
 									  if (node!=null)
@@ -981,6 +985,12 @@ namespace LpWeb
 			}
 
 			return e;
+		}
+
+		private bool isListedSerial(string value)
+		{
+			if (String.IsNullOrEmpty(value)) return false;
+			return Array.IndexOf(IsSerial.Split(';'), value) != -1;
 		}
 
 		public void logMe( int idx )
