@@ -147,7 +147,7 @@ public class CreateSerialnumber : Page, IRequiresSessionState
 
         string displayAmount = DisplayAmount(ddlProjects.SelectedValue, LPWebFrontend.AcquireModuleID(ddlModules.SelectedValue));
         // A "none" prefix means the module takes no amount, so the amount row is hidden.
-        if (displayAmount.StartsWith("none"))
+        if (displayAmount.StartsWith("none") || displayAmount == "")
         {
             trAmount.Style.Add(HtmlTextWriterStyle.Display, "none");
             lblAmount.Text = "";
@@ -609,6 +609,10 @@ public class CreateSerialnumber : Page, IRequiresSessionState
         catch (Exception e)
         {
             log.Error("Error in LPWASCreateSerialnumber.GenerateSerialnumber: ", e);
+            lblKeys.Text = "";
+            lblInfo.Visible = false;
+            lblError.Text = MKLanguageCollection.LanguageCollection.getTextForID(lpwebfrontend.Language, 127);
+            lblError.Visible = true;
         }
     }
 }
