@@ -535,6 +535,17 @@ public partial class AddActivationRequest : System.Web.UI.Page
                 lblError.Visible = true;
             }
 
+            if (mrFields != null && mrFields.GetByName("projectname") != null)
+            {
+                try
+                {
+                    this.ddlProjects.SelectedValue = lpwebfrontend.projects.getProjectByIdOrDesc(mrFields.GetByName("projectname").DefaultValue).ProjectDescription;
+                }
+                catch (System.Exception)
+                {
+                }
+            }
+
             WebProject wp = this.lpwebfrontend.projects.getProjectByIdOrDesc(ddlProjects.SelectedValue);
 
             this.ProjectChanged();
