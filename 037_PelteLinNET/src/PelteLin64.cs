@@ -45,7 +45,7 @@ namespace PelteLin.NET
 			
 			for (int i = 0; (i < data.Length); i++)
 			{
-				currch = data[i];
+				currch = data[i] % 256;
 				temp = (temp * 256) + currch;
 				bits += 8;
 				while (bits >= 6)
