@@ -282,7 +282,7 @@ namespace PelteLin.NET
 
             // 2nd Step: last step, however, required.
             // after writing an object to the database, set ORGDATA to CURRENT data.
-            setOrgData();
+            if (result) setOrgData();
 
             if (my_query != null)
             {
@@ -575,8 +575,8 @@ namespace PelteLin.NET
                         case PelteLinConstants.FLOAT:
                         case PelteLinConstants.DOUBLE:
                         case PelteLinConstants.NUMERIC:
-                            dbl = (fld.AsDouble - swo.getFieldByName(collection.Sortfield).AsDouble) * 1000;
-                            iResult = (int)dbl;
+                            dbl = fld.AsDouble;
+                            iResult = dbl.CompareTo(swo.getFieldByName(collection.Sortfield).AsDouble);
                             break;
                         case PelteLinConstants.DATE:
                         case PelteLinConstants.TIME:
