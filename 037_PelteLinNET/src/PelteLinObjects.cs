@@ -762,7 +762,7 @@ namespace PelteLin.NET
 
               for(int i=0;i<Count;++i) 
               {
-		  fIsOK = fIsOK && ((PelteLinObject)this[i]).storeInRecord(dbp);
+		  fIsOK = ((PelteLinObject)this[i]).storeInRecord(dbp) && fIsOK;
               }
               fTSstored = DateTime.Now;
 
@@ -812,7 +812,7 @@ namespace PelteLin.NET
               case PelteLinObject.ST_NEW:
                   // new -> remove it from memory
                   log.Debug("Object to delete is new...");
-                  RemoveAt(obj.Index);
+                  Remove(obj);
                   break;
               case PelteLinObject.ST_UPD:
                   // changed. change state to deleted and store object
@@ -826,7 +826,7 @@ namespace PelteLin.NET
                       if (obj.State == PelteLinObject.ST_DELNC) {
                           // remove if state deletednocommit (must be committed yet)
                           log.Debug("Remove deleted object from collection...");
-                          RemoveAt(obj.Index);
+                          Remove(obj);
                       }
                   }
                   break;
@@ -1043,7 +1043,7 @@ namespace PelteLin.NET
               listpos = 0;
 
           try {
-              ret = readPartFromDB(dbp, listpos, listlen);
+              ret = readPartFromDB(dbp, listpos+1, listlen);
           } catch(Exception e) {
               log.Error("loadPrevParts failed.", e);
           }
