@@ -54,6 +54,7 @@ namespace PelteLin.NET
 							// create a new SJQuery
 							log.Info("    create a new SJQuery (" + (this.Count + 1) + ")...");
 							sjq = new SJQuery(dbp, this.Count);
+							sjq.State = 4;
 							Add(sjq);
 							lastqry = Count - 1;
 						}
