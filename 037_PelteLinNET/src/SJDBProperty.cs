@@ -610,6 +610,7 @@ namespace PelteLin.NET
             catch (Exception e)
             {
                 SJDBProperty.log.Error("Error at commiting transaction.", e);
+                rollback();
                 bRet = false;
             }
             return bRet;

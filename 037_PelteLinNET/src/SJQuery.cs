@@ -191,6 +191,8 @@ namespace PelteLin.NET
 			catch(System.Exception exc)
 			{
 				log.Error("Error at starting transaction.", exc);
+				setFree();
+				throw;
 			}
 		}
 		
@@ -211,6 +213,7 @@ namespace PelteLin.NET
 			catch(System.Exception exc)
 			{
 				log.Error("Error at commiting transaction.", exc);
+				throw;
 			}
 		}
 		
