@@ -793,14 +793,15 @@ namespace PelteLin.NET
 								
                     // FktType folds this row into the value already held instead of replacing it.
                     // With FKT_PLUS, three rows holding 2, 5 and 4 leave fIntValue at 11. With
-                    // FKT_MAXVALUE the value is never touched, so it keeps whatever it held before
-                    // the first row.
+                    // FKT_MAXVALUE the value is raised to the row value whenever that is larger.
                     switch (collection.MyDefs[Index].FktType)
                     {
                       case FKT_NONE: 
                         fIntValue = lVal;
                         break;
                       case FKT_MAXVALUE: 
+                        if (lVal > fIntValue)
+                          fIntValue = lVal;
                         break;
                       case FKT_MULTI: 
                         fIntValue *= lVal;
