@@ -237,7 +237,10 @@ namespace PelteLin.NET
             byte[] plainTextBytes = new byte[cipherTextBytes.Length];
 
             // Start decryption.
-            int decryptedByteCount = cryptStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+            int decryptedByteCount = 0;
+            int chunkByteCount;
+            while ((chunkByteCount = cryptStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+                decryptedByteCount += chunkByteCount;
 
             // Close both streams.
             memStream.Close();
