@@ -421,22 +421,24 @@ public class EditActivationRequest : global::System.Web.UI.Page, global::System.
     }
     
     protected void GridViewInstCodes_PageIndexChanging(object sender, System.Web.UI.WebControls.GridViewPageEventArgs e) {
-        // Paging one grid resets the other to page 0 and clears both sort expressions. For
-        // example, if Answers is sorted and on page 3, paging InstCodes returns Answers to page 0
-        // unsorted.
-        this.FillGrids(0, e.NewPageIndex, "", "");
+        // Paging one grid resets the other to page 0 and clears its sort expression; the paged
+        // grid keeps its last sort. For example, if Answers is sorted and on page 3, paging
+        // InstCodes returns Answers to page 0 unsorted.
+        this.FillGrids(0, e.NewPageIndex, "", this.ViewState["SortInstCodes"] as string ?? "");
     }
     
     protected void GridViewAnswers_PageIndexChanging(object sender, System.Web.UI.WebControls.GridViewPageEventArgs e) {
-        this.FillGrids(e.NewPageIndex, 0, "", "");
+        this.FillGrids(e.NewPageIndex, 0, this.ViewState["SortAnswers"] as string ?? "", "");
     }
     
     protected void GridViewInstCodes_Sorting(object sender, System.Web.UI.WebControls.GridViewSortEventArgs e) {
         // Sorting returns both grids to their first page and drops the other grid's sort.
+        this.ViewState["SortInstCodes"] = e.SortExpression;
         this.FillGrids(0, 0, "", e.SortExpression);
     }
     
     protected void GridViewAnswers_Sorting(object sender, System.Web.UI.WebControls.GridViewSortEventArgs e) {
+        this.ViewState["SortAnswers"] = e.SortExpression;
         this.FillGrids(0, 0, e.SortExpression, "");
     }
 }

@@ -461,40 +461,44 @@ namespace ASP
 
         protected void gvRequests_PageIndexChanging(object sender, GridViewPageEventArgs e)
         {
-            // The other grids keep their current pages. All sort expressions are passed empty, so
-            // any earlier sort is not carried over.
-            this.FillGrids(e.NewPageIndex, this.gvCheckDeactivate.PageIndex, this.gvHistory.PageIndex, this.gvLicenses.PageIndex, "", "", "", "");
+            // The other grids keep their current pages. The paged grid keeps its last sort, the
+            // other grids' sort expressions are passed empty.
+            this.FillGrids(e.NewPageIndex, this.gvCheckDeactivate.PageIndex, this.gvHistory.PageIndex, this.gvLicenses.PageIndex, ViewState["SortRequests"] as string ?? "", "", "", "");
         }
 
         protected void gvCheckDeactivate_PageIndexChanging(object sender, GridViewPageEventArgs e)
         {
-            this.FillGrids(this.gvRequests.PageIndex, e.NewPageIndex, this.gvHistory.PageIndex, this.gvLicenses.PageIndex, "", "", "", "");
+            this.FillGrids(this.gvRequests.PageIndex, e.NewPageIndex, this.gvHistory.PageIndex, this.gvLicenses.PageIndex, "", ViewState["SortCheckDeactivate"] as string ?? "", "", "");
         }
         protected void gvHistory_PageIndexChanging(object sender, GridViewPageEventArgs e)
         {
-            this.FillGrids(this.gvRequests.PageIndex, this.gvCheckDeactivate.PageIndex, e.NewPageIndex, this.gvLicenses.PageIndex, "", "", "", "");
+            this.FillGrids(this.gvRequests.PageIndex, this.gvCheckDeactivate.PageIndex, e.NewPageIndex, this.gvLicenses.PageIndex, "", "", ViewState["SortHistory"] as string ?? "", "");
         }
         protected void gvLicenses_PageIndexChanging(object sender, GridViewPageEventArgs e)
         {
-            this.FillGrids(this.gvRequests.PageIndex, this.gvCheckDeactivate.PageIndex, this.gvHistory.PageIndex, e.NewPageIndex, "", "", "", "");
+            this.FillGrids(this.gvRequests.PageIndex, this.gvCheckDeactivate.PageIndex, this.gvHistory.PageIndex, e.NewPageIndex, "", "", "", ViewState["SortLicenses"] as string ?? "");
         }
 
         protected void gvRequests_Sorting(object sender, GridViewSortEventArgs e)
         {
             // A new sort starts its grid at page 0. The other grids keep their pages but lose any
             // sort.
+            ViewState["SortRequests"] = e.SortExpression;
             this.FillGrids(0, this.gvCheckDeactivate.PageIndex, this.gvHistory.PageIndex, this.gvLicenses.PageIndex, e.SortExpression, "", "", "");
         }
         protected void gvCheckDeactivate_Sorting(object sender, GridViewSortEventArgs e)
         {
+            ViewState["SortCheckDeactivate"] = e.SortExpression;
             this.FillGrids(this.gvRequests.PageIndex, 0, this.gvHistory.PageIndex, this.gvLicenses.PageIndex, "", e.SortExpression, "", "");
         }
         protected void gvHistory_Sorting(object sender, GridViewSortEventArgs e)
         {
+            ViewState["SortHistory"] = e.SortExpression;
             this.FillGrids(this.gvRequests.PageIndex, this.gvCheckDeactivate.PageIndex, 0, this.gvLicenses.PageIndex, "", "", e.SortExpression, "");
         }
         protected void gvLicenses_Sorting(object sender, GridViewSortEventArgs e)
         {
+            ViewState["SortLicenses"] = e.SortExpression;
             this.FillGrids(this.gvRequests.PageIndex, this.gvCheckDeactivate.PageIndex, this.gvHistory.PageIndex, 0, "", "", "", e.SortExpression);
         }
 

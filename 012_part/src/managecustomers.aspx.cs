@@ -241,13 +241,14 @@ public partial class ManageCustomers : System.Web.UI.Page
 
     protected void gvManageCustomers_PageIndexChanging(object sender, GridViewPageEventArgs e)
     {
-        // A page change passes no sort expression, so an earlier sort is not carried over.
-        FillGrid(e.NewPageIndex, "");
+        // A page change passes the last sort expression chosen by the user.
+        FillGrid(e.NewPageIndex, ViewState["SortExpression"] as string ?? "");
     }
 
     protected void gvManageCustomers_Sorting(object sender, GridViewSortEventArgs e)
     {
         // A new sort always starts again at the first page.
+        ViewState["SortExpression"] = e.SortExpression;
         FillGrid(0, e.SortExpression);
     }
 

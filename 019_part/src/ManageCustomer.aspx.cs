@@ -1083,12 +1083,13 @@ public partial class ManageCustomer : System.Web.UI.Page
 
   protected void gvActivations_PageIndexChanging(object sender, GridViewPageEventArgs e)
   {
-    // Page changes bind without a sort expression. Sorting always returns to the first page.
-    FillGrid(e.NewPageIndex, "");
+    // Page changes bind with the last sort expression. Sorting always returns to the first page.
+    FillGrid(e.NewPageIndex, ViewState["SortExpression"] as string ?? "");
   }
 
   protected void gvActivations_Sorting(object sender, GridViewSortEventArgs e)
   {
+    ViewState["SortExpression"] = e.SortExpression;
     FillGrid(0, e.SortExpression);
   }
 

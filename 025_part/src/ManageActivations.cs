@@ -1105,13 +1105,13 @@ public class ManageActivations : System.Web.UI.Page
     protected void gvActivations_PageIndexChanging(object sender, GridViewPageEventArgs e)
     {
         Search();
-        FillGrid(e.NewPageIndex, "");
+        FillGrid(e.NewPageIndex, ViewState["SortExpression"] as string ?? "");
     }
 
     protected void gvRequests_PageIndexChanging(object sender, GridViewPageEventArgs e)
     {
         Search();
-        FillGrid(e.NewPageIndex, "");
+        FillGrid(e.NewPageIndex, ViewState["SortExpression"] as string ?? "");
     }
 
     protected void lbSearch_Click(object sender, EventArgs e)
@@ -1126,12 +1126,14 @@ public class ManageActivations : System.Web.UI.Page
     protected void gvActivations_Sorting(object sender, GridViewSortEventArgs e)
     {
         Search();
+        ViewState["SortExpression"] = e.SortExpression;
         FillGrid(0, e.SortExpression);
     }
 
     protected void gvRequests_Sorting(object sender, GridViewSortEventArgs e)
     {
         Search();
+        ViewState["SortExpression"] = e.SortExpression;
         FillGrid(0, e.SortExpression);
     }
 

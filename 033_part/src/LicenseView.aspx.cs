@@ -1601,23 +1601,25 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
 
     protected void gvModules_PageIndexChanging(object sender, GridViewPageEventArgs e) 
 	{
-	    // A page change drops the module sort, and a sort change returns to page 0. The other grid
+	    // A page change keeps the module sort, and a sort change returns to page 0. The other grid
 	    // keeps its page and sort.
-	    FillGrids(e.NewPageIndex, "", gvData.PageIndex, gvData.SortExpression);
+	    FillGrids(e.NewPageIndex, ViewState["SortModules"] as string ?? "", gvData.PageIndex, gvData.SortExpression);
 	}
 
     protected void gvModules_Sorting(object sender, GridViewSortEventArgs e) 
 	{
+		ViewState["SortModules"] = e.SortExpression;
 		FillGrids(0, e.SortExpression, gvData.PageIndex, gvData.SortExpression);
 	}
 
     protected void gvData_PageIndexChanging(object sender, GridViewPageEventArgs e) 
 	{
-	    FillGrids(gvModules.PageIndex, gvModules.SortExpression, e.NewPageIndex, "");
+	    FillGrids(gvModules.PageIndex, gvModules.SortExpression, e.NewPageIndex, ViewState["SortData"] as string ?? "");
 	}
 
     protected void gvData_Sorting(object sender, GridViewSortEventArgs e) 
 	{
+		ViewState["SortData"] = e.SortExpression;
 		FillGrids(gvModules.PageIndex, gvModules.SortExpression, 0, e.SortExpression);
 	}
 

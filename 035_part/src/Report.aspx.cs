@@ -1263,7 +1263,7 @@ public partial class Report : System.Web.UI.Page, IRequiresSessionState
     protected void gvReports_PageIndexChanging(object sender, GridViewPageEventArgs e)
     {
         Search();
-        FillGrid(e.NewPageIndex, "");
+        FillGrid(e.NewPageIndex, ViewState["SortExpression"] as string ?? "");
     }
 
     protected void ButtonSearch_Click(object sender, EventArgs e)
@@ -1306,6 +1306,7 @@ public partial class Report : System.Web.UI.Page, IRequiresSessionState
     protected void gvReports_Sorting(object sender, GridViewSortEventArgs e)
     {
         Search();
+        ViewState["SortExpression"] = e.SortExpression;
         FillGrid(0, e.SortExpression);
     }
 
