@@ -242,6 +242,10 @@ public class ManageUsers : System.Web.UI.Page
                     accessAllowed = false;
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

@@ -372,6 +372,9 @@ public class EditActivationRequest : global::System.Web.UI.Page, global::System.
                 }
             }
         }
+        catch (System.Threading.ThreadAbortException) {
+            throw;
+        }
         catch (System.Exception) {
             Server.Transfer("Login.aspx?timeout=true");
         }

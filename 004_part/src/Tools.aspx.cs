@@ -161,6 +161,7 @@ public partial class Tools : System.Web.UI.Page
 
         lblError.Visible = false; lblError.Text = "";
         try { if (Session["Username"].ToString() == "") { Server.Transfer("Login.aspx?timeout=true"); } }
+        catch (System.Threading.ThreadAbortException) { throw; }
         catch (Exception) { Server.Transfer("Login.aspx?timeout=true"); }
 
         log.Info("Tools.aspx");

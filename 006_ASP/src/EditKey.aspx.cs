@@ -406,6 +406,10 @@ namespace ASP
                     }
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
             catch (System.Exception ex1)
             {
                 Server.Transfer("Login.aspx?timeout=true");

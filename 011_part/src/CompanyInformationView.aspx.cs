@@ -263,6 +263,10 @@ public partial class CompanyInformationView : System.Web.UI.Page
                 }
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             this.Server.Transfer("Login.aspx?timeout=true");

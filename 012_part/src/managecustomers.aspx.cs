@@ -49,6 +49,10 @@ public partial class ManageCustomers : System.Web.UI.Page
                 AccessOK = false;
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

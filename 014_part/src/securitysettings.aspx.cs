@@ -32,6 +32,10 @@ public partial class frmSecuritySettings : System.Web.UI.Page
                 Login = false;
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

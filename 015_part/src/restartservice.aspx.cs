@@ -64,6 +64,8 @@ public partial class RestartService : System.Web.UI.Page
             else if (((PelteLinObject)this.lpwebfrontend.userloggedin).getFieldByName("Tools").AsBoolean == false) {
                 isAdmin = false;
             }
+        } catch (System.Threading.ThreadAbortException) {
+            throw;
         } catch (Exception) {
             this.Server.Transfer("Login.aspx?timeout=true");
         }

@@ -105,6 +105,10 @@ public partial class Reports : System.Web.UI.Page
             }
 
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

@@ -641,6 +641,10 @@ public class DisplayFields : System.Web.UI.Page, System.Web.SessionState.IRequir
 				Server.Transfer("Login.aspx?timeout=true");
 			}
 		}
+		catch (System.Threading.ThreadAbortException)
+		{
+			throw;
+		}
 		catch(Exception)
 		{
 			Server.Transfer("Login.aspx?timeout=true");

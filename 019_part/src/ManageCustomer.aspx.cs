@@ -880,6 +880,10 @@ public partial class ManageCustomer : System.Web.UI.Page
       else if (lpwebfrontend.userloggedin.getFieldByName("CreateKeys").AsBoolean == false)
         veri = false;
     }
+    catch (System.Threading.ThreadAbortException)
+    {
+        throw;
+    }
     catch (Exception)
     {
       Server.Transfer("Login.aspx?timeout=true");

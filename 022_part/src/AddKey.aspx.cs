@@ -50,6 +50,10 @@ public class AddKey : System.Web.UI.Page, IRequiresSessionState {
                 }
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");//redirect the user to the login.aspx if the session is expired

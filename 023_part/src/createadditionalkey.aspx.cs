@@ -861,6 +861,10 @@ public class CreateAdditionalKey : System.Web.UI.Page, System.Web.SessionState.I
             else if (lpwebfrontend.userloggedin.getFieldByName("CreateKeys").AsBoolean == false)
                 loggedin = false;
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

@@ -1008,6 +1008,10 @@ public class ManageActivations : System.Web.UI.Page
             else if (!lpwebfrontend.userloggedin.getFieldByName("ViewAndModify").AsBoolean)
                 bAccess = false;
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

@@ -320,6 +320,8 @@ public class DataView : global::System.Web.UI.Page, global::System.Web.SessionSt
             } else if (!lpwebfrontend.userloggedin.getFieldByName("ViewAndModify").AsBoolean) {
                 accessGranted = false;
             }
+        } catch (System.Threading.ThreadAbortException) {
+            throw;
         } catch (Exception) {
             Server.Transfer("Login.aspx?timeout=true");
         }

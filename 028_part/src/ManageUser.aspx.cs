@@ -42,6 +42,10 @@ public partial class ManageUser : System.Web.UI.Page
                  }
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

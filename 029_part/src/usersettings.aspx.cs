@@ -222,6 +222,10 @@ public partial class UserSettings : System.Web.UI.Page
                 Server.Transfer("Login.aspx?timeout=true");
 			}
 		}
+		catch (System.Threading.ThreadAbortException)
+		{
+			throw;
+		}
 		catch (Exception)
 		{
 			//Redirect der Seite auf login.aspx, wenn Session abgelaufen ist

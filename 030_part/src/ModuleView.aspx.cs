@@ -93,6 +93,10 @@ public class ModuleView : System.Web.UI.Page, System.Web.SessionState.IRequiresS
                 showContent = false;
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

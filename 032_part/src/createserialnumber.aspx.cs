@@ -440,6 +440,10 @@ public class CreateSerialnumber : Page, IRequiresSessionState
                 access = false;
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             //Session timeout

@@ -1469,6 +1469,10 @@ public partial class LicenseView : System.Web.UI.Page, System.Web.SessionState.I
                 OK = false;
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");

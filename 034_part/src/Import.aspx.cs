@@ -531,6 +531,9 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
                 bolAllowed = false;
             }
         }
+        catch (System.Threading.ThreadAbortException) {
+            throw;
+        }
         catch (Exception) {
             Server.Transfer("Login.aspx?timeout=true");
         }

@@ -1136,6 +1136,10 @@ public partial class Report : System.Web.UI.Page, IRequiresSessionState
             else if (!lpwebfrontend.userloggedin.getFieldByName("Reports").AsBoolean)
                 bUserRightSet = false;
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch
         {
             Server.Transfer("Login.aspx?timeout=true");

@@ -843,6 +843,10 @@ public partial class AddActivationRequest : System.Web.UI.Page
                 b_allowed = false;
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            throw;
+        }
         catch (Exception)
         {
             Server.Transfer("Login.aspx?timeout=true");
