@@ -20,7 +20,8 @@ namespace LPWAS.Tests
 			LanguageCollection.ReadLanguageFile(site.SiteDir + "/languages/langConfig.xml");
 			WebProjects projects = new WebProjects();
 			Assert.Equal(0, projects.readFromXML(site.SiteDir + "/licprotectorws.config"));
-			outDir = Path.Combine(site.WorkDir, "alg" + Guid.NewGuid().ToString("N")) + "/";
+			// a space in the output directory: its paths still reach the generator as one argument each
+			outDir = Path.Combine(site.WorkDir, "alg " + Guid.NewGuid().ToString("N")) + "/";
 			Directory.CreateDirectory(outDir);
 			alg = new LPWASALGInterface(projects.getProject("DemoProject"), outDir, "english");
 		}

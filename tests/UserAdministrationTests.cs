@@ -40,7 +40,7 @@ namespace LPWAS.Tests
 		[Fact]
 		public void U1_GridListsUsersWithPaging()
 		{
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < 6; i++)
 				NewUser("u1_user" + i, false);
 			var client = LogIn("u1_admin", true, 2);
 			string html = client.Get("ManageUsers.aspx");
@@ -57,6 +57,15 @@ namespace LPWAS.Tests
 			html = client.PostBack("ManageUsers.aspx", html, fields, Name(html, "gvManageUsers"));
 			Assert.Contains(">" + names[2] + "</a>", html);
 			Assert.DoesNotContain(">" + names[0] + "</a>", html);
+
+			// sorted by name twice (descending), the next page goes on in that order
+			fields["__EVENTARGUMENT"] = "Sort$Username";
+			html = client.PostBack("ManageUsers.aspx", client.Get("ManageUsers.aspx"), fields, Name(html, "gvManageUsers"));
+			html = client.PostBack("ManageUsers.aspx", html, fields, Name(html, "gvManageUsers"));
+			fields["__EVENTARGUMENT"] = "Page$2";
+			html = client.PostBack("ManageUsers.aspx", html, fields, Name(html, "gvManageUsers"));
+			Assert.Contains(">" + names[names.Count - 3] + "</a>", html);
+			Assert.DoesNotContain(">" + names[2] + "</a>", html);
 		}
 
 		[Fact]
@@ -157,6 +166,7 @@ namespace LPWAS.Tests
 		{
 			for (int i = 0; i < 4; i++)
 				NewUser("a5_user" + i, false);
+			site.Sql("update tblUser set DateFormat = 'DD.MM.YYYY' where Username = 'a5_user0'");
 			var client = LogIn("a5_admin");
 			int id = NewUser("a5_admin", true);
 			string path = "UserSettings.aspx?idUser=" + id;
@@ -165,6 +175,11 @@ namespace LPWAS.Tests
 			Assert.Contains("The settings have been saved.", Post(client, path, html, "lbSave", "TextBoxGridItemsCount", "3"));
 			Assert.Equal(3, Convert.ToInt32(site.Sql("select GridRowCount from tblUser where idUser = @p0", id)));
 			Assert.Equal(3, Regex.Matches(client.Get("ManageUsers.aspx"), "ManageUser\\.aspx\\?MKWebRF_idUser=").Count);
+
+			// the administrator picks another user: that user's date format is shown
+			path = "UserSettings.aspx?action=manage&idUser=" + id;
+			html = Post(client, path, client.Get(path), "ddlUsers", "ddlUsers", "a5_user0");
+			Assert.Contains("<option selected=\"selected\" value=\"DD.MM.YYYY\">", html);
 		}
 
 		[Fact]
@@ -210,6 +225,9 @@ namespace LPWAS.Tests
 			Assert.Contains("The passwords do not match.", answer);
 			answer = Post(client, "EmailSettings.aspx", html, "lbSave", "tbServer", "mail.invalid", "tbPort", "25", "tbPassword", "one", "tbRepetition", "one");
 			Assert.Contains("The e-mail settings have been saved.", answer);
+			answer = Post(client, "EmailSettings.aspx", html, "lbSave", "tbServer", "mail.invalid", "tbPort", "x25");
+			Assert.Contains("must be a valid number", answer);
+			Assert.DoesNotContain("The e-mail settings have been saved.", answer);
 			html = client.Get("EmailSettings.aspx");
 			Assert.Equal("mail.invalid", Value(html, "tbServer"));
 			Assert.Equal("one", Value(html, "hfTmp"));

@@ -73,6 +73,8 @@ namespace LPWAS.Tests
 			Assert.DoesNotContain("VM1-USED", answer);
 			Assert.Contains("VM1-FREE", Post(client, Activations, html, "lbSearch", "tbStartDate", "02/03/2024", "tbEndDate", "02/03/2024"));
 			Assert.DoesNotContain("VM1-FREE", Post(client, Activations, html, "lbSearch", "tbStartDate", "03/03/2024"));
+			// "<>" a day finds the keys of other days
+			Assert.Contains("VM1-FREE", Post(client, Activations, html, "lbSearch", "ddlSearchField", "Activation_Created", "ddlSearchCondition", "<>", "TextBoxSearchValue", "01/03/2024"));
 			answer = Post(client, Activations, html, "lbSearch", "tbStartDate", "05/03/2024", "tbEndDate", "01/03/2024");
 			Assert.Contains("'From' must not be later than 'To'", answer);
 		}
@@ -172,6 +174,9 @@ namespace LPWAS.Tests
 			string answer = Post(client, url, html, null, "hfCustomerResult", customer.ToString());
 			Assert.Contains("ManageCustomer.aspx?MKWebRF_idCustomerInfo=" + customer + "&amp;origin=ek", answer);
 			Assert.Equal(1, site.Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0 and idxWASActivation = @p1", customer, id));
+			// a later save keeps what was typed after the link
+			Post(client, url, answer, "lbSave", "tbNotice", "Note V6");
+			Assert.Equal("Note V6", site.Sql("select Notice from tblWASActivation where idWASActivation = @p0", id));
 			Post(client, url, answer, null, "hfCustomerResult", "", "imgbtnClearCustomer.x", "3", "imgbtnClearCustomer.y", "3");
 			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfoWASActivation where idxWASActivation = @p0", id));
 		}
