@@ -8,7 +8,7 @@ using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
-	// Issue 10: ManageCustomers, ManageCustomer, the lookup popup and SendCustomerInfo, driven as a browser would.
+	// ManageCustomers, ManageCustomer, the lookup popup and SendCustomerInfo, driven as a browser would.
 	[Collection("Site")]
 	public class CustomerTests
 	{

@@ -8,7 +8,7 @@ using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
-	// Issue 11: AddKey, CreateSerialnumber, CreateAdditionalKey, AddActivationRequest and keygenerator.aspx,
+	// AddKey, CreateSerialnumber, CreateAdditionalKey, AddActivationRequest and keygenerator.aspx,
 	// driven as a browser would, with the example project DemoProject and the key generator stand-in.
 	[Collection("Site")]
 	public class KeyPagesTests

@@ -8,7 +8,7 @@ using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
-	// Issue 13: LicenseView, ModuleView and DataView over a licence file, driven as a browser would.
+	// LicenseView, ModuleView and DataView over a licence file, driven as a browser would.
 	[Collection("Site")]
 	public class LicenceFileTests
 	{

@@ -8,7 +8,7 @@ using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
-	// Issue 14: Reports.aspx and Report.aspx with its 13 kinds, driven as a browser would.
+	// Reports.aspx and Report.aspx with its 13 kinds, driven as a browser would.
 	[Collection("Site")]
 	public class ReportTests
 	{

@@ -10,7 +10,7 @@ using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
-	// Issue 7: log in, log out, change password and the tool list, driven as a browser would.
+	// Log in, log out, change password and the tool list, driven as a browser would.
 	// admin keeps its first state (empty password, change due) for the other tests: A3 puts it back.
 	[Collection("Site")]
 	public class SessionAndToolsTests

@@ -11,7 +11,7 @@ using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
-	// Issue 9: CompanyInformationView, RestartService and Import, driven as a browser would.
+	// CompanyInformationView, RestartService and Import, driven as a browser would.
 	[Collection("Site")]
 	public class ToolsPagesTests
 	{

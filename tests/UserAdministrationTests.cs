@@ -8,7 +8,7 @@ using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
-	// Issue 8: ManageUsers, ManageUser with the project popup, UserSettings, DisplayFields,
+	// ManageUsers, ManageUser with the project popup, UserSettings, DisplayFields,
 	// SecuritySettings and EmailSettings, driven as a browser would.
 	[Collection("Site")]
 	public class UserAdministrationTests

@@ -11,7 +11,7 @@ using static LPWAS.Tests.SiteLogin;
 
 namespace LPWAS.Tests
 {
-	// Issue 12: ManageActivations with its .xlsx and CSV exports, EditKey with the EditKey control,
+	// ManageActivations with its .xlsx and CSV exports, EditKey with the EditKey control,
 	// EditActivationRequest, driven as a browser would.
 	[Collection("Site")]
 	public class ViewAndModifyTests
