@@ -556,7 +556,6 @@ namespace PelteLin.NET
 
             PelteLinObject swo = (PelteLinObject) o;
             SWDataField fld;
-            double dbl; // if used for compare result as int fails depending on rounding!
 
             if (!collection.Sortfield.Equals(""))
             {
@@ -575,8 +574,7 @@ namespace PelteLin.NET
                         case PelteLinConstants.FLOAT:
                         case PelteLinConstants.DOUBLE:
                         case PelteLinConstants.NUMERIC:
-                            dbl = fld.AsDouble;
-                            iResult = dbl.CompareTo(swo.getFieldByName(collection.Sortfield).AsDouble);
+                            iResult = fld.AsDouble.CompareTo(swo.getFieldByName(collection.Sortfield).AsDouble);
                             break;
                         case PelteLinConstants.DATE:
                         case PelteLinConstants.TIME:
