@@ -20,9 +20,7 @@ public class ManuallyActivationField {
         this.sDefaultValue = "";
         this.iLanguageID = 0;
         this.bIsRequired = false;
-        if (sLanguage == null) {
-            sLanguage = "";
-        }
+        this.sLanguage = "";
     }
 
     public ManuallyActivationField(string language) {
@@ -31,9 +29,7 @@ public class ManuallyActivationField {
         this.sDefaultValue = "";
         this.iLanguageID = 0;
         this.bIsRequired = false;
-        if (sLanguage == null || sLanguage == "") {
-            sLanguage = language;
-        }
+        this.sLanguage = language;
     }
 
     /// <summary>
