@@ -124,7 +124,6 @@ namespace ASP
                 {
                     log.Error("Error while deactivating: ", ex1);
                     sqlTran.Rollback();
-                    cnAS3.Close();
                 }
                 finally
                 {
