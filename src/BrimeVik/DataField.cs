@@ -503,8 +503,7 @@ namespace BrimeVik
                         query += "&";
                     }
                     // The placeholder uses the position among requested fields only, matching
-                    // DataNavigateUrlFields, which holds only requested
-                    // fields.
+                    // DataNavigateUrlFields, which holds only requested fields.
                     query = query + "MKWebRF_" + dfsParent.Get(i).Field + "={" + position + "}";
                     position++;
                 }
