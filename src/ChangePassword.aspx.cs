@@ -133,21 +133,15 @@ public partial class ChangePassword : System.Web.UI.Page, System.Web.SessionStat
 			if (checkInput ())
 			{
 				string sSql;
-				string sOldPassword;
-				if (tbOldPassword.Text != "") {
-					sOldPassword= FormsAuthentication.HashPasswordForStoringInConfigFile (tbOldPassword.Text, "sha1");
-				} else {
-					sOldPassword = "";
-				}
 				string sUsername = lpwebfrontend.user4settings.getFieldByName ("Username").AsString;
 				if (sUsername != null)
 					sUsername = sUsername.Replace ("'", "''");
-				sSql = "select * from tblUser where Username='" + sUsername + "' and (Password='" + sOldPassword + "' or Password is null)";
+				sSql = "select Password from tblUser where Username='" + sUsername + "'";
 
-				if (dbp.existsRecord (sSql))
+				if (dbp.existsRecord (sSql + " and Password is null") || LPWebFrontend.CheckPassword (tbOldPassword.Text, dbp.getStr (sSql, "Password")))
 				{
 					string sPassword;
-					sPassword = FormsAuthentication.HashPasswordForStoringInConfigFile (tbNewPassword.Text, "sha1");
+					sPassword = LPWebFrontend.HashPassword (tbNewPassword.Text);
 					lpwebfrontend.user4settings.getFieldByName ("ChangePassword").AsBoolean = false;
 					lpwebfrontend.user4settings.getFieldByName ("Password").AsString = sPassword;
 					if (lpwebfrontend.user4settings.getFieldByName ("Language").AsString != ddlLanguages.SelectedValue)

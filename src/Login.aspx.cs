@@ -44,8 +44,7 @@ public class Login : System.Web.UI.Page
             {
                 string sStored = reader.IsDBNull(1) ? "" : reader.GetValue(1).ToString();
                 bool bActive = !reader.IsDBNull(2) && Convert.ToBoolean(reader.GetValue(2));
-                bool bPasswordOk = password == "" ? sStored == ""
-                    : String.Equals(sStored, FormsAuthentication.HashPasswordForStoringInConfigFile(password, "sha1"), StringComparison.OrdinalIgnoreCase);
+                bool bPasswordOk = LPWebFrontend.CheckPassword(password, sStored);
                 if (bPasswordOk && bActive)
                     sIdUser = reader.GetValue(0).ToString();
                 else

@@ -75,6 +75,7 @@ namespace LPWAS.Tests
 				Post(client, path, html, "lbSave", "tbNewPassword", "secret1", "tbRepetition", "secret1", "tbEmail", "a@b.invalid");
 				Assert.Equal("/Tools.aspx", client.LastUrl.AbsolutePath);
 				Assert.Equal("a@b.invalid", site.Sql("select eMail from tblUser where Username = 'admin' and ChangePassword = 0"));
+				Assert.DoesNotMatch("^[0-9A-Fa-f]{40}$", (string)site.Sql("select Password from tblUser where Username = 'admin'")); // salted, not plain SHA-1
 				Assert.Equal("/Login.aspx", site.LogIn("admin").LastUrl.AbsolutePath);
 				Assert.Equal("/Tools.aspx", site.LogIn("admin", "secret1").LastUrl.AbsolutePath);
 			}

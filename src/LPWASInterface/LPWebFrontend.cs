@@ -1,9 +1,11 @@
 using System;
 using System.Configuration;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Web.Security;
 using System.Web.UI;
 using log4net;
 using PelteLin.NET;
@@ -289,6 +291,42 @@ namespace LPWASInterface
 		public static bool IsEmail(string s)
 		{
 			return s != null && rxEmail.IsMatch(s.Trim());
+		}
+
+		/// <summary>
+		/// A salted PBKDF2 hash of the password for tblUser: "salt:hash", both base64.
+		/// </summary>
+		public static string HashPassword(string password)
+		{
+			byte[] salt = new byte[16];
+			using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+				rng.GetBytes(salt);
+			return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(DerivePassword(password, salt));
+		}
+
+		/// <summary>
+		/// Whether the password matches the one stored in tblUser. An empty password matches only an
+		/// empty one; a hash stored before salting (SHA-1, hex) is still read.
+		/// </summary>
+		public static bool CheckPassword(string password, string stored)
+		{
+			if (password == "" || stored == "")
+				return password == stored;
+			int i = stored.IndexOf(':');
+			if (i < 0)
+				return String.Equals(stored, FormsAuthentication.HashPasswordForStoringInConfigFile(password, "sha1"), StringComparison.OrdinalIgnoreCase);
+			byte[] expected = Convert.FromBase64String(stored.Substring(i + 1));
+			byte[] actual = DerivePassword(password, Convert.FromBase64String(stored.Substring(0, i)));
+			int diff = expected.Length ^ actual.Length;
+			for (int j = 0; j < expected.Length && j < actual.Length; j++)
+				diff |= expected[j] ^ actual[j];
+			return diff == 0;
+		}
+
+		private static byte[] DerivePassword(string password, byte[] salt)
+		{
+			using (Rfc2898DeriveBytes pbkdf2 = new Rfc2898DeriveBytes(password, salt, 100000, HashAlgorithmName.SHA256))
+				return pbkdf2.GetBytes(32);
 		}
 
 		#endregion
