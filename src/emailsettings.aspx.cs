@@ -92,7 +92,7 @@ public partial class EmailSettings : System.Web.UI.Page
         }
         this.tbAccount.Text = esObj.Account;
         this.tbPassword.Text = esObj.Password;
-        this.hfTmp.Value = esObj.Password;
+        this.hfTmp.Value = esObj.Password == "" ? "" : LPWebFrontend.PASSWORD_MASK;
         this.tbSender.Text = esObj.Sender;
     }
 
@@ -120,7 +120,7 @@ public partial class EmailSettings : System.Web.UI.Page
             esObj.Port = -1;
         }
         esObj.Account = this.tbAccount.Text;
-        if (esObj.Password != this.tbPassword.Text)
+        if (this.tbPassword.Text != LPWebFrontend.PASSWORD_MASK && esObj.Password != this.tbPassword.Text)
         {
             if (this.tbPassword.Text == this.tbRepetition.Text)
             {

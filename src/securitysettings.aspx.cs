@@ -93,16 +93,19 @@ public partial class frmSecuritySettings : System.Web.UI.Page
         log.Debug("SecuSett.FillTextBoxes called");
 
         tbIPAdresses.Text = ssObj.WebsiteActivation.RestrictedIPAddresses;
-        hfTmp.Value = ssObj.WebsiteActivation.Password;
+        hfTmp.Value = ssObj.WebsiteActivation.Password == "" ? "" : LPWASInterface.LPWebFrontend.PASSWORD_MASK;
     }
 
     private void Save()
     {
         log.Debug("SecuSett.Save called");
 
+        // The stored password stays while its box shows the mask.
+        ssObj.ReadConfiguration();
         string strIPs = tbIPAdresses.Text.Trim().Replace(" ", "").Replace(',', ';');
         ssObj.WebsiteActivation.RestrictedIPAddresses = strIPs;
-        ssObj.WebsiteActivation.Password = tbPassword.Text;
+        if (tbPassword.Text != LPWASInterface.LPWebFrontend.PASSWORD_MASK)
+            ssObj.WebsiteActivation.Password = tbPassword.Text;
 
         if (ssObj.WriteConfiguration())
         {

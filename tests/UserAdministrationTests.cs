@@ -153,12 +153,12 @@ namespace LPWAS.Tests
 			Assert.Contains("The security settings have been saved.", answer);
 			html = client.Get("SecuritySettings.aspx");
 			Assert.Equal("127.0.0.1;10.0.0.2", Value(html, "tbIPAdresses"));
-			Assert.Equal("s3cret", Value(html, "hfTmp"));
+			Assert.Equal("********", Value(html, "hfTmp")); // a mask: the password is not sent to the page
 			// the page's script copies hfTmp into the password box
 			Post(client, "SecuritySettings.aspx", html, "lbSave", "tbIPAdresses", "127.0.0.1", "tbPassword", Value(html, "hfTmp"));
 			html = client.Get("SecuritySettings.aspx");
 			Assert.Equal("127.0.0.1", Value(html, "tbIPAdresses"));
-			Assert.Equal("s3cret", Value(html, "hfTmp"));
+			Assert.Contains("<Password>s3cret</Password>", System.IO.File.ReadAllText(System.IO.Path.Combine(site.SiteDir, "pagecontent", "SecuritySettings.xml")));
 		}
 
 		[Fact]
@@ -230,7 +230,9 @@ namespace LPWAS.Tests
 			Assert.DoesNotContain("The e-mail settings have been saved.", answer);
 			html = client.Get("EmailSettings.aspx");
 			Assert.Equal("mail.invalid", Value(html, "tbServer"));
-			Assert.Equal("one", Value(html, "hfTmp"));
+			Assert.Equal("********", Value(html, "hfTmp")); // a mask: the password is not sent to the page
+			Post(client, "EmailSettings.aspx", html, "lbSave", "tbServer", "mail.invalid", "tbPort", "25", "tbPassword", "********", "tbRepetition", "********");
+			Assert.Contains("<Password>one</Password>", System.IO.File.ReadAllText(System.IO.Path.Combine(site.SiteDir, "pagecontent", "EmailSettings.xml")));
 		}
 
 		[Fact]

@@ -37,8 +37,8 @@
 	</div>
 	<asp:HiddenField ID="hfTmp" runat="server" />
 	<script type="text/javascript">
-		// A password box does not show its value again: the stored password comes back from hfTmp
-		// into both boxes, so that saving without retyping keeps it.
+		// A password box does not show its value again: a mask of the stored password comes back from
+		// hfTmp into both boxes, so that saving without retyping keeps it.
 		document.getElementById('<%= tbPassword.ClientID %>').value = document.getElementById('<%= hfTmp.ClientID %>').value;
 		document.getElementById('<%= tbRepetition.ClientID %>').value = document.getElementById('<%= hfTmp.ClientID %>').value;
 	</script>

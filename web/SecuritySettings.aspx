@@ -23,7 +23,7 @@
 	</div>
 	<asp:HiddenField ID="hfTmp" runat="server" />
 	<script type="text/javascript">
-		// A password box does not show its value again: the stored password comes back from hfTmp.
+		// A password box does not show its value again: a mask of the stored password comes back from hfTmp.
 		document.getElementById('<%= tbPassword.ClientID %>').value = document.getElementById('<%= hfTmp.ClientID %>').value;
 	</script>
 </asp:Content>

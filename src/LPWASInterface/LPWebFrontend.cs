@@ -28,6 +28,11 @@ namespace LPWASInterface
 		/// </summary>
 		private const string DEFAULT_LANGUAGE = "english";
 
+		/// <summary>
+		/// Stands in a settings page's password boxes for a stored password, which is not sent to the page.
+		/// </summary>
+		public const string PASSWORD_MASK = "********";
+
 		public LPWebFrontend()
 		{
 		}
