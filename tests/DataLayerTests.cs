@@ -98,6 +98,15 @@ namespace LPWAS.Tests
 		}
 
 		[Fact]
+		public void OpenAddsTheLoginAsWholeValues()
+		{
+			SJDBProperty dbp = new SJDBProperty("LPWAS", "Data Source=127.0.0.1," + site.DbPort + ";Initial Catalog=LPWAS");
+			Assert.True(dbp.open("tester", "pass;word"));
+			Assert.Equal("pass;word", new SqlConnectionStringBuilder(dbp.ConnectionString).Password);
+			Assert.Equal(1, dbp.getInt("SELECT COUNT(*) AS n FROM tblUser WHERE Username='admin'", "n"));
+		}
+
+		[Fact]
 		public void StartCreatesSchemaAndAdmin()
 		{
 			Assert.Equal(1, Convert.ToInt32(Scalar("SELECT COUNT(*) FROM tblUser WHERE Username='admin' AND ChangePassword=1 AND IsAdministrator=1")));

@@ -161,6 +161,7 @@ namespace PelteLin.NET
             {
                 log.Debug("called SJDBProperty.open('" + theUser + "','***') ...");
             }
+            string sConnectionStringBefore = sConnectionString;
             try
             {
                 // The credentials are stored before the connection is tested, so they stay set
@@ -177,7 +178,7 @@ namespace PelteLin.NET
                     // e.g. "Data Source=x" becomes "Data Source=x;User ID=u".
                     if (!sConnectionString.EndsWith(";"))
                         sConnectionString += ";";
-                    sConnectionString += "User ID=" + theUser;
+                    sConnectionString += new SqlConnectionStringBuilder() { UserID = theUser }.ConnectionString;
                 }
                 else
                 {
@@ -190,7 +191,7 @@ namespace PelteLin.NET
                     log.Debug(" no 'Password' in connection string. Using password from open...");
                     if (!sConnectionString.EndsWith(";"))
                         sConnectionString += ";";
-                    sConnectionString += "Password=" + thePassword;
+                    sConnectionString += new SqlConnectionStringBuilder() { Password = thePassword }.ConnectionString;
                 }
                 else
                 {
@@ -221,6 +222,9 @@ namespace PelteLin.NET
             }
             catch (Exception e)
             {
+                // A failed open takes back the credentials it added, so the next open adds its own.
+                sConnectionString = sConnectionStringBefore;
+
                 // With throwException the caller handles the error and nothing is logged here;
                 // otherwise the error is logged and false is returned.
                 if (throwException)
