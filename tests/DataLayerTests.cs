@@ -80,6 +80,11 @@ namespace LPWAS.Tests
 			Assert.True(back.getFieldByName("IsLocked").AsBoolean);
 			Assert.True(dbp.existsRecord("SELECT * FROM tblPLTest WHERE Name='smith'"));
 			Assert.Equal(id, dbp.getInt("SELECT idTest FROM tblPLTest", "idTest"));
+			dbp.execQuery("UPDATE tblPLTest SET Created='2020-12-31 13:45:00' WHERE idTest=" + id);
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+			try { Assert.Equal(new DateTime(2020, 12, 31, 13, 45, 0), dbp.getDate("SELECT Created FROM tblPLTest WHERE idTest=" + id, "Created")); }
+			finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 
 			Assert.True(dbp.startTransaction());
 			dbp.execQuery("INSERT INTO tblPLTest (Name, IsLocked) VALUES ('gone', 0)");

@@ -41,6 +41,10 @@ namespace LPWAS.Tests
 			obj.getFieldByName("Created").AsDate = new DateTime(2026, 12, 14, 9, 5, 3);
 			Assert.Equal("'2026-12-14 09:05:03'", obj.getFieldByName("Created").getQueryString(dbp));
 			Assert.Equal("1.5", dbp.getSQLDouble(1.5));
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE"); // a decimal comma
+			try { Assert.Equal("1.5", dbp.getSQLFloat(1.5f)); }
+			finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 		}
 
 		[Fact]

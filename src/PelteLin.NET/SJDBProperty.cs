@@ -315,9 +315,8 @@ namespace PelteLin.NET
         /// <returns>string with SQL float</returns>
         public virtual string getSQLFloat(float f)
         {
-            // Uses the current culture, so the decimal separator may be a comma, unlike
-            // getSQLDouble.
-            string sRet = f.ToString();
+            // The invariant culture keeps the decimal separator a point, as SQL needs it.
+            string sRet = f.ToString(CultureInfo.InvariantCulture);
             if (log.IsDebugEnabled)
             {
                 log.Debug(" SJDBProperty.getSQLFloat returning '" + sRet + "'");
@@ -516,8 +515,8 @@ namespace PelteLin.NET
         {
             DateTime value = DateTime.MinValue;
 
-            // The value is converted to text and parsed back with German date rules, so the text
-            // form must match de-DE, e.g. "31.12.2020 13:45:00".
+            // The value is converted to text and parsed back, both with German date rules, e.g.
+            // "31.12.2020 13:45:00".
             IFormatProvider culture = new CultureInfo("de-DE", true);
             string res;
 
@@ -528,7 +527,7 @@ namespace PelteLin.NET
                 q.open();
                 if (q.ResultSet.Read())
                 {
-                    res = q.ResultSet[field].ToString();
+                    res = Convert.ToString(q.ResultSet[field], culture);
                     // DBNull gives an empty string and maps to DateTime.MinValue, the same value
                     // returned when there are no rows.
                     if (string.IsNullOrEmpty(res))
