@@ -664,11 +664,6 @@ public class DisplayFields : System.Web.UI.Page, System.Web.SessionState.IRequir
 
 		if (!IsPostBack)
 		{
-			FillLabels();
-			FillCombos();
-			FillLabelsActivation();
-			FillLabelsRequest();
-
 			if (Request.Params["action"]=="manage")
 			{
 				bManageUser = true;	
@@ -680,6 +675,11 @@ public class DisplayFields : System.Web.UI.Page, System.Web.SessionState.IRequir
 				ddlUsers.Visible = false;
 			}
 			UserId=Request.Params["idUser"];			
+
+			FillLabels();
+			FillCombos();
+			FillLabelsActivation();
+			FillLabelsRequest();
 			CheckTheBoxes();
 		}
 	}

@@ -192,6 +192,8 @@ namespace LPWAS.Tests
 			Assert.Contains("The settings have been saved.", Post(client, path, html, "lbSave", "chkTries", "on", "chkRunNo", "on"));
 			Assert.Equal("70", site.Sql("select DisplayFieldsWASActivation from tblUser where idUser = @p0", id));
 			Assert.Equal("99", site.Sql("select DisplayFieldsWASRequest from tblUser where idUser = @p0", id));
+			// an administrator opening the page for this user gets it chosen
+			Assert.Contains("<option selected=\"selected\" value=\"a6_user\">", LogIn("a6_admin").Get("DisplayFields.aspx?action=manage&idUser=" + id));
 		}
 
 		[Fact]
