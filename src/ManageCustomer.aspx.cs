@@ -86,13 +86,18 @@ public partial class ManageCustomer : System.Web.UI.Page
 
       // Delete the customer
       customer.State = 2;
-      customer.storeInRecord(dbp);
+      if (!customer.storeInRecord(dbp))
+        throw new Exception("Unable to delete the customer!");
 
       // Commit Transaction
       dbp.commit();
 
       // Redirect after successful deletion
       Response.Redirect("ManageCustomers.aspx?PI=" + hfPageCount.Value);
+    }
+    catch (System.Threading.ThreadAbortException)
+    {
+      throw;
     }
     catch (Exception ex)
     {
@@ -283,7 +288,7 @@ public partial class ManageCustomer : System.Web.UI.Page
       dbp.open("", "");
 
       // Remove the assignment
-      query = "delete from tblCustomerInfoWASActivation where idxWASActivation = " + SqlId(keyId);
+      query = "delete from tblCustomerInfoWASActivation where idxWASActivation = " + SqlId(keyId) + " and idxCustomerInfo = " + SqlId(hfCustomerId.Value);
 
       if (dbp.execQuery(query))
       {

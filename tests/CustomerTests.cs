@@ -84,6 +84,7 @@ namespace LPWAS.Tests
 			Assert.EndsWith("ManageCustomers.aspx", client.LastUrl.AbsolutePath);
 			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfo where idCustomerInfo = @p0", id));
 			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0", id));
+			Assert.DoesNotContain("DeleteCustomer causes an exception", client.Get("Tools.aspx?action=logfile"));
 		}
 
 		[Fact]
@@ -92,6 +93,8 @@ namespace LPWAS.Tests
 			int id = NewCustomer("Keyholder C4");
 			int keyId = NewKey("KEY-C4-7788");
 			NewKey("KEY-OTHER-C4");
+			int other = NewCustomer("Otherholder C4"); // holds the same key, and keeps it
+			site.Sql("insert into tblCustomerInfoWASActivation (idxCustomerInfo, idxWASActivation) values (@p0, @p1)", other, keyId);
 			var client = LogIn();
 			string html = client.Get("ManageCustomer.aspx?MKWebRF_idCustomerInfo=" + id + "&PI=0");
 
@@ -111,6 +114,7 @@ namespace LPWAS.Tests
 			answer = client.Get("ManageCustomer.aspx?MKWebRF_idWASActivation=" + keyId + "&MKWebRF_idCustomerInfo=" + id + "&PI=0");
 			Assert.Contains("The key assignment has been removed.", answer);
 			Assert.Equal(0, site.Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0", id));
+			Assert.Equal(1, site.Count("select count(*) from tblCustomerInfoWASActivation where idxCustomerInfo = @p0", other));
 		}
 
 		[Fact]
