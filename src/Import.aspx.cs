@@ -126,6 +126,7 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
         // This is a relative URL from the page to the error file in that folder.
         lstrRealExportPath += "/errors.csv";
         lstrPath += lstrExportpath;
+        CSVReader lCSVReader = null;
         try
         {
             ArrayList larrErrors = new ArrayList();
@@ -173,7 +174,7 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
                         lblError.Visible = true;
                     }
   
-                    CSVReader lCSVReader = new CSVReader(lstrPath + "import.csv");
+                    lCSVReader = new CSVReader(lstrPath + "import.csv");
                     String[] laField;
                     while ((laField = lCSVReader.GetCSVLine()) != null)
                     {
@@ -191,6 +192,11 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
                             ArrayList larrParams = new ArrayList();
                             for (int j = 0; j < laDataSorted.GetLength(0); j++)
                             {
+                                // The file's own ProjectName and KeyType columns are not imported:
+                                // the page supplies them (the last two entries of larrFields).
+                                if (j < larrFields.Count - 2 && (larrFields[j].ToString().ToLower() == "projectname" || larrFields[j].ToString().ToLower() == "keytype"))
+                                    continue;
+
                                 if (lstrValues != "")
                                     lstrValues += ", ";
 
@@ -338,8 +344,9 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
                                     // Header names become column identifiers. Any "]" is doubled
                                     // so a name cannot close the bracket early.
                                     lstrFields += "[" + laDataSorted.GetValue(i1).ToString().Replace("]", "]]") + "]";
-                                    larrFields.Add(laDataSorted.GetValue(i1).ToString());
                                 }
+                                // Every column keeps its place, so a row's values are read by position.
+                                larrFields.Add(laDataSorted.GetValue(i1).ToString());
                             }
 
                             // Projectname and KeyType always come last and match the project id
@@ -474,6 +481,12 @@ public class Import : System.Web.UI.Page, System.Web.SessionState.IRequiresSessi
             log.Error("Error during import: ", ex);
             lblError.Text = LanguageCollection.getTextForID(lpwebfrontend.Language, 21) + " " + ex.Message;
             lblError.Visible = true;
+        }
+        finally
+        {
+            // Also closes the file when a row ended the import with an exception.
+            if (lCSVReader != null)
+                lCSVReader.Dispose();
         }
     }
 

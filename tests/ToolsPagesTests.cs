@@ -115,6 +115,11 @@ namespace LPWAS.Tests
 
 			answer = Post(client, "Import.aspx", answer, null, "uploadCSV", "", "", "ddlProjects", "DemoProject", "ddlImporttype", "key", "ButtonStartImport", " Start import ");
 			Assert.Contains("Please choose a file to import.", answer);
+
+			// the file's own ProjectName column is passed over; the next columns keep their values
+			csv = "EntryKey;ProjectName;MaxTries\r\nT7-KEY-4;DemoProject;4\r\n";
+			Post(client, "Import.aspx", client.Get("Import.aspx"), null, "uploadCSV", "keys.csv", csv, "ddlProjects", "DemoProject", "ddlImporttype", "key", "ButtonStartImport", " Start import ");
+			Assert.Equal(1, site.Count("select count(*) from tblWASActivation where Entrykey = 'T7-KEY-4' and MaxTries = 4"));
 		}
 	}
 }
