@@ -142,9 +142,9 @@ public partial class Report : System.Web.UI.Page, IRequiresSessionState
 
             sLockedLicencesSQL = "SELECT DISTINCT " + sRequestFields + " FROM tblWASActivation A inner join tblProject P on P.ProjectId = A.Projectname inner join tblProjectUser PU on PU.idxProject = P.idProject inner join tblUser U on U.idUser = Pu.idxUser and U.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' INNER JOIN tblHistory H ON A.idWASActivation=H.idxWASActivation INNER JOIN tblWASRequest R ON H.idxWASRequest=R.idWASRequest WHERE A.IsLocked=1 and A.Keytype<>3 ORDER BY R.RequestTime DESC";
 
-            sReactivationsSQL = "SELECT distinct " + sRequestFields + " FROM tblWASActivation A inner join tblProject P on P.ProjectId = A.Projectname inner join tblProjectUser PU on PU.idxProject = P.idProject inner join tblUser U on U.idUser = Pu.idxUser and U.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' INNER JOIN tblHistory H ON A.idWASActivation=H.idxWASActivation INNER JOIN tblWASRequest R ON H.idxWASRequest=R.idWASRequest WHERE (A.Keytype=2 AND (R.Result=0 OR R.Result is null) AND (H.Result<100 OR H.Result is null) AND A.idWASActivation IN (SELECT max(A2.idWASActivation) FROM tblInstCode I2 INNER JOIN tblWASRequest R2 ON R2.idWASRequest=I2.idxWASRequest INNER JOIN tblHistory H2 ON R2.idWASRequest=H2.idxWASRequest INNER JOIN tblWASActivation A2 ON H2.idxWASActivation=A2.idWASActivation inner join tblProject P2 on P2.Projectname = A2.Projectname inner join tblProjectUser PU2 on PU2.idxProject = P2.idProject inner join tblUser U2 on U2.idUser = Pu2.idxUser and U2.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' WHERE (A2.Keytype=2 AND (R2.Result=0 OR R2.Result is null) AND (H2.Result<100 OR H2.Result is null)) GROUP BY I2.instcode, I2.code HAVING count(*)>1)) ORDER BY R.RequestTime DESC";
+            sReactivationsSQL = "SELECT distinct " + sRequestFields + " FROM tblWASActivation A inner join tblProject P on P.ProjectId = A.Projectname inner join tblProjectUser PU on PU.idxProject = P.idProject inner join tblUser U on U.idUser = Pu.idxUser and U.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' INNER JOIN tblHistory H ON A.idWASActivation=H.idxWASActivation INNER JOIN tblWASRequest R ON H.idxWASRequest=R.idWASRequest WHERE (A.Keytype=2 AND (R.Result=0 OR R.Result is null) AND (H.Result<100 OR H.Result is null) AND A.idWASActivation IN (SELECT max(A2.idWASActivation) FROM tblInstCode I2 INNER JOIN tblWASRequest R2 ON R2.idWASRequest=I2.idxWASRequest INNER JOIN tblHistory H2 ON R2.idWASRequest=H2.idxWASRequest INNER JOIN tblWASActivation A2 ON H2.idxWASActivation=A2.idWASActivation inner join tblProject P2 on P2.ProjectId = A2.Projectname inner join tblProjectUser PU2 on PU2.idxProject = P2.idProject inner join tblUser U2 on U2.idUser = Pu2.idxUser and U2.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' WHERE (A2.Keytype=2 AND (R2.Result=0 OR R2.Result is null) AND (H2.Result<100 OR H2.Result is null)) GROUP BY I2.instcode, I2.code HAVING count(*)>1)) ORDER BY R.RequestTime DESC";
 
-            sReusedKeysSQL = "SELECT distinct " + sRequestFields + " FROM tblWASActivation A inner join tblProject P on P.ProjectId = A.Projectname inner join tblProjectUser PU on PU.idxProject = P.idProject inner join tblUser U on U.idUser = Pu.idxUser and U.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' INNER JOIN tblHistory H ON A.idWASActivation=H.idxWASActivation INNER JOIN tblWASRequest R ON H.idxWASRequest=R.idWASRequest WHERE (A.Keytype=1 AND (R.Result=0 OR R.Result is null) AND (H.Result<100 OR H.Result is null) AND A.idWASActivation IN (SELECT max(A2.idWASActivation) FROM tblInstCode I2 INNER JOIN tblWASRequest R2 ON R2.idWASRequest=I2.idxWASRequest INNER JOIN tblHistory H2 ON R2.idWASRequest=H2.idxWASRequest INNER JOIN tblWASActivation A2 ON H2.idxWASActivation=A2.idWASActivation inner join tblProject P2 on P2.Projectname = A2.Projectname inner join tblProjectUser PU2 on PU2.idxProject = P2.idProject inner join tblUser U2 on U2.idUser = Pu2.idxUser and U2.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' WHERE (A2.Keytype=1 AND (R2.Result=0 OR R2.Result is null) AND (H2.Result<100 OR H2.Result is null)) GROUP BY I2.instcode, I2.code HAVING count(*)>1)) ORDER BY R.RequestTime DESC";
+            sReusedKeysSQL = "SELECT distinct " + sRequestFields + " FROM tblWASActivation A inner join tblProject P on P.ProjectId = A.Projectname inner join tblProjectUser PU on PU.idxProject = P.idProject inner join tblUser U on U.idUser = Pu.idxUser and U.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' INNER JOIN tblHistory H ON A.idWASActivation=H.idxWASActivation INNER JOIN tblWASRequest R ON H.idxWASRequest=R.idWASRequest WHERE (A.Keytype=1 AND (R.Result=0 OR R.Result is null) AND (H.Result<100 OR H.Result is null) AND A.idWASActivation IN (SELECT max(A2.idWASActivation) FROM tblInstCode I2 INNER JOIN tblWASRequest R2 ON R2.idWASRequest=I2.idxWASRequest INNER JOIN tblHistory H2 ON R2.idWASRequest=H2.idxWASRequest INNER JOIN tblWASActivation A2 ON H2.idxWASActivation=A2.idWASActivation inner join tblProject P2 on P2.ProjectId = A2.Projectname inner join tblProjectUser PU2 on PU2.idxProject = P2.idProject inner join tblUser U2 on U2.idUser = Pu2.idxUser and U2.Username = '" + lpwebfrontend.userloggedin.getFieldByName("Username").AsString.Replace("'", "''") + "' WHERE (A2.Keytype=1 AND (R2.Result=0 OR R2.Result is null) AND (H2.Result<100 OR H2.Result is null)) GROUP BY I2.instcode, I2.code HAVING count(*)>1)) ORDER BY R.RequestTime DESC";
         }
     }
 
@@ -350,7 +350,7 @@ public partial class Report : System.Web.UI.Page, IRequiresSessionState
                     case REPORT_REACTIVATIONS:
                     case REPORT_REUSED_ACTIVATIONS:
                     case REPORT_LICENSE_FILES:
-                        lpwebfrontend.AddImageColumn(dtReport, this.gvReport.Grid.PageIndex, this.gvReport.Grid.PageSize);
+                        lpwebfrontend.AddImageColumn(dtReport, pageIndex, this.gvReport.Grid.PageSize);
                         break;
                 }
                 iRecordCount = dtReport.Rows.Count;
@@ -763,6 +763,8 @@ public partial class Report : System.Web.UI.Page, IRequiresSessionState
                                 }
                                 if (sRes != "" && sErr != "")
                                     sRes = "(" + sRes + ") OR (" + sErr + ")";
+                                else if (sRes == "")
+                                    sRes = sErr;
 
                                 prepareSearchCondition();
                                 sSearchCondition += "(" + sRes + ")";
@@ -970,7 +972,7 @@ public partial class Report : System.Web.UI.Page, IRequiresSessionState
                             else if (sCondition == "<>" || sCondition == "not like")
                             {
                                 prepareSearchCondition();
-                                sSearchCondition += sDBField + "<" + lpwebfrontend.GetSQLDate(dtmDate) + " AND " + sDBField + ">=" + lpwebfrontend.GetSQLDate(dtmDateGE);
+                                sSearchCondition += "(" + sDBField + "<" + lpwebfrontend.GetSQLDate(dtmDate) + " OR " + sDBField + ">=" + lpwebfrontend.GetSQLDate(dtmDateGE) + ")";
                             }
                             else
                             {

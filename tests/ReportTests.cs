@@ -88,6 +88,10 @@ namespace LPWAS.Tests
 			Assert.Equal("REUSE1,REUSE2", Listed(Post(client, "Report.aspx", html, "lbSearch", "tbEntrykey", "RPT-REUSE")));
 			Assert.Equal("ERR", Listed(Post(client, "Report.aspx", html, "lbSearch", "ddlSearchField", "Result", "ddlSearchCondition", "=", "TextBoxSearchValue", "3005", "tbEntrykey", "RPT-")));
 			Assert.Equal("LicFile", Listed(Post(client, "Report.aspx", client.Get("Report.aspx?openreport=licensefiles"), "lbSearch", "tbEntrykey", "RPT-OK")));
+			html = client.Get("Report.aspx?openreport=activation"); // the keys were created on 01/02/2024
+			Assert.Equal("ERR", Listed(Post(client, "Report.aspx", html, "lbSearch", "ddlSearchField", "Created", "ddlSearchCondition", "<>", "TextBoxSearchValue", "02/02/2024", "tbEntrykey", "RPT-ERR")));
+			Assert.Equal("ERR", Listed(Post(client, "Report.aspx", html, "lbSearch", "ddlSearchField", "Keytype", "ddlSearchCondition", "=", "TextBoxSearchValue", "Keytype=1,Keytype=9", "tbEntrykey", "RPT-ERR")));
+			html = client.Get("Report.aspx?openreport=requests");
 			Post(client, "Report.aspx", html, "lbGenerateReport");
 			Assert.EndsWith("/Requests.xlsx", client.LastUrl.AbsolutePath);
 			Assert.Equal(System.Net.HttpStatusCode.OK, client.LastStatus);

@@ -243,7 +243,7 @@ namespace ASP
             this.sqlData = new SqlDataAdapter(cmd, this.sqlConn);
             this.dtRequests = new DataTable();
             this.sqlData.Fill(this.dtRequests);
-            this.lpwebfrontend.AddImageColumn(this.dtRequests, this.gvfRequests.Grid.PageIndex, this.gvfRequests.Grid.PageSize);
+            this.lpwebfrontend.AddImageColumn(this.dtRequests, pageIndexReq, this.gvfRequests.Grid.PageSize);
 
             this.gvfRequests.Grid.DataSource = this.dtRequests;
             this.gvfRequests.GenerateColumns();
