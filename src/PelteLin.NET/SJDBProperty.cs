@@ -222,7 +222,8 @@ namespace PelteLin.NET
             }
             catch (Exception e)
             {
-                // A failed open takes back the credentials it added, so the next open adds its own.
+                // A failed open takes back the login it added to the connection string, so the next
+                // open adds its own.
                 sConnectionString = sConnectionStringBefore;
 
                 // With throwException the caller handles the error and nothing is logged here;
